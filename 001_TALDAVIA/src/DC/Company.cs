@@ -21,7 +21,7 @@ namespace TALDAVIA.DC
         /// <summary>
         /// The connection.
         /// </summary>
-        protected IConnection _connection = Connection.Empty;
+        protected IConnection _connection = DC.Connection.Empty;
 
         /// <summary>
         /// The ID.

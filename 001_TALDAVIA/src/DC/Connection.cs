@@ -14,7 +14,7 @@ namespace TALDAVIA.DC
         /// <summary>
         /// Instance of an empty connection.
         /// </summary>
-        public static readonly Connection Empty = new Connection(Connector.Empty);
+        public static readonly Connection Empty = new Connection(DC.Connector.Empty);
 
         /// <summary>
         /// Keys ignore case, so "Host" and "host" replace each other here. The switch in
@@ -28,7 +28,7 @@ namespace TALDAVIA.DC
 
         protected bool _importCancelled;
 
-        protected IConnector _connector = Connector.Empty;
+        protected IConnector _connector = DC.Connector.Empty;
 
         protected string _hostName = string.Empty;
 

@@ -20,7 +20,13 @@ namespace TALDAVIA.DC
             /// </summary>
             Open,
             Write,
-            Close
+            Close,
+
+            Create = Open,
+            Append = Write,
+            StartOfEntity = Open,
+            Entity = Write,
+            EndOfEntity = Close
         }
 
         #region Protected Constructors
