@@ -189,3 +189,14 @@ namespace TALDAVIA.DC
         Custom = 0
     }
 }
+
+namespace TALDAVIA.DC
+{
+    /// <summary>
+    /// The entity names of an older base, as used by the WinBooks reader.
+    /// </summary>
+    public static class Entities
+    {
+        public const EntitySelectionFlags JournalEntryDim = EntitySelectionFlags.JournalEntryDimensions;
+    }
+}
