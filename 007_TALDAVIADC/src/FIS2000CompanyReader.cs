@@ -1,10 +1,9 @@
 using System;
 using System.Collections.Generic;
 using System.Globalization;
-using U4Services;
-using Connector;
 using System.Data.Odbc;
 using System.Windows.Forms;
+using Entities = TALDAVIA.DC.EntitySelectionFlags;
 
 namespace TALDAVIA.DC
 {

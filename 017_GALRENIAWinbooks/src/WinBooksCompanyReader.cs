@@ -5,6 +5,7 @@ namespace GALRENIA.Winbooks {
     using System.Data.OleDb;
     using TALDAVIA;
     using TALDAVIA.DC;
+    using Entities = TALDAVIA.DC.EntitySelectionFlags;
 
     /// <summary>
     /// Reads one company from its table files through the vfpoledb provider. The constructor loads

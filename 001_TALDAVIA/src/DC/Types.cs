@@ -78,6 +78,7 @@ namespace TALDAVIA.DC
         Journal = Journals,
         JournalEntry = JournalEntries,
         JournalEntryDimension = JournalEntryDimensions,
+        JournalEntryDim = JournalEntryDimensions,
         TaxCode = TaxCodes,
         User = UserNames,
         Users = UserNames,
@@ -187,16 +188,5 @@ namespace TALDAVIA.DC
         Units = 0,
         DataCopy = 0,
         Custom = 0
-    }
-}
-
-namespace TALDAVIA.DC
-{
-    /// <summary>
-    /// The entity names of an older base, as used by the WinBooks reader.
-    /// </summary>
-    public static class Entities
-    {
-        public const EntitySelectionFlags JournalEntryDim = EntitySelectionFlags.JournalEntryDimensions;
     }
 }
