@@ -5,8 +5,6 @@ using System.IO;
 using ICSharpCode.SharpZipLib.Zip;
 using System.Data.Common;
 
-using Connector;
-
 namespace TALDAVIA.DC.CSV
 {
     /// <summary>
