@@ -301,7 +301,7 @@ namespace TALDAVIA.DC
                             // The account numbers are joined unquoted, e.g. "AND BBRNR IN (1400,
                             // 1600)", and appended to the journal entry query as its last
                             // argument.
-                            filterStringOB = string.Format("AND BBRNR IN ({0})", filterStringOB);
+                            filterStringOB = filterStringOB.Length > 0 ? string.Format("AND BBRNR IN ({0})", filterStringOB) : "AND 1 = 0";
                         }
                     }
                 }
@@ -343,9 +343,9 @@ namespace TALDAVIA.DC
                                             filterStringJE += sarsg;
                                         }
                                     }
-
-                                    filterStringJE = string.Format("AND BBRNR NOT IN ({0})", filterStringJE);
                                 }
+
+                                filterStringJE = filterStringJE.Length > 0 ? string.Format("AND BBRNR NOT IN ({0})", filterStringJE) : string.Empty;
                             }
                         }
                         else
@@ -363,7 +363,7 @@ namespace TALDAVIA.DC
                                     }
                                     filterStringJE += GetString(reader[0]);
                                 }
-                                filterStringJE = string.Format("AND BBRNR NOT IN ({0})", filterStringJE);
+                                filterStringJE = filterStringJE.Length > 0 ? string.Format("AND BBRNR NOT IN ({0})", filterStringJE) : string.Empty;
                             }
                         }
 

@@ -134,7 +134,7 @@ namespace TALDAVIA.DC
 
         public string ID { get; set; }
         public string JournalID { get; set; }
-        public string LedgerAccountID { get; set; }
+        public string LedgerAccountID { get; set; } = string.Empty;
         public int FinancialYear { get; set; }
         public int FinancialPeriod { get; set; }
         public DateTime EntryDate { get; set; }
