@@ -20,7 +20,9 @@ namespace TALDAVIA.Base.DynamicSQL
         /// <summary>
         /// The name of the command parameter that a builder's ToCommand creates for this
         /// identifier: "@" and the name, with every character that may not stand in a parameter
-        /// name (a space, a slash...) turned into an underscore. "Role ID" gives "@Role_ID".
+        /// name (a space, a slash...) turned into an underscore, all in lower case: SQL names do
+        /// not depend on case but a command's parameter collection may, so "Sstreetname" and
+        /// "SstreetName" find the same parameter. "Role ID" gives "@role_id".
         /// </summary>
         public virtual string Parameter
         {
@@ -28,7 +30,7 @@ namespace TALDAVIA.Base.DynamicSQL
             {
                 StringBuilder parameter = new StringBuilder("@");
                 foreach (char c in Name ?? string.Empty)
-                    parameter.Append(char.IsLetterOrDigit(c) || c == '_' ? c : '_');
+                    parameter.Append(char.IsLetterOrDigit(c) || c == '_' ? char.ToLowerInvariant(c) : '_');
                 return parameter.ToString();
             }
         }
