@@ -8,7 +8,6 @@ using TALDAVIA;
 using TALDAVIA.Base;
 using TALDAVIA.Base.DynamicSQL;
 using TALDAVIA.DC;
-using TALDAVIA.Dialogs;
 
 namespace TALDAVIA.DC
 {
@@ -68,6 +67,7 @@ namespace TALDAVIA.DC
 
                 using (DbDataReader rdr = cmd.ExecuteReader())
                 {
+                    rdr.Read();
                     var softwareDesc = Convert.ToString(rdr["softwareDesc"].ToString().Trim());
                     _auditfileIdent = AF1Corrections.GetAuditfileIdentification(softwareDesc, Convert.ToString(rdr["softwareVersion"]), "        ");
 

@@ -7,7 +7,6 @@ using System.Data;
 using System.Data.SQLite;
 using System.Data.Common;
 using TALDAVIA;
-using TALDAVIA.DC.Utility;
 using TALDAVIA.DC;
 using System.IO;
 using TALDAVIA.Base.DynamicSQL;

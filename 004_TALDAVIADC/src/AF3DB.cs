@@ -2895,6 +2895,7 @@ namespace TALDAVIA.DC
                     AddParameter(cmdtab, "@custSupID", custSupID);
                     using (DbDataReader rtab = cmdtab.ExecuteReader())
                     {
+                        rtab.Read();
                         // A custSupID that is stored more than once, or not at all, is left
                         // unchanged, so the UPDATE below never touches more than one row.
                         if (rtab[0].ToString() != "1") { return; };     //Check if tABLE HAS only 1 entry(AND NOT SAY 2 OR MORE)
@@ -2910,6 +2911,7 @@ namespace TALDAVIA.DC
                     cmd.CommandTimeout = COMMANDTIMEOUT;
                     using (DbDataReader r = cmd.ExecuteReader())
                     {
+                        r.Read();
                         if (r[0].ToString() != "1")
                         {
                             string S_CusDeb = r["csTp"].ToString().Trim();
