@@ -47,7 +47,9 @@ namespace TALDAVIA.DC
             Accept,
             Twinfield,
             Reeleezee,
-            ADP
+            ADP,
+            WinBoekhouden,
+            WinBoekhoudenOnline
         }
 
         /// <summary>
