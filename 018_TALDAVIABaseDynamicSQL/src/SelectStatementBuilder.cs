@@ -10,7 +10,7 @@ namespace TALDAVIA.Base.DynamicSQL
     public class SelectStatementBuilder : StatementBuilder
     {
         /// <summary>
-        /// Holds Table and Join items, listed in the FROM clause in the order they were added.
+        /// Holds Table and Join items (or a table name as a string), listed in the FROM clause in the order they were added.
         /// </summary>
         public IList<object> From { get { return _from; } }
         private readonly List<object> _from = new List<object>();
@@ -54,7 +54,7 @@ namespace TALDAVIA.Base.DynamicSQL
 
             List<string> from = new List<string>();
             foreach (object item in _from)
-                from.Add(item is Join ? Dialect.FromJoin((Join)item) : Dialect.FromTable((Table)item));
+                from.Add(item is Join ? Dialect.FromJoin((Join)item) : Dialect.FromTable(item is string ? new Table((string)item) : (Table)item));
 
             string sql = "SELECT " + (columns.Count > 0 ? string.Join(", ", columns) : "*");
             if (from.Count > 0)

@@ -113,5 +113,106 @@ namespace RENVAFEN.Tests.Auditfile
                 ((IDisposable)reader).Dispose();
             }
         }
+        [Fact]
+        public void Clair2FileImportsLedgerRelationsJournalsAndEntries()
+        {
+            ISelection selection;
+            ICompanyReader reader = Import(Data("handmade-2.0.xml"), out selection);
+            try
+            {
+                Assert.Equal(2, ((AFCompany)selection.Company).AuditfileVersion);
+                Assert.Equal("HM02", selection.Company.ID);
+                Assert.Equal(2009, selection.General.YearPeriodFirst.Year);
+
+                Assert.Equal(new[] { "1000", "1300", "8000" }, reader.ReadLedgerAccounts().Select(l => l.ID).ToArray());
+                Debtor debtor = reader.ReadDebtors().Single();
+                Assert.Equal("First Customer", debtor.CompanyName);
+                Assert.Equal("Amersfoort", debtor.StreetAddress.City);
+                Assert.Equal("C200", reader.ReadCreditors().Single().ID);
+                Assert.Equal("V", reader.ReadJournals().Single().ID);
+
+                List<JournalEntry> entries = reader.ReadJournalEntries().ToList();
+                Assert.Equal(4, entries.Count);
+                JournalEntry revenue = entries.Single(e => e.LedgerAccountID == "8000");
+                Assert.Equal(119m, revenue.CreditAmount);
+                Assert.Equal(3, revenue.FinancialPeriod);
+                Assert.Equal("H", revenue.VATCode);
+                Assert.Equal("K10", revenue.Dimensions[0].Value);
+                Assert.Equal(new DateTime(2009, 3, 10), revenue.EntryDate);
+                Assert.All(entries.Where(e => e.LedgerAccountID == "1300"), e => Assert.Equal("D100", e.DebtorID));
+                Assert.Equal(new[] { "K10" }, reader.ReadJournalEntryDimensions().Select(d => d.ID).ToArray());
+            }
+            finally
+            {
+                ((IDisposable)reader).Dispose();
+            }
+        }
+
+        [Fact]
+        public void Clair1AsciiFileImportsLedgerRelationsJournalsAndEntries()
+        {
+            ISelection selection;
+            ICompanyReader reader = Import(Data("handmade-1.0.adf"), out selection);
+            try
+            {
+                Assert.Equal(1, ((AFCompany)selection.Company).AuditfileVersion);
+                Assert.Equal("HM01", selection.Company.ID);
+                Assert.Equal("Handmade Ascii BV", selection.Company.Description);
+                Assert.Equal(2008, selection.General.YearPeriodFirst.Year);
+
+                List<LedgerAccount> accounts = reader.ReadLedgerAccounts().ToList();
+                Assert.Equal(new[] { "1300", "8000", "1600", "4000" }, accounts.Select(l => l.ID).ToArray());
+                Assert.Equal(LedgerAccountType.Result, accounts.Single(l => l.ID == "8000").Type);
+                Assert.Equal("Debtors", accounts[0].Description);
+
+                Debtor debtor = reader.ReadDebtors().Single();
+                Assert.Equal("D100", debtor.ID);
+                Assert.Equal("Amersfoort", debtor.StreetAddress.City);
+                Assert.Equal("C200", reader.ReadCreditors().Single().ID);
+                Assert.Equal(new[] { "V", "I" }, reader.ReadJournals().Select(j => j.ID).ToArray());
+
+                List<JournalEntry> entries = reader.ReadJournalEntries().ToList();
+                Assert.Equal(4, entries.Count);
+                JournalEntry revenue = entries.Single(e => e.LedgerAccountID == "8000");
+                Assert.Equal(119m, revenue.CreditAmount);
+                Assert.Equal(3, revenue.FinancialPeriod);
+                Assert.Equal(2008, revenue.FinancialYear);
+                Assert.Equal(new DateTime(2008, 3, 10), revenue.EntryDate);
+                Assert.Equal("D100", entries.Single(e => e.LedgerAccountID == "1300").DebtorID);
+                Assert.Equal("C200", entries.Single(e => e.LedgerAccountID == "1600").CreditorID);
+                Assert.Equal(50m, entries.Single(e => e.LedgerAccountID == "4000").DebitAmount);
+                Assert.Equal(new[] { "K10" }, reader.ReadJournalEntryDimensions().Select(d => d.ID).ToArray());
+            }
+            finally
+            {
+                ((IDisposable)reader).Dispose();
+            }
+        }
+
+        /// <summary>
+        /// A file that is no audit file, or an audit file cut off before its closing tags, gets the
+        /// connector's error when the company list is filled, so there is nothing to import.
+        /// </summary>
+        [Theory]
+        [InlineData("no audit file", "could not be recognized as a valid auditfile")]
+        [InlineData("cut off", "This Auditfile is corrupt")]
+        public void NoAuditFileOrCutOffFileIsRefused(string kind, string error)
+        {
+            string file = Path.Combine(Path.GetTempPath(), "renvafen-auditfile-" + Guid.NewGuid().ToString("N") + ".xaf");
+            string text = kind == "cut off"
+                ? File.ReadAllText(Data("handmade-3.2.xaf")).Split(new[] { "</subledgers>" }, StringSplitOptions.None)[0]
+                : "<?xml version=\"1.0\"?>\n<invoice><number>1</number><amount>121.00</amount></invoice>\n";
+            File.WriteAllText(file, text);
+            try
+            {
+                IConnection connection;
+                var ex = Assert.Throws<ArgumentException>(() => Connect(new AFConnector(), file, out connection));
+                Assert.Contains(error, ex.Message);
+            }
+            finally
+            {
+                File.Delete(file);
+            }
+        }
     }
 }
