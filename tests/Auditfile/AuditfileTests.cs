@@ -45,7 +45,9 @@ namespace RENVAFEN.Tests.Auditfile
 
         private static ICompanyReader Import(string file, out ISelection selection)
         {
-            var connector = new AFConnector();
+            // The program finds the connector among the GALRENIA.*.dll beside it.
+            string folder = Path.GetDirectoryName(typeof(AuditfileTests).Assembly.Location);
+            var connector = Connector.EnumerateConnectors(folder).OfType<AFConnector>().Single();
             IConnection connection;
             List<IParameter> parameters = Connect(connector, file, out connection);
             selection = connector.Select(parameters);
