@@ -179,7 +179,7 @@ namespace RENVAFEN.GUI
 			{
 				base.Width = width;
 			}
-			int lineCount = SendMessage(textBox.Handle, 186, IntPtr.Zero, IntPtr.Zero).ToInt32();
+			int lineCount = Type.GetType("Mono.Runtime") == null ? SendMessage(textBox.Handle, 186, IntPtr.Zero, IntPtr.Zero).ToInt32() : textBox.GetLineFromCharIndex(textBox.TextLength) + 1;
 			_messageText.Height = lineCount * _messageText.Font.Height;
 			int heightDelta = _messageText.Height - _messageText.MinimumSize.Height;
 			base.Height += heightDelta;

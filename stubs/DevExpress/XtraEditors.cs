@@ -1,0 +1,216 @@
+// Stand-in for the DevExpress XtraEditors controls (namespace DevExpress.XtraEditors) that RENVAFEN
+// uses. Each editor is a System.Windows.Forms control carrying only the members RENVAFEN calls.
+using System;
+using System.ComponentModel;
+using System.Globalization;
+using System.Windows.Forms;
+using DevExpress.XtraEditors.Controls;
+using DevExpress.XtraEditors.Repository;
+
+namespace DevExpress.XtraEditors
+{
+	/// <summary>
+	/// The form all RENVAFEN windows derive from; a plain Form.
+	/// </summary>
+	public class XtraForm : Form
+	{
+	}
+
+	public class SimpleButton : Button
+	{
+	}
+
+	/// <summary>
+	/// One-line text editor. EditValueChanged fires on every change of the text, so once per keystroke.
+	/// </summary>
+	public class TextEdit : TextBox
+	{
+		public TextEdit()
+		{
+			Properties = new TextEditProperties(this);
+		}
+
+		public TextEditProperties Properties { get; }
+
+		public event EventHandler EditValueChanged;
+
+		protected override void OnTextChanged(EventArgs e)
+		{
+			base.OnTextChanged(e);
+			EditValueChanged?.Invoke(this, e);
+		}
+	}
+
+	/// <summary>
+	/// Number editor. Value is the number as typed, also when it lies outside MinValue..MaxValue: the
+	/// caller checks the limits and writes a corrected value back. Up and Down step the value by one
+	/// within the limits.
+	/// </summary>
+	public class SpinEdit : TextEdit
+	{
+		public SpinEdit()
+		{
+			Properties = new SpinEditProperties(this);
+			TextAlign = HorizontalAlignment.Right;
+			Text = "0";
+		}
+
+		public new SpinEditProperties Properties { get; }
+
+		public decimal Value
+		{
+			get
+			{
+				decimal value;
+				return decimal.TryParse(Text, NumberStyles.Number, CultureInfo.CurrentCulture, out value) ? value : 0m;
+			}
+			set
+			{
+				Text = (Properties.IsFloatValue ? value : decimal.Truncate(value)).ToString(CultureInfo.CurrentCulture);
+			}
+		}
+
+		protected override void OnKeyDown(KeyEventArgs e)
+		{
+			if (e.KeyCode == Keys.Up || e.KeyCode == Keys.Down)
+			{
+				decimal value = Value + (e.KeyCode == Keys.Up ? 1 : -1);
+				if (Properties.MaxValue > Properties.MinValue)
+				{
+					value = Math.Min(Properties.MaxValue, Math.Max(Properties.MinValue, value));
+				}
+				Value = value;
+				SelectionStart = TextLength;
+				e.Handled = true;
+			}
+			base.OnKeyDown(e);
+		}
+
+		protected override void OnKeyPress(KeyPressEventArgs e)
+		{
+			// Whole numbers take digits and a minus sign only.
+			if (!Properties.IsFloatValue && !char.IsControl(e.KeyChar) && !char.IsDigit(e.KeyChar) && e.KeyChar != '-')
+			{
+				e.Handled = true;
+			}
+			base.OnKeyPress(e);
+		}
+	}
+
+	public class CheckEdit : CheckBox
+	{
+	}
+
+	/// <summary>
+	/// Drop-down list; with TextEditStyles.DisableTextEditor only the listed items can be chosen.
+	/// </summary>
+	public class ComboBoxEdit : ComboBox
+	{
+		public ComboBoxEdit()
+		{
+			Properties = new ComboBoxProperties(this);
+		}
+
+		public ComboBoxProperties Properties { get; }
+	}
+
+	/// <summary>
+	/// Date editor on a text box. An empty box holds DateTime.MinValue; any date can be held, also
+	/// before 1753.
+	/// </summary>
+	public class DateEdit : TextEdit
+	{
+		public DateTime DateTime
+		{
+			get
+			{
+				DateTime value;
+				return System.DateTime.TryParse(Text, CultureInfo.CurrentCulture, DateTimeStyles.None, out value) ? value : System.DateTime.MinValue;
+			}
+			set
+			{
+				Text = value == System.DateTime.MinValue ? string.Empty : value.ToString("d", CultureInfo.CurrentCulture);
+			}
+		}
+	}
+
+	/// <summary>
+	/// Text editor with a button at its right end: pressing the button raises ButtonPressed, and
+	/// releasing it on the button ButtonClick.
+	/// </summary>
+	public class ButtonEdit : TextEdit
+	{
+		private readonly Button _button;
+
+		public ButtonEdit()
+		{
+			_button = new Button { Text = "...", TabStop = false, Cursor = Cursors.Default };
+			_button.MouseDown += (sender, e) =>
+			{
+				if (e.Button == MouseButtons.Left)
+				{
+					ButtonPressed?.Invoke(this, new ButtonPressedEventArgs());
+				}
+			};
+			_button.Click += (sender, e) => ButtonClick?.Invoke(this, new ButtonPressedEventArgs());
+			Controls.Add(_button);
+		}
+
+		public event ButtonPressedEventHandler ButtonPressed;
+
+		protected override void OnLayout(LayoutEventArgs levent)
+		{
+			base.OnLayout(levent);
+			_button.SetBounds(ClientSize.Width - 22, 0, 22, ClientSize.Height);
+		}
+
+		public event ButtonPressedEventHandler ButtonClick;
+	}
+
+	/// <summary>
+	/// Editable drop-down that lists the rows of Properties.DataSource, showing their first column.
+	/// </summary>
+	public class LookUpEdit : ComboBox
+	{
+		public LookUpEdit()
+		{
+			Properties = new LookUpEditProperties(this);
+		}
+
+		public LookUpEditProperties Properties { get; }
+
+		/// <summary>
+		/// The chosen row's value (its first column once the columns are populated), or null when
+		/// nothing is chosen. Setting null clears the choice and the text.
+		/// </summary>
+		public object EditValue
+		{
+			get
+			{
+				if (SelectedIndex < 0)
+				{
+					return null;
+				}
+				return string.IsNullOrEmpty(ValueMember) ? SelectedItem : SelectedValue;
+			}
+			set
+			{
+				if (value == null)
+				{
+					// A bound list takes the first -1 back to its current row; the second one holds.
+					SelectedIndex = -1;
+					SelectedIndex = -1;
+					Text = string.Empty;
+				}
+				else if (string.IsNullOrEmpty(ValueMember))
+				{
+					SelectedItem = value;
+				}
+				else
+				{
+					SelectedValue = value;
+				}
+			}
+		}
+	}
+}
