@@ -28,9 +28,10 @@ namespace RENVAFEN.Tests.GUI
 				{
 					text = Find<TextBox>(box, "_messageText").Text;
 					buttons = Find<Panel>(box, "_buttonPanel").Controls.Cast<Control>().Where(c => c.Visible).OrderBy(c => c.Left).Select(c => c.Text).ToArray();
-					When(form => !(form is FormMessageBox), dialog =>
+					// Mono's save dialog: a combo box holding the proposed file name, and a Save button.
+					When(form => form.Controls.OfType<ComboBox>().Any(c => c.Text.StartsWith("ErrorMessage(")), dialog =>
 					{
-						ComboBox name = dialog.Controls.OfType<ComboBox>().First(c => c.Text.EndsWith(".txt"));
+						ComboBox name = dialog.Controls.OfType<ComboBox>().First(c => c.Text.StartsWith("ErrorMessage("));
 						fileName = name.Text;
 						name.Text = Path.Combine(folder, fileName);
 						dialog.Controls.OfType<Button>().First(b => b.Text == "Save").PerformClick();
