@@ -15,7 +15,7 @@ namespace SqlServerStandIn
   {
     private readonly Catalog _catalog;
     private readonly string _database;
-    private readonly SQLiteConnection _connection;
+    private SQLiteConnection _connection;
     private bool _formatOnly;
     private bool _noCount;
 
@@ -23,7 +23,15 @@ namespace SqlServerStandIn
     {
       _catalog = catalog;
       _database = database;
-      string file = catalog.FileOf(database);
+    }
+
+    /// <summary>Opens the database's file for one batch (so a file replaced between batches is
+    /// read anew and an idle session holds no file open).</summary>
+    private void Open()
+    {
+      string file = _catalog.FileOf(_database);
+      if (file == null && !string.Equals(_database, "master", StringComparison.OrdinalIgnoreCase))
+        throw new SqlServerError(911, 16, "Database '" + _database + "' does not exist. Make sure that the name is entered correctly.");
       var builder = new SQLiteConnectionStringBuilder { DataSource = file ?? ":memory:", Pooling = false };
       _connection = new SQLiteConnection(builder.ConnectionString);
       // Values come as text with their storage class (GetFieldAffinity); types are SQL Server's.
@@ -66,7 +74,9 @@ namespace SqlServerStandIn
 
     public void Dispose()
     {
-      _connection.Dispose();
+      if (_connection != null)
+        _connection.Dispose();
+      _connection = null;
     }
 
     /// <summary>Runs the statements of a batch (split at ';'), stopping at the first error.</summary>
@@ -77,6 +87,7 @@ namespace SqlServerStandIn
       var attached = new List<string>();
       try
       {
+        Open();
         List<Token> tokens = SqlLexer.Tokenize(sql);
         foreach (List<Token> statement in Split(tokens))
         {
@@ -105,19 +116,13 @@ namespace SqlServerStandIn
       {
         error = Translate(e);
       }
+      catch (Exception e)
+      {
+        error = new SqlServerError(50000, 16, e.Message);
+      }
       finally
       {
-        foreach (string db in attached)
-        {
-          try
-          {
-            NonQuery("DROP VIEW IF EXISTS temp." + Quote(SqlRewriter.SysObjectsView(db)));
-            NonQuery("DETACH DATABASE " + Quote(db));
-          }
-          catch (SQLiteException)
-          {
-          }
-        }
+        Dispose(); // closing the connection drops the attached databases and temp objects
       }
       return results;
     }

@@ -60,10 +60,21 @@ namespace SqlServerStandIn
                 return;
               break;
             case PacketType.SqlBatch:
-              Batch(message);
-              break;
             case PacketType.Rpc:
-              Rpc(message);
+              try
+              {
+                if (type == PacketType.SqlBatch)
+                  Batch(message);
+                else
+                  Rpc(message);
+              }
+              catch (Exception e) when (!(e is IOException || e is SocketException || e is ObjectDisposedException))
+              {
+                var failed = new TokenWriter();
+                failed.Error(50000, 1, 16, e.Message, ServerName);
+                failed.Done(TokenWriter.TokenDone, TokenWriter.DoneError, 0, 0);
+                _stream.WriteMessage(PacketType.TabularResult, failed.ToArray());
+              }
               break;
             case PacketType.Attention:
               var attention = new TokenWriter();
@@ -87,6 +98,10 @@ namespace SqlServerStandIn
       }
       catch (SocketException)
       {
+      }
+      catch (Exception)
+      {
+        // a malformed request ends this session only, never the process
       }
       finally
       {
