@@ -127,19 +127,32 @@ namespace SqlServerStandIn
       return results;
     }
 
+    /// <summary>Statements end at ';' and before a SET that is not part of an UPDATE (SqlClient
+    /// appends " SET FMTONLY OFF;" and the like to the command text without a ';').</summary>
     private static IEnumerable<List<Token>> Split(List<Token> tokens)
     {
       var statement = new List<Token>();
+      int depth = 0;
+      bool update = false;
       foreach (Token token in tokens)
       {
-        if (token.Is(";"))
+        if (token.Is("("))
+          depth++;
+        else if (token.Is(")"))
+          depth--;
+        bool set = depth == 0 && token.Is("SET") && !update && statement.Count > 0 && !statement[0].Is("SET");
+        if (token.Is(";") || set)
         {
           if (statement.Count > 0)
             yield return statement;
           statement = new List<Token>();
+          update = false;
+          if (!set)
+            continue;
         }
-        else
-          statement.Add(token);
+        if (depth == 0 && token.Is("UPDATE"))
+          update = true;
+        statement.Add(token);
       }
       if (statement.Count > 0)
         yield return statement;
