@@ -39,12 +39,12 @@ namespace SqlServerStandIn
       _connection.Open();
       SqlFunctions.Bind(_connection);
       NonQuery("CREATE TEMP VIEW sysobjects AS " + SysObjectsSelect("main"));
-      NonQuery("CREATE TEMP TABLE sysdatabases (name nvarchar(128), dbid int, database_id int)");
+      NonQuery("CREATE TEMP TABLE sysdatabases (name nvarchar(128) COLLATE NOCASE, dbid int, database_id int)");
     }
 
     private static string SysObjectsSelect(string schema)
     {
-      return "SELECT name, rowid AS id, CASE type WHEN 'view' THEN 'V' ELSE 'U' END AS xtype, " +
+      return "SELECT name COLLATE NOCASE AS name, rowid AS id, CASE type WHEN 'view' THEN 'V' ELSE 'U' END AS xtype, " +
              "CASE type WHEN 'view' THEN 'V' ELSE 'U' END AS type FROM " + Quote(schema) + ".sqlite_master " +
              "WHERE type IN ('table', 'view') AND substr(name, 1, 7) <> 'sqlite_'";
     }
