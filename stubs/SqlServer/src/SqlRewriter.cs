@@ -213,6 +213,15 @@ namespace SqlServerStandIn
     /// whole, yields a string.</summary>
     private static bool Plus(List<Token> t, int from, int to)
     {
+      bool anyString;
+      return Plus(t, from, to, out anyString);
+    }
+
+    /// <param name="anyString">Whether any comma-separated part yields a string (for the
+    /// arguments of ISNULL and COALESCE).</param>
+    private static bool Plus(List<Token> t, int from, int to, out bool anyString)
+    {
+      anyString = false;
       bool rangeIsString = false;
       int segmentStart = from;
       bool stringy = false;
@@ -228,6 +237,7 @@ namespace SqlServerStandIn
               t[p].Text = "||";
           if (stringy && pluses.Count > 0 || (stringy && segmentStart == from && k == to))
             rangeIsString = true;
+          anyString |= stringy;
           if (k == to)
             break;
           segmentStart = k + 1;
@@ -243,9 +253,12 @@ namespace SqlServerStandIn
         else if (token.Is("("))
         {
           int close = Match(t, k);
-          bool inner = Plus(t, k + 1, close);
+          bool innerAny;
+          bool inner = Plus(t, k + 1, close, out innerAny);
           bool isCall = k > from && t[k - 1].Kind == TokenKind.Word;
           if (!isCall && inner)
+            stringy = true;
+          else if (isCall && (t[k - 1].Is("IFNULL") || t[k - 1].Is("COALESCE")) && innerAny)
             stringy = true;
           else if (isCall && StringFunctions.Contains(t[k - 1].Text))
             stringy = true;
