@@ -188,7 +188,7 @@ namespace RENVAFEN
             int financialYear = _main.Company.HighFinancialYear;
             // For the Navision package the highest financial year that can be extracted is one
             // below the company's highest year.
-            if (_main.Connection.Connector.Package.ToString() == "Navision")
+            if (_main.Connection.Connector.Package.ToString() == "Microsoft Dynamics NAV")
             {
               financialYear--;
             }
