@@ -78,6 +78,7 @@ namespace TALDAVIA.DC
         Journal = Journals,
         JournalEntry = JournalEntries,
         JournalEntryDimension = JournalEntryDimensions,
+        JournalEntryDim = JournalEntryDimensions,
         TaxCode = TaxCodes,
         User = UserNames,
         Users = UserNames,
