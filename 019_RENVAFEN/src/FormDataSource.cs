@@ -60,6 +60,17 @@ namespace RENVAFEN
       base.OnNextClick(sender, eventArgs);
     }
 
+    protected override void OnVisibleChanged(EventArgs e)
+    {
+      base.OnVisibleChanged(e);
+
+      // The pages after this one are made once a data source is chosen.
+      if (this.Visible)
+      {
+        this[ButtonIndex.Next].Enabled = true;
+      }
+    }
+
     private void OnConnectorsDoubleClick(object sender, EventArgs eventArgs)
     {
       if (this._connectors.SelectedItem != null)

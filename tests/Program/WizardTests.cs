@@ -1,0 +1,188 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.IO.Compression;
+using System.Linq;
+using System.Reflection;
+using System.Runtime.CompilerServices;
+using System.Threading;
+using System.Windows.Forms;
+using RENVAFEN.GUI;
+using TALDAVIA.DC;
+using Xunit;
+
+namespace RENVAFEN.Tests.Wizard
+{
+    /// <summary>
+    /// Drives the program's own classes (the application, its pages, the importer) as a person
+    /// would click through the wizard, under Xvfb, on the hand-made Auditfile.
+    /// </summary>
+    public class WizardTests
+    {
+        private static string Data(string name, [CallerFilePath] string source = "")
+        {
+            return Path.Combine(Path.GetDirectoryName(source), "..", "Auditfile", name);
+        }
+
+        /// <summary>
+        /// Runs the steps on a thread of their own, closing (and keeping the text of) any message
+        /// box that opens, so that nothing waits for a person.
+        /// </summary>
+        private static List<string> Run(Action steps)
+        {
+            List<string> boxes = new List<string>();
+            Exception error = null;
+            Thread thread = new Thread(() =>
+            {
+                using (System.Windows.Forms.Timer timer = new System.Windows.Forms.Timer { Interval = 200 })
+                {
+                    timer.Tick += (sender, e) =>
+                    {
+                        foreach (Form box in Application.OpenForms.Cast<Form>().Where(f => f.GetType().Name == "FormMessageBox").ToList())
+                        {
+                            boxes.Add(string.Join(" ", Texts(box)));
+                            box.Close();
+                        }
+                    };
+                    timer.Start();
+                    try
+                    {
+                        steps();
+                    }
+                    catch (Exception e)
+                    {
+                        error = e;
+                    }
+                    finally
+                    {
+                        foreach (FormWizardBase page in FormWizardBase._formList.ToArray())
+                        {
+                            page.Dispose();
+                        }
+                    }
+                }
+            });
+            thread.SetApartmentState(ApartmentState.STA);
+            thread.Start();
+            Assert.True(thread.Join(TimeSpan.FromMinutes(2)), "the wizard did not finish");
+            if (error != null)
+            {
+                throw new Exception(error.Message + " " + string.Join(" / ", boxes), error);
+            }
+            return boxes;
+        }
+
+        private static IEnumerable<string> Texts(Control control)
+        {
+            yield return control.Text;
+            foreach (Control child in control.Controls)
+            {
+                foreach (string text in Texts(child))
+                {
+                    yield return text;
+                }
+            }
+        }
+
+        private static T Find<T>(Control control, string name) where T : Control
+        {
+            return (T)control.Controls.Find(name, true).Single();
+        }
+
+        private static FormWizardBase Shown()
+        {
+            Application.DoEvents();
+            return FormWizardBase._formList.Single(page => page.Visible);
+        }
+
+        /// <summary>
+        /// The first page with the Auditfile connector chosen; Next makes the connector's pages.
+        /// </summary>
+        private static RENVAFEN StartAuditfile()
+        {
+            RENVAFEN main = new RENVAFEN(Path.GetDirectoryName(typeof(RENVAFEN).Assembly.Location));
+            FormWizardBase first = main.Start();
+            first.Show();
+            ListBox connectors = Find<ListBox>(first, "_connectors");
+            connectors.SelectedItem = connectors.Items.Cast<IConnector>().Single(c => c.Package == "Auditfile");
+            first.OnNextClick(first, EventArgs.Empty);
+            return main;
+        }
+
+        [Fact]
+        public void WizardWritesTheAuditfileToACsvZip()
+        {
+            string folder = Path.Combine(Path.GetTempPath(), "renvafen-wizard-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(folder);
+            List<string> boxes = Run(() =>
+            {
+                RENVAFEN main = StartAuditfile();
+
+                FormWizardBase page = Shown();
+                Assert.Equal("File name", ((FormDataSourceParameters)page).GetParameterGroupName());
+                Find<Control>(page, "filename").Text = Data("handmade-3.2.xaf");
+                page.OnNextClick(page, EventArgs.Empty);
+
+                page = Shown();
+                Assert.Equal("Company", ((FormDataSourceParameters)page).GetParameterGroupName());
+                page.OnNextClick(page, EventArgs.Empty);
+                Assert.Equal("HM01", main.Company.ID);
+
+                page = Shown();
+                Assert.IsType<FormEntity>(page);
+                page.OnNextClick(page, EventArgs.Empty);
+
+                page = Shown();
+                Assert.IsType<FormDestination>(page);
+                ComboBox writer = Find<ComboBox>(page, "writer");
+                writer.SelectedIndex = writer.Items.IndexOf("GALRENIA.CSV");
+                Find<Control>(page, "filename").Text = "export.zip";
+                Find<Control>(page, "pathname").Text = folder;
+                page.OnNextClick(page, EventArgs.Empty);
+
+                page = Shown();
+                Assert.IsType<FormImport>(page);
+                Assert.Contains("Company: Handmade Trading BV, Utrecht", Find<ListBox>(page, "_messages").Items.Cast<object>().Select(item => item.ToString()));
+            });
+            Assert.Empty(boxes);
+
+            using (ZipArchive zip = ZipFile.OpenRead(Path.Combine(folder, "export.zip")))
+            {
+                string[] ledger = Lines(zip, "export_ledgeraccounts.txt");
+                Assert.Equal(8, ledger.Length);
+                Assert.Contains(ledger, line => line.Contains("|0|8000|Revenue|"));
+                Assert.Contains(Lines(zip, "export_debitors.txt"), line => line.Contains("|0|D100|First Customer|Market Square 3|"));
+                Assert.Contains(Lines(zip, "export_journalentries.txt"), line => line.Contains("|8000|V|2023001|2023-001|2023-01-10|2023-01-10|Goods|0.00|100.00|"));
+            }
+            Directory.Delete(folder, true);
+        }
+
+        private static string[] Lines(ZipArchive zip, string name)
+        {
+            using (StreamReader reader = new StreamReader(zip.GetEntry(name).Open()))
+            {
+                return reader.ReadToEnd().Split(new[] { "\r\n", "\n" }, StringSplitOptions.RemoveEmptyEntries);
+            }
+        }
+
+        [Fact]
+        public void EmptyFileNameStopsNextOnTheDestination()
+        {
+            List<string> boxes = Run(() =>
+            {
+                StartAuditfile();
+                Shown().Hide();
+                FormWizardBase destination = FormWizardBase._formList.OfType<FormDestination>().Single();
+                destination.Show();
+                Control fileName = Find<Control>(destination, "filename");
+                fileName.Text = string.Empty;
+                destination.OnNextClick(destination, EventArgs.Empty);
+
+                Assert.Same(destination, Shown());
+                ErrorProvider errors = (ErrorProvider)typeof(FormDestination).GetField("_errorProvider", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(destination);
+                Assert.Equal("Specify a file name.", errors.GetError(fileName));
+            });
+            Assert.Empty(boxes);
+        }
+    }
+}
