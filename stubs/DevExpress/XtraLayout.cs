@@ -140,7 +140,7 @@ namespace DevExpress.XtraLayout
 			foreach (BaseLayoutItem item in group.Items)
 			{
 				LayoutControlItem controlItem = item as LayoutControlItem;
-				if (controlItem != null && controlItem.Control != null && !string.IsNullOrEmpty(controlItem.Text))
+				if (controlItem != null && controlItem.Control != null && !string.IsNullOrEmpty(controlItem.Text) && controlItem.Visibility != XtraLayout.Utils.LayoutVisibility.Never)
 				{
 					labelWidth = Math.Max(labelWidth, TextRenderer.MeasureText(controlItem.Text, Font).Width);
 				}
@@ -148,7 +148,12 @@ namespace DevExpress.XtraLayout
 			foreach (BaseLayoutItem item in group.Items)
 			{
 				LayoutControlItem controlItem = item as LayoutControlItem;
-				if (controlItem != null && controlItem.Control != null)
+				if (controlItem != null && controlItem.Control != null && controlItem.Visibility == XtraLayout.Utils.LayoutVisibility.Never)
+				{
+					controlItem.Control.Visible = false;
+					controlItem.Caption.Visible = false;
+				}
+				else if (controlItem != null && controlItem.Control != null)
 				{
 					Control control = controlItem.Control;
 					int controlLeft = left + (labelWidth > 0 ? labelWidth + Gap : 0);
@@ -253,6 +258,21 @@ namespace DevExpress.XtraLayout
 		}
 
 		internal Label Caption { get; }
+
+		/// <summary>
+		/// Never hides the control and its caption and leaves no room for them.
+		/// </summary>
+		public XtraLayout.Utils.LayoutVisibility Visibility
+		{
+			get { return _visibility; }
+			set
+			{
+				_visibility = value;
+				Owner?.PerformLayout();
+			}
+		}
+
+		private XtraLayout.Utils.LayoutVisibility _visibility;
 
 		public Control Control
 		{
@@ -389,6 +409,12 @@ namespace DevExpress.XtraLayout
 
 namespace DevExpress.XtraLayout.Utils
 {
+	public enum LayoutVisibility
+	{
+		Always,
+		Never
+	}
+
 	/// <summary>
 	/// Space kept free inside a layout group's frame.
 	/// </summary>
