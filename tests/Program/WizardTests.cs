@@ -184,5 +184,27 @@ namespace RENVAFEN.Tests.Wizard
             });
             Assert.Empty(boxes);
         }
+
+        [Fact]
+        public void RenvafenBinBesideTheProgramLeavesOutADisabledConnector()
+        {
+            RENVAFEN main = new RENVAFEN(Path.GetDirectoryName(typeof(RENVAFEN).Assembly.Location));
+            string fileName = Path.Combine(main.ProgramFolder, ConnectorConfiguration.CONFIGURATION_FILENAME);
+            using (GZipStream zip = new GZipStream(File.Create(fileName), CompressionMode.Compress))
+            using (StreamWriter writer = new StreamWriter(zip))
+            {
+                writer.Write("<RENVAFEN><Connectors><Connector ID=\"{6E41F35E-3299-4de2-BFD2-A5370E834385}\" Name=\"Auditfile\" Enable=\"no\" /></Connectors></RENVAFEN>");
+            }
+            try
+            {
+                IList<IConnector> connectors = main.EnumerateConnectors();
+                Assert.DoesNotContain(connectors, c => c.Package == "Auditfile");
+                Assert.NotEmpty(connectors);
+            }
+            finally
+            {
+                File.Delete(fileName);
+            }
+        }
     }
 }
