@@ -33,6 +33,12 @@ namespace TALDAVIA.DC.FDB
             return new Transaction(this);
         }
 
+        public override void Open(string connectionString)
+        {
+            // Not supported; Create(parameters) is the only way to set up this writer.
+            throw new NotSupportedException();
+        }
+
         public override string FileExtension
         {
             get { return ".CZR"; }
