@@ -1,3 +1,4 @@
+using System;
 using System.Data;
 using System.Data.Common;
 
@@ -6,7 +7,7 @@ namespace TALDAVIA.DC.FDB
     /// <summary>
     /// The transaction the importer opens around the rows of one entity type. The writer keeps its
     /// own SQLite transaction per entity type (opened at StartOfEntity, committed at EndOfEntity),
-    /// so this one only marks the outcome and touches no data.
+    /// so Commit has nothing left to do and there is nothing to roll back.
     /// </summary>
     public class Transaction : DbTransaction
     {
@@ -16,8 +17,6 @@ namespace TALDAVIA.DC.FDB
         {
             _writer = writer;
         }
-
-        public bool Committed { get; private set; }
 
         public override IsolationLevel IsolationLevel
         {
@@ -31,12 +30,11 @@ namespace TALDAVIA.DC.FDB
 
         public override void Commit()
         {
-            Committed = true;
         }
 
         public override void Rollback()
         {
-            Committed = false;
+            throw new NotSupportedException();
         }
     }
 }
