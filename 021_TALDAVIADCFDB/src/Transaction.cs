@@ -1,0 +1,40 @@
+using System;
+using System.Data;
+using System.Data.Common;
+
+namespace TALDAVIA.DC.FDB
+{
+    /// <summary>
+    /// The transaction the importer opens around the rows of one entity type. The writer keeps its
+    /// own SQLite transaction per entity type (opened at StartOfEntity, committed at EndOfEntity),
+    /// so Commit has nothing left to do and there is nothing to roll back.
+    /// </summary>
+    public class Transaction : DbTransaction
+    {
+        private readonly DataWriter _writer;
+
+        public Transaction(DataWriter writer)
+        {
+            _writer = writer;
+        }
+
+        public override IsolationLevel IsolationLevel
+        {
+            get { return IsolationLevel.Unspecified; }
+        }
+
+        protected override DbConnection DbConnection
+        {
+            get { return null; }
+        }
+
+        public override void Commit()
+        {
+        }
+
+        public override void Rollback()
+        {
+            throw new NotSupportedException();
+        }
+    }
+}
