@@ -1,61 +1,15 @@
 using System;
 using System.Collections.Generic;
+using System.ComponentModel;
 using System.IO;
 using System.Linq;
+using System.Runtime.CompilerServices;
 using ICSharpCode.SharpZipLib.Zip;
 using TALDAVIA.DC;
 using Xunit;
 
 namespace RENVAFEN.Tests.CSV
 {
-    // Until the Auditfile connector is in, a small company reader feeds Importer.
-    public class LedgerConnector : Connector
-    {
-        public LedgerConnector() { _description = "Ledger"; _package = "ledger"; }
-    }
-
-    public class LedgerConnection : Connection
-    {
-        public LedgerConnection() : base(new LedgerConnector()) { }
-    }
-
-    public class LedgerCompany : Company, ICompanyReader
-    {
-        public LedgerCompany() { Connection = new LedgerConnection(); ID = "1"; Description = "Ledger"; }
-
-        public override ICompanyReader Import(ISelection selection, ImportProgressCallback progressCallback) { return this; }
-
-        public IEnumerable<LedgerAccount> ReadLedgerAccounts()
-        {
-            yield return new LedgerAccount { ID = "1000", Description = "Kas", Type = LedgerAccountType.Balance };
-            yield return new LedgerAccount { ID = "8000", Description = "Omzet", Type = LedgerAccountType.ProfitAndLoss };
-        }
-
-        public IEnumerable<JournalEntry> ReadJournalEntries()
-        {
-            for (int i = 1; i <= 3; i++)
-                yield return new JournalEntry { ID = "M" + i, JournalID = "MEM", LedgerAccountID = i % 2 == 1 ? "1000" : "8000", FinancialYear = 2024, FinancialPeriod = i, EntryDate = new DateTime(2024, i, 5), EffectiveDate = new DateTime(2024, i, 5), DocumentDate = new DateTime(2024, i, 5), Description = "Boeking " + i, DebitAmount = i % 2 == 1 ? 12.5m * i : 0, CreditAmount = i % 2 == 1 ? 0 : 12.5m * i, VATCode = "", VATPercentage = "", CreditorID = "", DebtorID = "", UserID = "", InvoiceNumber = "" };
-        }
-
-        public IEnumerable<User> ReadUsers()
-        {
-            yield return new User { ID = "U1", Name = "Jan" };
-            yield return new User { ID = "U2", Name = "Piet" };
-        }
-
-        public IEnumerable<AccountPayable> ReadAccountsPayable() { yield break; }
-        public IEnumerable<AccountReceivable> ReadAccountsReceivable() { yield break; }
-        public IEnumerable<Creditor> ReadCreditors() { yield break; }
-        public IEnumerable<CreditorEntry> ReadCreditorEntries() { yield break; }
-        public IEnumerable<Debtor> ReadDebtors() { yield break; }
-        public IEnumerable<DebtorEntry> ReadDebtorEntries() { yield break; }
-        public IEnumerable<Journal> ReadJournals() { yield break; }
-        public IEnumerable<JournalEntryDimension> ReadJournalEntryDimensions() { yield break; }
-        public IEnumerable<TaxCode> ReadTaxCodes() { yield break; }
-        public IEnumerable<UserGroup> ReadUserGroups() { yield break; }
-        public IEnumerable<Period> ReadPeriods() { yield break; }
-    }
-
     public class CsvWriterTests : IDisposable
     {
         private readonly string _dir = Path.Combine(Path.GetTempPath(), "csvwriter-" + Guid.NewGuid().ToString("N"));
@@ -64,14 +18,28 @@ namespace RENVAFEN.Tests.CSV
 
         public void Dispose() { Directory.Delete(_dir, true); }
 
-        /// <summary>Exports ledger accounts, journal entries and users through Importer and the CSV writer.</summary>
+        private static string Xaf([CallerFilePath] string source = "")
+        {
+            return Path.Combine(Path.GetDirectoryName(source), "..", "Auditfile", "handmade-3.2.xaf");
+        }
+
+        /// <summary>
+        /// Exports the hand-made XAF 3 file as the program does: the Auditfile connector and the
+        /// CSV writer found among the GALRENIA.*.dll, every entity the file supports, Importer.
+        /// </summary>
         private string Export(params Parameter[] settings)
         {
-            var selection = new Selection
-            {
-                Company = new LedgerCompany(),
-                Entities = EntitySelectionFlags.LedgerAccounts | EntitySelectionFlags.JournalEntries | EntitySelectionFlags.UserNames
-            };
+            string folder = Path.GetDirectoryName(typeof(CsvWriterTests).Assembly.Location);
+            var connector = Connector.EnumerateConnectors(folder).OfType<AFConnector>().Single();
+            List<IParameter> source = connector.Parameters.ToList();
+            Parameter.Find(source, "filename").Value = Xaf();
+            IConnection connection = connector.Connect(source);
+            IParameter companies = Parameter.Find(source, "company");
+            companies.Refresh(connection);
+            companies.Value = ((BindingList<AFCompanyProxy>)companies.Default)[0];
+            ISelection selection = connector.Select(source);
+            selection.Entities = connector.SupportedEntities;
+
             var parameters = new List<IParameter>
             {
                 new Parameter { Name = "filename", Value = "export.zip" },
@@ -79,7 +47,8 @@ namespace RENVAFEN.Tests.CSV
             };
             parameters.AddRange(settings);
             var errors = new List<string>();
-            using (var importer = new Importer(new TALDAVIA.DC.CSV.Writer()))
+            Type writer = Connector.EnumerateDataWriters(folder).Single(t => t.Assembly.GetName().Name == "GALRENIA.CSV");
+            using (var importer = new Importer((DataWriter)Activator.CreateInstance(writer)))
             {
                 importer.Create(parameters);
                 Assert.True(importer.Import(selection, (p, c, m, e, cancel) => { if (e != null) errors.Add(m + e); return true; }), string.Join("\n", errors));
@@ -106,35 +75,34 @@ namespace RENVAFEN.Tests.CSV
         {
             var entries = Entries(Export(new Parameter { Name = "usecount", Value = 10 }));
 
-            Assert.Equal(new[] { "export_journalentries.txt", "export_ledgeraccounts.txt", "export_users.txt" }, entries.Keys.OrderBy(k => k));
-            Assert.Equal(new[]
-            {
-                "LedgerAccountID|CompanyID|Code|LedgerAccountName|SysLedgerAccountTypeID",
-                "0|0|1000|Kas|Balance",
-                "10|0|8000|Omzet|ProfitAndLoss",
-            }, entries["export_ledgeraccounts.txt"]);
+            Assert.Equal(new[] { "ap", "ar", "creditorentries", "creditors", "debitorentries", "debitors", "journalentries", "journals", "ledgeraccounts", "periods", "taxcodes" }
+                .Select(e => "export_" + e + ".txt"), entries.Keys.OrderBy(k => k, StringComparer.Ordinal));
+            Assert.Equal(new[] { "AccountsPayableID|CompanyID|Code|InvoiceNumber|InvoiceDate|DueDate|InvoiceAmount|OpenAmount|AccountsPayableDescription|CompanyUserCode|FinancialYearAndPeriod|CurrencyCode|InvoiceAmountCurrency|OpenAmountCurrency|ImportBatchID" }, entries["export_ap.txt"]);
+            // The first column is one row counter for all entities, times usecount.
+            Assert.Equal("0|0|D100|2022-090|2022-12-15|2023-01-14|300.00|300.00|Invoice 2022-090||2023000|EUR|300.00|300.00|0", entries["export_ar.txt"][1]);
+            Assert.Equal("30|0|D100|First Customer|Market Square 3|3811AB|Amersfoort|NL|030-1234567||info@customer.example|NL91ABNA0417164300|||NL009876543B01", entries["export_debitors.txt"][1]);
+            Assert.Equal(new[] { "50", "60", "70", "80", "90", "100", "110" }, entries["export_ledgeraccounts.txt"].Skip(1).Select(l => l.Split('|')[0]));
+            Assert.StartsWith("50|0|1000|Bank|", entries["export_ledgeraccounts.txt"][1]);
             var journalEntries = entries["export_journalentries.txt"];
-            Assert.Equal(4, journalEntries.Length);
+            Assert.Equal(10, journalEntries.Length);
             Assert.StartsWith("JournalEntryID|JournalEntryTypeID|CompanyID|LedgerAccountCode|JournalCode|", journalEntries[0]);
-            // The row counter runs on from the ledger accounts file.
-            Assert.Equal("20|-2|0|1000|MEM|2024001|M1|2024-01-05|2024-01-05|Boeking 1|12.50|0.00|0.00||||||0||2024-01-05||||||||||", journalEntries[1]);
-            Assert.StartsWith("40|-2|0|1000|MEM|2024003|M3|", journalEntries[3]);
-            // Users are written at the end and numbered from 0 again.
-            Assert.Equal(new[] { "CompanyUserID|CompanyID|Code|CompanyUserName", "0|0|U1|Jan", "10|0|U2|Piet" }, entries["export_users.txt"]);
+            Assert.Equal("160|-2|0|8000|V|2023001|2023-001|2023-01-10|2023-01-10|Goods|0.00|100.00|-21.00|H|21.000||||0||0001-01-01|K10|||||||||", journalEntries[5]);
         }
 
         [Fact]
         public void LineCountLimitSplitsAnEntityIntoNumberedEntries()
         {
-            var entries = Entries(Export(new Parameter { Name = "linecountlimit", Value = 2 }));
+            var entries = Entries(Export(new Parameter { Name = "linecountlimit", Value = 4 }));
 
-            Assert.Equal(3, entries["export_journalentries_001.txt"].Length);
-            var second = entries["export_journalentries_002.txt"];
-            Assert.Equal(2, second.Length);
-            Assert.StartsWith("JournalEntryID|", second[0]);
-            Assert.Contains("|M3|", second[1]);
-            // Without usecount every row's ID column is 0.
-            Assert.StartsWith("0|-2|", second[1]);
+            Assert.DoesNotContain("export_journalentries.txt", entries.Keys);
+            Assert.Equal(5, entries["export_journalentries_001.txt"].Length);
+            Assert.Equal(5, entries["export_journalentries_002.txt"].Length);
+            var last = entries["export_journalentries_003.txt"];
+            Assert.Equal(2, last.Length);
+            Assert.StartsWith("JournalEntryID|", last[0]);
+            // Without usecount every row's first column is 0.
+            Assert.StartsWith("0|-2|0|1510|I|2023002|P7|", last[1]);
+            Assert.Equal(4, entries["export_ledgeraccounts_002.txt"].Length);
         }
 
         [Fact]
@@ -142,7 +110,7 @@ namespace RENVAFEN.Tests.CSV
         {
             string zipFile = Export(new Parameter { Name = "password", Value = "geheim" });
 
-            Assert.Equal("0|0|1000|Kas|Balance", Entries(zipFile, "geheim")["export_ledgeraccounts.txt"][1]);
+            Assert.StartsWith("0|0|1000|Bank|", Entries(zipFile, "geheim")["export_ledgeraccounts.txt"][1]);
             using (var zip = new ZipFile(zipFile))
                 Assert.True(zip.Cast<ZipEntry>().All(e => e.IsCrypted));
             Assert.ThrowsAny<Exception>(() => Entries(zipFile));
