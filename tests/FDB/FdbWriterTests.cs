@@ -1,7 +1,9 @@
 using System;
+using System.Collections;
 using System.Collections.Generic;
 using System.Data.SQLite;
 using System.IO;
+using System.Runtime.CompilerServices;
 using System.Xml;
 using ICSharpCode.SharpZipLib.Zip;
 using TALDAVIA.DC;
@@ -11,30 +13,16 @@ namespace RENVAFEN.Tests.FDB
 {
     public class FdbWriterTests
     {
-        private class TestConnector : Connector { public TestConnector() { _description = "Test"; _package = "test"; } }
-        private class TestConnection : Connection { public TestConnection() : base(new TestConnector()) { } }
-        private class TestCompany : Company
+        private static string Data(string name, [CallerFilePath] string source = "")
         {
-            public TestCompany() { _connection = new TestConnection(); }
-            public override ICompanyReader Import(ISelection selection, ImportProgressCallback progressCallback) { return new TestReader(); }
+            return Path.Combine(Path.GetDirectoryName(source), "..", "Auditfile", name);
         }
-        private class TestReader : ICompanyReader
+
+        [Fact]
+        public void ProgramFindsTheWriterBesideIt()
         {
-            public IEnumerable<AccountPayable> ReadAccountsPayable() { yield break; }
-            public IEnumerable<AccountReceivable> ReadAccountsReceivable() { yield break; }
-            public IEnumerable<Creditor> ReadCreditors() { yield return new Creditor { ID = "C1", CompanyName = "Cred" }; }
-            public IEnumerable<CreditorEntry> ReadCreditorEntries() { yield break; }
-            public IEnumerable<Debtor> ReadDebtors() { yield return new Debtor { ID = "D1", CompanyName = "Deb" }; yield return new Debtor { ID = "D2", CompanyName = "Deb2" }; }
-            public IEnumerable<DebtorEntry> ReadDebtorEntries() { yield break; }
-            public IEnumerable<LedgerAccount> ReadLedgerAccounts() { yield return new LedgerAccount { ID = "1000", Description = "Kas" }; }
-            public IEnumerable<Journal> ReadJournals() { yield return new Journal { ID = "M", Description = "Memo" }; }
-            public IEnumerable<JournalEntry> ReadJournalEntries() { yield return new JournalEntry { ID = "1", LedgerAccountID = "1000", JournalID = "M", DebitAmount = 12.5m, EntryDate = new DateTime(2023, 3, 5) }; }
-            public IEnumerable<JournalEntryDimension> ReadJournalEntryDimensions() { yield break; }
-            public IEnumerable<TaxCode> ReadTaxCodes() { yield break; }
-            public IEnumerable<User> ReadUsers() { yield break; }
-            public IEnumerable<UserGroup> ReadUserGroups() { yield break; }
-            public IEnumerable<Period> ReadPeriods() { yield break; }
-            public void Dispose() { }
+            string folder = Path.GetDirectoryName(typeof(FdbWriterTests).Assembly.Location);
+            Assert.Contains(typeof(TALDAVIA.DC.FDB.Writer), Connector.EnumerateDataWriters(folder));
         }
 
         [Fact]
@@ -45,7 +33,16 @@ namespace RENVAFEN.Tests.FDB
             string folder = Path.Combine(root, "out");
             try
             {
-                var selection = new Selection { Company = new TestCompany(), Entities = EntitySelectionFlags.All };
+                // The hand-made Auditfile 3 file through the Auditfile connector, as the wizard runs it.
+                var connector = new AFConnector();
+                var parameters = new List<IParameter>(connector.Parameters);
+                Parameter.Find(parameters, "filename").Value = Data("handmade-3.2.xaf");
+                IConnection connection = connector.Connect(parameters);
+                IParameter companies = Parameter.Find(parameters, "company");
+                companies.Refresh(connection);
+                companies.Value = ((IList)companies.Default)[0];
+                ISelection selection = connector.Select(parameters);
+                selection.Entities = EntitySelectionFlags.All;
                 var writer = new TALDAVIA.DC.FDB.Writer { Selection = selection };
                 using (var importer = new Importer(writer))
                 {
@@ -86,11 +83,19 @@ namespace RENVAFEN.Tests.FDB
                         using (var cmd = new SQLiteCommand("SELECT COUNT(*) FROM " + table, conn))
                         { return (long)cmd.ExecuteScalar(); }
                     };
+                    // The rows the file holds, per entity type.
+                    Assert.Equal(1, count("AccountsReceivable"));
                     Assert.Equal(1, count("Creditor"));
-                    Assert.Equal(2, count("Debtor"));
-                    Assert.Equal(1, count("LedgerAccount"));
-                    Assert.Equal(1, count("Journal"));
-                    Assert.Equal(1, count("JournalEntry"));
+                    Assert.Equal(1, count("CreditorEntry"));
+                    Assert.Equal(1, count("Debtor"));
+                    Assert.Equal(1, count("DebtorEntry"));
+                    Assert.Equal(7, count("LedgerAccount"));
+                    Assert.Equal(3, count("Journal"));
+                    Assert.Equal(9, count("JournalEntry"));
+                    Assert.Equal(2, count("VATCode"));
+                    Assert.Equal(2, count("FinancialPeriod"));
+                    using (var cmd = new SQLiteCommand("SELECT DimensionCode1 || ' ' || CreditAmount FROM JournalEntry WHERE LedgerAccountCode = '8000'", conn))
+                    { Assert.Equal("K10 100", cmd.ExecuteScalar()); }
                     Assert.Equal(1, count("GeneralData"));
                 }
 
