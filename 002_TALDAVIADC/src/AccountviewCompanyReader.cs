@@ -521,7 +521,7 @@ namespace TALDAVIA.DC
                     LEFT OUTER JOIN OPENITEM    AS BET  
                         ON BET.SUB_NR = TRN.SUB_NR
                         AND BET.INV_NR = TRN.INV_NR
-                    WHERE TRN.Period > 0" +
+                    WHERE TRN.Period > 0 " +
                       @"GROUP BY TRN.Period , TRN.SUB_NR , TRN.INV_NR , TRN.TRN_DATE, 
                          TRN.TRN_DATE , trn.AMOUNT , TRN.TRN_DESC , TRN.DJ_CODE, TRN.REC_ID";
 
@@ -697,7 +697,7 @@ namespace TALDAVIA.DC
                     LEFT OUTER JOIN OPENITEM   AS BET  
                         ON BET.SUB_NR = TRN.SUB_NR
                         AND BET.INV_NR = TRN.INV_NR
-                    WHERE TRN.Period > 0" +
+                    WHERE TRN.Period > 0 " +
                            @"GROUP BY TRN.Period , TRN.SUB_NR , TRN.INV_NR , TRN.TRN_DATE, 
                          TRN.TRN_DATE , trn.AMOUNT , TRN.TRN_DESC , TRN.DJ_CODE, TRN.REC_ID";
 
