@@ -87,8 +87,8 @@ namespace TALDAVIA.DC
                 yield return new AccountviewCompanyList
                 {
                     Name = "company",
-                    Scope = ParameterScope.Connection,
-                    Type = ParameterType.List,
+                    Scope = ParameterScope.Selection,
+                    Type = ParameterType.ObjectList,
                     DisplayName = "Company",
                     Description = "List of companies",
                     Group = "Company"
@@ -98,7 +98,7 @@ namespace TALDAVIA.DC
                 {
                     Name = "yearfirst",
                     Value = year,
-                    Scope = ParameterScope.Connection,
+                    Scope = ParameterScope.Selection,
                     Type = ParameterType.Integer,
                     Default = new ParameterNumberDefault(year, MinYear, MaxYear),
                     Optional = false,
@@ -114,7 +114,7 @@ namespace TALDAVIA.DC
                 {
                     Name = "periodfirst",
                     Value = 0,
-                    Scope = ParameterScope.Connection,
+                    Scope = ParameterScope.Selection,
                     Type = ParameterType.Integer,
                     Default = new ParameterNumberDefault(0, 0, 0),
                     Optional = false,
@@ -127,7 +127,7 @@ namespace TALDAVIA.DC
                 {
                     Name = "periodlast",
                     Value = 999,
-                    Scope = ParameterScope.Connection,
+                    Scope = ParameterScope.Selection,
                     Type = ParameterType.Integer,
                     Default = new ParameterNumberDefault(999, 0, 999),
                     Optional = false,
@@ -140,7 +140,7 @@ namespace TALDAVIA.DC
                 {
                     Name = "datefirst",
                     Value = new DateTime(year, 1, 1),
-                    Scope = ParameterScope.Connection,
+                    Scope = ParameterScope.Selection,
                     Selection = SelectionFlags.StartPeriod,
                     Type = ParameterType.Date,
                     Default = dt,
@@ -153,7 +153,7 @@ namespace TALDAVIA.DC
                 {
                     Name = "datelast",
                     Value = new DateTime(year, 12, 31),
-                    Scope = ParameterScope.Connection,
+                    Scope = ParameterScope.Selection,
                     Selection = SelectionFlags.StartPeriod,
                     Type = ParameterType.Date,
                     Default = lastDateDefault,
@@ -167,7 +167,7 @@ namespace TALDAVIA.DC
                 {
                     Name = "dateapar",
                     Value = dt,
-                    Scope = ParameterScope.Connection,
+                    Scope = ParameterScope.Selection,
                     Type = ParameterType.Date,
                     Default = lastDateDefault,
                     Optional = false,
@@ -182,7 +182,7 @@ namespace TALDAVIA.DC
                 {
                     Name = "includeStartBalance",
                     Value = true,
-                    Scope = ParameterScope.Connection,
+                    Scope = ParameterScope.Selection,
                     Type = ParameterType.Boolean,
                     Optional = false,
                     Default = false,
