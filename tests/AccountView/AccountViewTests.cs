@@ -1,0 +1,68 @@
+using System;
+using System.ComponentModel;
+using System.Data.Odbc;
+using System.IO;
+using System.Linq;
+using TALDAVIA.DC;
+using Xunit;
+
+namespace RENVAFEN.Tests.AccountView
+{
+    /// <summary>
+    /// The AccountView connector as the program joins it: found among the GALRENIA.*.dll, its
+    /// parameters taken once into a list, Connect, the company list's Refresh, Select.
+    /// </summary>
+    public class AccountViewTests
+    {
+        private static AccountviewConnector Find()
+        {
+            string folder = Path.GetDirectoryName(typeof(AccountViewTests).Assembly.Location);
+            return Connector.EnumerateConnectors(folder).OfType<AccountviewConnector>().Single();
+        }
+
+        [Fact]
+        public void CompanyListOnAFolderWithoutSystemTablesGivesTheOdbcError()
+        {
+            // The Visual FoxPro ODBC driver is Windows-only: here the driver manager refuses the
+            // connection, and its message comes back as a ConnectorException, which the program's
+            // company page shows in its message box. The list stays empty.
+            string folder = Path.Combine(Path.GetTempPath(), "acv-" + Guid.NewGuid().ToString("N"), "sys_vfp");
+            Directory.CreateDirectory(folder);
+            try
+            {
+                var connector = Find();
+                var parameters = connector.Parameters.ToList();
+                Parameter.Find(parameters, "filename").Value = Path.Combine(folder, "sys_vfp.dbc");
+                IConnection connection = connector.Connect(parameters);
+                IParameter companies = Parameter.Find(parameters, "company");
+                var error = Assert.Throws<ConnectorException>(() => companies.Refresh(connection));
+                var odbc = Assert.IsType<OdbcException>(error.InnerException);
+                Assert.Equal(odbc.Message, error.Message);
+                Assert.Contains("'Microsoft Visual FoxPro Driver'", error.Message);
+                Assert.Empty((BindingList<AccountviewCompanyProxy>)companies.Default);
+            }
+            finally
+            {
+                Directory.Delete(Path.GetDirectoryName(folder), true);
+            }
+        }
+
+        [Fact]
+        public void SelectTakesTheChosenCompanyAndDatesForTheReader()
+        {
+            // The company, the dates and the opening-balance switch are selection parameters: the
+            // company chosen in the list and the AP/AR date reach the selection the reader gets.
+            var connector = Find();
+            var parameters = connector.Parameters.ToList();
+            Parameter.Find(parameters, "filename").Value = @"C:\ACV\sys_vfp\sys_vfp.dbc";
+            IConnection connection = connector.Connect(parameters);
+            var company = new AccountviewCompany(connection, "ADM1") { Location = "ADM1" };
+            Parameter.Find(parameters, "company").Value = new AccountviewCompanyProxy(company);
+            Parameter.Find(parameters, "dateapar").Value = new DateTime(2023, 6, 30);
+            ISelection selection = connector.Select(parameters);
+            Assert.Same(company, selection.Company);
+            Assert.Equal(new DateTime(2023, 6, 30), selection.General.DateAPAR);
+            Assert.IsType<AccountviewCompanyReader>(selection.Company.Import(selection, null));
+        }
+    }
+}
