@@ -4,6 +4,7 @@ using TALDAVIA;
 using TALDAVIA.DC;
 using Pervasive.Data.SqlClient;
 using System.IO;
+using EntityType = TALDAVIA.DC.EntitySelectionFlags;
 
 namespace GALRENIA.Venice
 {
