@@ -578,7 +578,8 @@ namespace GALRENIA.Venice
                 {
                     // Amounts are summed per consecutive run of rows sharing account and ticked
                     // document number. A run's totals are stored when a row with a different key
-                    // arrives, and the running totals then restart from zero.
+                    // arrives, and the running totals then restart from zero; the last run is
+                    // stored after the loop.
                     if (CstSupNum == string.Empty)
                     {
                         CstSupNum = Convert.ToString(rdr["Account"]);
@@ -601,6 +602,10 @@ namespace GALRENIA.Venice
                     }
                     amountDocC += Convert.ToDecimal(rdr["AmountDocC"]);
                     amountDosC += Convert.ToDecimal(rdr["AmountDosC"]);
+                }
+                if (CstSupNum != string.Empty)
+                {
+                    _yearPayments.Add(new YearPayments { AmountDocC = amountDocC, AmountDosC = amountDosC, DocNum = docnum, CstSupNum = CstSupNum });
                 }
                 _connection.Close();
             }
@@ -1805,7 +1810,7 @@ namespace GALRENIA.Venice
                 }
                 else 
                 {
-                    cmd.CommandText = @"SELECT  Book, Name as Description, FBookType As Type, Number, 'FBK' as FromType FROM FBK";
+                    cmd.CommandText = @"SELECT  Book, Name as Description, FBookType As Type, Number, SubPrefix as Prefix, 'FBK' as FromType FROM FBK";
                 }
 
                 using(PsqlDataReader rdr = cmd.ExecuteReader())
@@ -1909,7 +1914,7 @@ namespace GALRENIA.Venice
                 }
                 else
                 {
-                  cmd.CommandText = @"SELECT Number,  0 as ClassSubGroup, Name as Description, FBookType as Type, 'FBK'As FromType, 0 as OkeCount FROM FBK";
+                  cmd.CommandText = @"SELECT Number,  0 as ClassSubGroup, Name as Description, FBookType as Type, SubPrefix as Prefix, 'FBK'As FromType, 0 as OkeCount FROM FBK";
 
                 }
                 using (PsqlDataReader rdr = cmd.ExecuteReader())

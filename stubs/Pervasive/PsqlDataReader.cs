@@ -31,7 +31,13 @@ namespace Pervasive.Data.SqlClient
         /// <summary>The value of the named column (any case); a name the statement has not throws IndexOutOfRangeException.</summary>
         public object this[string name]
         {
-            get { return _reader.GetValue(_reader.GetOrdinal(name)); }
+            get
+            {
+                int ordinal = _reader.GetOrdinal(name);
+                if (ordinal < 0)
+                    throw new IndexOutOfRangeException(name);
+                return _reader.GetValue(ordinal);
+            }
         }
 
         public void Close()
