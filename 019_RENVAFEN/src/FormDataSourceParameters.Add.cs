@@ -14,9 +14,9 @@ namespace RENVAFEN
   public partial class FormDataSourceParameters
   {
     /// <summary>
-    /// Add an editor for the parameter to the group: the control is named after the parameter and
-    /// carries it in its Tag, as does its layout item, so that the rest of this class can read it
-    /// back. A parameter type without an editor here (the entity selection) is left to its own page.
+    /// Add an editor for the parameter to the group: the control is named after the parameter, shows
+    /// its value and carries it in its Tag, as does its layout item, so that the rest of this class
+    /// can read it back (the page's checks read every editor before the page is first shown). A parameter type without an editor here (the entity selection) is left to its own page.
     /// </summary>
     /// <param name="group">LayoutGroup.</param>
     /// <param name="parameter">Parameter.</param>
@@ -127,6 +127,7 @@ namespace RENVAFEN
       control.Tag = parameter;
       control.Enabled = parameter.IsEnabled;
       control.Leave += this.ControlLeft;
+      this.RefreshControl(control, parameter);
 
       LayoutControlItem item = group.AddItem(parameter.DisplayName, control);
       item.Name = parameter.Name;
