@@ -3,8 +3,12 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.Data.SQLite;
 using System.IO;
+using System.IO.Compression;
 using System.Linq;
+using System.Windows.Forms;
 using GALRENIA.Venice;
+using RENVAFEN.GUI;
+using RENVAFEN.Tests.Wizard;
 using TALDAVIA.DC;
 using Xunit;
 
@@ -177,6 +181,53 @@ namespace RENVAFEN.Tests.Venice
             BindingList<VeniceCompanyProxy> companies;
             Connect(out connector, out companies);
             Assert.Empty(companies);
+        }
+
+        /// <summary>
+        /// From the program's start: Venice chosen, the cabinet typed in, the dossier taken from the
+        /// list, the reference date set to 30 June, the export written to a CSV zip.
+        /// </summary>
+        [Fact]
+        public void ProgramExportsTheDossierToACsvZip()
+        {
+            MakeCabinet("Venice");
+            WizardTests.Run(() =>
+            {
+                var main = new global::RENVAFEN.RENVAFEN(Path.GetDirectoryName(typeof(global::RENVAFEN.RENVAFEN).Assembly.Location));
+                FormWizardBase page = main.Start();
+                page.Show();
+                ListBox connectors = WizardTests.Find<ListBox>(page, "_connectors");
+                connectors.SelectedItem = connectors.Items.Cast<IConnector>().Single(c => c.Package == "Venice");
+                page.OnNextClick(page, EventArgs.Empty);
+
+                page = WizardTests.Shown();
+                WizardTests.Find<Control>(page, "filecabinet").Text = _cabinet;
+                page.OnNextClick(page, EventArgs.Empty);
+                page = WizardTests.Shown();
+                Assert.Equal("Company", ((FormDataSourceParameters)page).GetParameterGroupName());
+                page.OnNextClick(page, EventArgs.Empty);
+                Assert.Equal("DOSS1", main.Company.ID);
+
+                page = WizardTests.Shown();
+                WizardTests.Find<Control>(page, "yearfirst").Text = "2024";
+                WizardTests.Find<DevExpress.XtraEditors.DateEdit>(page, "dateapar").DateTime = new DateTime(2024, 6, 30);
+                page.OnNextClick(page, EventArgs.Empty);
+                page = WizardTests.Shown();
+                page.OnNextClick(page, EventArgs.Empty);
+
+                page = WizardTests.Shown();
+                ComboBox writer = WizardTests.Find<ComboBox>(page, "writer");
+                writer.SelectedIndex = writer.Items.IndexOf("GALRENIA.CSV");
+                WizardTests.Find<Control>(page, "filename").Text = "export.zip";
+                WizardTests.Find<Control>(page, "pathname").Text = _cabinet;
+                page.OnNextClick(page, EventArgs.Empty);
+            });
+
+            using (ZipArchive zip = ZipFile.OpenRead(Path.Combine(_cabinet, "export.zip")))
+            {
+                Assert.Contains(WizardTests.Lines(zip, "export_ar.txt"), line => line.Contains("|2024000001|2024-03-10|2024-04-09|121.00|100.00|"));
+                Assert.Contains(WizardTests.Lines(zip, "export_ap.txt"), line => line.Contains("|2024000005|2024-04-02|2024-05-02|100.00|100.00|"));
+            }
         }
     }
 }
