@@ -10,7 +10,7 @@ using System.IO;
 
 namespace Pervasive.Data.SqlClient
 {
-    public sealed class PsqlConnection : IDisposable
+    public sealed class PsqlConnection
     {
         /// <summary>The SQLite file in the DBQ folder that holds the database's tables.</summary>
         public const string DataFileName = "pvfile.ddf";
@@ -86,11 +86,6 @@ namespace Pervasive.Data.SqlClient
         public PsqlCommand CreateCommand()
         {
             return new PsqlCommand { Connection = this };
-        }
-
-        public void Dispose()
-        {
-            Close();
         }
     }
 }

@@ -40,17 +40,12 @@ namespace Pervasive.Data.SqlClient
             }
         }
 
-        public void Close()
+        public void Dispose()
         {
             if (_reader.IsClosed)
                 return;
             _reader.Close();
             _command.Dispose();
-        }
-
-        public void Dispose()
-        {
-            Close();
         }
     }
 }
