@@ -60,7 +60,7 @@ namespace TALDAVIA.DC
 
             this._conn = (Oracle11Connection)this.Selection.Company.Connection;
             if (this._conn == null)
-                throw new GALRENIA.Oracle.OracleFinancialsException(GALRENIA.Oracle.Properties.Resource.MSG_ERROR_CASTING_CONNECTION, GALRENIA.Oracle.Properties.Resource.EXCEPTION_ID_COMPANY_READER, ((Oracle12Company)selection.Company).Description);
+                throw new GALRENIA.Oracle.OracleFinancialsException(GALRENIA.Oracle.Properties.Resource.MSG_ERROR_CASTING_CONNECTION, GALRENIA.Oracle.Properties.Resource.EXCEPTION_ID_COMPANY_READER, ((Oracle11Company)selection.Company).Description);
 
             this._connStr = this._conn.ConnectionString;
 

@@ -40,7 +40,7 @@ namespace TALDAVIA.DC
 
                 // Ledgers and segments are entity-scoped lists filled by Refresh from a live
                 // connection; segments depend on the chosen ledger.
-                yield return new Oracle12LedgerList { Name = "ledger_id", Scope = ParameterScope.Entity, Type = ParameterType.StringList, DisplayName = "Ledger ID List", Description = "List of ledger identifiers", Group = "Ledger Selection" };
+                yield return new Oracle12LedgerList { Name = "ledger_id", Scope = ParameterScope.Entity, Type = ParameterType.ObjectList, DisplayName = "Ledger ID List", Description = "List of ledger identifiers", Group = "Ledger Selection" };
                 yield return new Oracle12SegmentList { Name = "balancing_segment", Scope = ParameterScope.Entity, Type = ParameterType.ObjectList, DisplayName = "Segment List", Description = "List of balancing segment identifiers", Group = "Balancing Segment Selection (GL/AP/AR)" };
                 yield return new Parameter { Name = "Entities", Scope = ParameterScope.Entity, Type = ParameterType.Object };
 
