@@ -1,0 +1,207 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Data.SQLite;
+using System.IO;
+using System.Linq;
+using System.Runtime.CompilerServices;
+using TALDAVIA.DC;
+using Xunit;
+
+namespace RENVAFEN.Tests.Oracle
+{
+    /// <summary>
+    /// Runs the Oracle Financials R11 and R12 connectors on the Oracle client stand-in, over SQLite
+    /// files built from the hand-made E-Business Suite extract beside this source (ebs.sql), as the
+    /// program joins them: parameters, Connect, the ledger and segment lists, Select, Import, the
+    /// readers.
+    /// </summary>
+    public class OracleTests : IDisposable
+    {
+        private readonly string _folder = Path.Combine(Path.GetTempPath(), "oracle-ebs-" + Guid.NewGuid().ToString("N"));
+        private readonly List<string> _messages = new List<string>();
+
+        public OracleTests()
+        {
+            Directory.CreateDirectory(_folder);
+            string script = File.ReadAllText(Source("ebs.sql"));
+            Create("FIN12", script);
+            // R11 keeps the same data under its own names: sets of books, suppliers in PO.
+            Create("FIN11", script.Replace("gl_ledgers", "gl_sets_of_books").Replace("ledger_id", "set_of_books_id")
+                .Replace("ap_supplier_sites_all", "po_vendor_sites_all").Replace("ap_suppliers", "po_vendors").Replace("'12.1.3'", "'11.5.10.2'"));
+            Environment.SetEnvironmentVariable("ORACLE_STANDIN_DATA", _folder);
+        }
+
+        public void Dispose()
+        {
+            Environment.SetEnvironmentVariable("ORACLE_STANDIN_DATA", null);
+            Directory.Delete(_folder, true);
+        }
+
+        private static string Source(string name, [CallerFilePath] string source = "")
+        {
+            return Path.Combine(Path.GetDirectoryName(source), name);
+        }
+
+        private void Create(string service, string script)
+        {
+            using (var connection = new SQLiteConnection("Data Source=" + Path.Combine(_folder, service + ".db")))
+            {
+                connection.Open();
+                using (var command = connection.CreateCommand())
+                {
+                    command.CommandText = script;
+                    command.ExecuteNonQuery();
+                }
+            }
+        }
+
+        private static void Set(List<IParameter> parameters, string name, object value)
+        {
+            Parameter.Find(parameters, name).Value = value;
+        }
+
+        /// <summary>
+        /// Fills the connection parameters, connects, lists the ledgers and picks one (or the given
+        /// one), lists its balancing segments and picks company 01, and selects for 2023.
+        /// </summary>
+        private ISelection Select(Connector connector, string service, List<object> ledgers, Func<object, object> ledger = null)
+        {
+            List<IParameter> parameters = connector.Parameters.ToList();
+            Set(parameters, "server", "127.0.0.1");
+            Set(parameters, "port", 1521);
+            Set(parameters, "servicename", service);
+            Set(parameters, "username", "apps");
+            Set(parameters, "password", "apps");
+            Set(parameters, "yearfirst", 2023);
+            Set(parameters, "dateapar", new DateTime(2023, 12, 31));
+            IConnection connection = connector.Connect(parameters);
+
+            IParameter ledgerList = Parameter.Find(parameters, "ledger_id");
+            ledgerList.Refresh(connection);
+            ledgers.AddRange(((IEnumerable)ledgerList.Default).Cast<object>());
+            ledgerList.Value = ledger == null ? ledgers[0] : ledger(ledgers[0]);
+
+            IParameter segments = Parameter.Find(parameters, "balancing_segment");
+            segments.Refresh(connection);
+            Assert.Equal(new[] { "01", "02" }, ((IEnumerable)segments.Default).Cast<object>().Select(s => s.ToString()).ToArray());
+            segments.Value = ((IEnumerable)segments.Default).Cast<object>().First();
+
+            return connector.Select(parameters);
+        }
+
+        private bool Progress(int progress, int count, string message, Exception exception, bool cancel)
+        {
+            _messages.Add(message);
+            return true;
+        }
+
+        private static string Kind(CreditorDebtorEntryType type)
+        {
+            return type == CreditorDebtorEntryType.Invoice ? "Invoice" : type == CreditorDebtorEntryType.Payment ? "Payment" : "Unknown";
+        }
+
+        /// <summary>What both exports give: the entities in the order the importer reads them.</summary>
+        private static void AssertExport(ICompanyReader reader)
+        {
+            AccountPayable payable = reader.ReadAccountsPayable().Single();
+            Assert.Equal(new object[] { "S001", "INV-100", 121m, 71m, 2023, 3, new DateTime(2023, 4, 7), "MSMITH" },
+                new object[] { payable.CreditorID, payable.InvoiceNumber, payable.InvoiceAmount, payable.InvoiceOpenAmount, payable.FinancialYear, payable.FinancialPeriod, payable.InvoiceDueDate, payable.UserID });
+            AccountReceivable receivable = reader.ReadAccountsReceivable().Single();
+            Assert.Equal(new object[] { "C001", "AR-200", 242m, 142m, 2 },
+                new object[] { receivable.DebtorID, receivable.InvoiceNumber, receivable.InvoiceAmount, receivable.InvoiceOpenAmount, receivable.FinancialPeriod });
+
+            Creditor creditor = reader.ReadCreditors().Single();
+            Assert.Equal(new[] { "S001", "Acme Supplies BV", "Utrecht", "30 Days", "NL01BANK0123456789" },
+                new[] { creditor.ID, creditor.CompanyName, creditor.StreetAddress.City, creditor.TermsOfPayment, creditor.BankAccount.Single() });
+            Assert.Equal(new[] { "Invoice 3 121 100 21", "Payment 4 -50 -50 0" },
+                reader.ReadCreditorEntries().Select(e => Kind(e.Type) + " " + e.FinancialPeriod + " " + e.TotalAmount + " " + e.NettAmount + " " + e.VatAmount).ToArray());
+
+            Debtor debtor = reader.ReadDebtors().Single();
+            Assert.Equal(new[] { "C001", "Beta Retail NV", "Gent", "09-2233446", "14 Days", "BE02BANK9876543210" },
+                new[] { debtor.ID, debtor.CompanyName, debtor.StreetAddress.City, debtor.Fax, debtor.TermsOfPayment, debtor.BankAccount.Single() });
+            Assert.Equal(new[] { "Invoice 2 242 200 42", "Payment 3 -100 -100 0" },
+                reader.ReadDebtorEntries().Select(e => Kind(e.Type) + " " + e.FinancialPeriod + " " + e.TotalAmount + " " + e.NettAmount + " " + e.VatAmount).ToArray());
+
+            List<LedgerAccount> accounts = reader.ReadLedgerAccounts().ToList();
+            Assert.Equal(new[] { "0500", "1100", "1300", "1600", "4000", "8000" }, accounts.Select(a => a.ID).ToArray());
+            Assert.Equal(LedgerAccountType.ProfitAndLoss, accounts.Single(a => a.ID == "8000").Type);
+            Assert.Equal(LedgerAccountType.Balance, accounts.Single(a => a.ID == "1600").Type);
+        }
+
+        /// <summary>The period entries of company 01 (company 02's line is left out), with their segments as dimensions.</summary>
+        private static void AssertEntries(IEnumerable<JournalEntry> entries)
+        {
+            Assert.Equal(new[] { "101 Manual 1 4000 200", "101 Manual 1 1100 -200", "102 Receivables 2 1300 242", "102 Receivables 2 8000 -242", "103 Payables 3 4000 121", "103 Payables 3 1600 -121" },
+                entries.Select(e => e.ID + " " + e.JournalID + " " + e.FinancialPeriod + " " + e.LedgerAccountID + " " + (e.DebitAmount - e.CreditAmount)).ToArray());
+            JournalEntry first = entries.First();
+            Assert.Equal(new[] { "Company=01", "Account=4000", "Cost Center=100" }, first.Dimensions.Select(d => d.ID + "=" + d.Value).ToArray());
+            Assert.Equal(new[] { "C001", "AR-200" }, new[] { entries.ElementAt(2).DebtorID, entries.ElementAt(2).InvoiceNumber });
+            Assert.Equal("JDOE", first.UserID);
+        }
+
+        [Fact]
+        public void Oracle12ExportsLedgerOfCompany01()
+        {
+            var connector = new Oracle12Connector();
+            var ledgers = new List<object>();
+            ISelection selection = Select(connector, "FIN12", ledgers);
+            Assert.Equal("1 Vision NL", string.Join("|", ledgers.Cast<Oracle12Ledger>().Select(l => l.ID + " " + l.Description)));
+
+            using (ICompanyReader reader = selection.Company.Import(selection, Progress))
+            {
+                Assert.Equal("Oracle eBusiness suite 12.1.3 | database 11.2.0.4.0", selection.Company.Connection.Version);
+                Assert.Equal(new[] { "Company", "Account", "Cost Center" }, selection.Company.DimensionNames.ToArray());
+                AssertExport(reader);
+
+                // The first period is 0, so the opening balance of period 1 leads the entries.
+                List<JournalEntry> entries = reader.ReadJournalEntries().ToList();
+                Assert.Equal(new[] { "TALDAVIA 0 0500 -1000", "TALDAVIA 0 1100 1000" },
+                    entries.Take(2).Select(e => e.JournalID + " " + e.FinancialPeriod + " " + e.LedgerAccountID + " " + (e.DebitAmount - e.CreditAmount)).ToArray());
+                AssertEntries(entries.Skip(2));
+
+                List<Journal> journals = reader.ReadJournals().ToList();
+                Assert.Equal(new[] { "TALDAVIA", "Payables", "Receivables", "Manual" }, journals.Select(j => j.ID).ToArray());
+                Assert.Equal(JournalType.Purchases, journals[1].Type);
+                Assert.Equal(new[] { "1:01", "1:02", "2:0500", "2:1100", "2:1300", "2:1600", "2:4000", "2:8000", "3:000", "3:100" },
+                    reader.ReadJournalEntryDimensions().Select(d => d.Dimension + ":" + d.ID).ToArray());
+                Assert.Equal(new[] { "JDOE", "MSMITH" }, reader.ReadUsers().Select(u => u.ID).ToArray());
+                Assert.Equal("GENERAL_LEDGER_SUPER_USER General Ledger Super User", string.Join("|", reader.ReadUserGroups().Select(g => g.ID + " " + g.Name)));
+            }
+        }
+
+        [Fact]
+        public void Oracle11ExportsSetOfBooksOfCompany01()
+        {
+            var connector = new Oracle11Connector();
+            var ledgers = new List<object>();
+            ISelection selection = Select(connector, "FIN11", ledgers);
+            Assert.Equal("1 Vision NL", string.Join("|", ledgers.Cast<Oracle11Ledger>().Select(l => l.ID + " " + l.Description)));
+
+            using (ICompanyReader reader = selection.Company.Import(selection, Progress))
+            {
+                Assert.Equal("Oracle eBusiness suite 11.5.10.2 | database 11.2.0.4.0", _messages[0]);
+                AssertExport(reader);
+
+                // The first period is 1: no opening balance.
+                AssertEntries(reader.ReadJournalEntries().ToList());
+                Assert.Equal(new[] { "Payables", "Receivables", "Manual" }, reader.ReadJournals().Select(j => j.ID).ToArray());
+                Assert.Equal(10, reader.ReadJournalEntryDimensions().Count());
+                Assert.Equal(new[] { "JDOE", "MSMITH" }, reader.ReadUsers().Select(u => u.ID).ToArray());
+            }
+        }
+
+        [Fact]
+        public void SetOfBooksThatDoesNotExistStopsTheReader()
+        {
+            var connector = new Oracle11Connector();
+            ISelection selection = Select(connector, "FIN11", new List<object>(), listed =>
+            {
+                var ledger = (Oracle11Ledger)listed;
+                return new Oracle11Ledger { ID = "999", Description = "Closed", AccountIDSegment = ledger.AccountIDSegment, BalancingSegment = ledger.BalancingSegment, SegmentValueSet = ledger.SegmentValueSet };
+            });
+
+            Assert.Throws<ArgumentException>(() => selection.Company.Import(selection, Progress));
+        }
+    }
+}
