@@ -56,6 +56,12 @@ namespace RENVAFEN.Tests.Oracle
             }
         }
 
+        /// <summary>The program finds the connector among the GALRENIA.*.dll beside it.</summary>
+        private static T Find<T>() where T : IConnector
+        {
+            return Connector.EnumerateConnectors(Path.GetDirectoryName(typeof(OracleTests).Assembly.Location)).OfType<T>().Single();
+        }
+
         private static void Set(List<IParameter> parameters, string name, object value)
         {
             Parameter.Find(parameters, name).Value = value;
@@ -65,7 +71,7 @@ namespace RENVAFEN.Tests.Oracle
         /// Fills the connection parameters, connects, lists the ledgers and picks one (or the given
         /// one), lists its balancing segments and picks company 01, and selects for 2023.
         /// </summary>
-        private ISelection Select(Connector connector, string service, List<object> ledgers, Func<object, object> ledger = null)
+        private ISelection Select(IConnector connector, string service, List<object> ledgers, Func<object, object> ledger = null)
         {
             List<IParameter> parameters = connector.Parameters.ToList();
             Set(parameters, "server", "127.0.0.1");
@@ -143,7 +149,7 @@ namespace RENVAFEN.Tests.Oracle
         [Fact]
         public void Oracle12ExportsLedgerOfCompany01()
         {
-            var connector = new Oracle12Connector();
+            var connector = Find<Oracle12Connector>();
             var ledgers = new List<object>();
             ISelection selection = Select(connector, "FIN12", ledgers);
             Assert.Equal("1 Vision NL", string.Join("|", ledgers.Cast<Oracle12Ledger>().Select(l => l.ID + " " + l.Description)));
@@ -173,7 +179,7 @@ namespace RENVAFEN.Tests.Oracle
         [Fact]
         public void Oracle11ExportsSetOfBooksOfCompany01()
         {
-            var connector = new Oracle11Connector();
+            var connector = Find<Oracle11Connector>();
             var ledgers = new List<object>();
             ISelection selection = Select(connector, "FIN11", ledgers);
             Assert.Equal("1 Vision NL", string.Join("|", ledgers.Cast<Oracle11Ledger>().Select(l => l.ID + " " + l.Description)));
@@ -194,7 +200,7 @@ namespace RENVAFEN.Tests.Oracle
         [Fact]
         public void SetOfBooksThatDoesNotExistStopsTheReader()
         {
-            var connector = new Oracle11Connector();
+            var connector = Find<Oracle11Connector>();
             ISelection selection = Select(connector, "FIN11", new List<object>(), listed =>
             {
                 var ledger = (Oracle11Ledger)listed;
