@@ -60,7 +60,7 @@ FROM
         ac.check_date                                  AS TrxDate,
         aip.accounting_date                            AS EffectiveDate,
         ai.description                                 AS Description,
-        ac.check_number                                AS Reference,
+        TO_CHAR(ac.check_number)                       AS Reference,
         0 - NVL(aip.payment_base_amount, aip.amount)   AS NettAmount,
         0                                              AS TaxAmount,
         0 - NVL(aip.payment_base_amount, aip.amount)   AS TotalAmount,

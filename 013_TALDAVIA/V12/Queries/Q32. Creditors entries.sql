@@ -22,11 +22,11 @@ FROM
           - NVL((SELECT SUM(NVL(d.base_amount, d.amount))
                    FROM ap.ap_invoice_distributions_all d
                   WHERE d.invoice_id = ai.invoice_id
-                    AND d.line_type_lookup_code = 'TAX'), 0) AS NettAmount,
+                    AND d.line_type_lookup_code IN ('TAX', 'REC_TAX', 'NONREC_TAX')), 0) AS NettAmount,
         NVL((SELECT SUM(NVL(d.base_amount, d.amount))
                FROM ap.ap_invoice_distributions_all d
               WHERE d.invoice_id = ai.invoice_id
-                AND d.line_type_lookup_code = 'TAX'), 0) AS TaxAmount,
+                AND d.line_type_lookup_code IN ('TAX', 'REC_TAX', 'NONREC_TAX')), 0) AS TaxAmount,
         NVL(ai.base_amount, ai.invoice_amount)         AS TotalAmount,
         NVL(u.user_name, 'NOT AVAILABLE')              AS "User",
         0                                              AS ReductionAmount,
@@ -60,7 +60,7 @@ FROM
         ac.check_date                                  AS TrxDate,
         aip.accounting_date                            AS EffectiveDate,
         ai.description                                 AS Description,
-        ac.check_number                                AS Reference,
+        TO_CHAR(ac.check_number)                       AS Reference,
         0 - NVL(aip.payment_base_amount, aip.amount)   AS NettAmount,
         0                                              AS TaxAmount,
         0 - NVL(aip.payment_base_amount, aip.amount)   AS TotalAmount,
