@@ -3,8 +3,14 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Data.SQLite;
 using System.IO;
+using System.IO.Compression;
 using System.Linq;
 using System.Runtime.CompilerServices;
+using System.Windows.Forms;
+using DevExpress.XtraEditors;
+using DevExpress.XtraGrid;
+using RENVAFEN.GUI;
+using RENVAFEN.Tests.Wizard;
 using TALDAVIA.DC;
 using Xunit;
 
@@ -14,7 +20,7 @@ namespace RENVAFEN.Tests.Oracle
     /// Runs the Oracle Financials R11 and R12 connectors on the Oracle client stand-in, over SQLite
     /// files built from the hand-made E-Business Suite extract beside this source (ebs.sql), as the
     /// program joins them: parameters, Connect, the ledger and segment lists, Select, Import, the
-    /// readers.
+    /// readers; and once through the program's wizard.
     /// </summary>
     public class OracleTests : IDisposable
     {
@@ -208,6 +214,68 @@ namespace RENVAFEN.Tests.Oracle
             });
 
             Assert.Throws<ArgumentException>(() => selection.Company.Import(selection, Progress));
+        }
+
+        /// <summary>
+        /// From the program's start: the wizard lists the R12 ledger and its balancing segments in
+        /// grids, and writes company 01 of 2023 to a CSV zip.
+        /// </summary>
+        [Fact]
+        public void WizardWritesTheOracle12LedgerToACsvZip()
+        {
+            List<string> boxes = WizardTests.Run(() =>
+            {
+                var main = new global::RENVAFEN.RENVAFEN(Path.GetDirectoryName(typeof(global::RENVAFEN.RENVAFEN).Assembly.Location));
+                FormWizardBase page = main.Start();
+                page.Show();
+                ListBox connectors = WizardTests.Find<ListBox>(page, "_connectors");
+                connectors.SelectedItem = connectors.Items.Cast<IConnector>().Single(c => c is Oracle12Connector);
+                page.OnNextClick(page, EventArgs.Empty);
+
+                page = WizardTests.Shown();
+                WizardTests.Find<Control>(page, "server").Text = "127.0.0.1";
+                WizardTests.Find<SpinEdit>(page, "port").Value = 1521;
+                WizardTests.Find<Control>(page, "servicename").Text = "FIN12";
+                WizardTests.Find<Control>(page, "username").Text = "apps";
+                page.OnNextClick(page, EventArgs.Empty);
+
+                page = WizardTests.Shown();
+                Assert.Equal("Vision NL", ((IEnumerable)WizardTests.Find<GridControl>(page, "ledger_id").DataSource).Cast<Oracle12Ledger>().Single().Description);
+                page.OnNextClick(page, EventArgs.Empty);
+
+                page = WizardTests.Shown();
+                Assert.Equal(new[] { "01", "02" }, ((IEnumerable)WizardTests.Find<GridControl>(page, "balancing_segment").DataSource).Cast<Oracle12Segment>().Select(s => s.ID).ToArray());
+                page.OnNextClick(page, EventArgs.Empty);
+
+                page = WizardTests.Shown();
+                Assert.IsType<FormEntity>(page);
+                page.OnNextClick(page, EventArgs.Empty);
+
+                page = WizardTests.Shown();
+                WizardTests.Find<SpinEdit>(page, "yearfirst").Value = 2023;
+                WizardTests.Find<SpinEdit>(page, "periodlast").Value = 12;
+                WizardTests.Find<DateEdit>(page, "dateapar").DateTime = new DateTime(2023, 12, 31);
+                page.OnNextClick(page, EventArgs.Empty);
+
+                page = WizardTests.Shown();
+                Assert.IsType<FormDestination>(page);
+                ComboBox writer = WizardTests.Find<ComboBox>(page, "writer");
+                writer.SelectedIndex = writer.Items.IndexOf("GALRENIA.CSV");
+                WizardTests.Find<Control>(page, "filename").Text = "export.zip";
+                WizardTests.Find<Control>(page, "pathname").Text = _folder;
+                page.OnNextClick(page, EventArgs.Empty);
+
+                page = WizardTests.Shown();
+                Assert.IsType<FormImport>(page);
+                Assert.Contains("+ : 8 records processed (in balance)", WizardTests.Find<ListBox>(page, "_messages").Items.Cast<object>().Select(item => item.ToString()));
+            });
+            Assert.Empty(boxes);
+
+            using (ZipArchive zip = ZipFile.OpenRead(Path.Combine(_folder, "export.zip")))
+            {
+                Assert.Contains("|0|S001|INV-100|2023-03-08|2023-04-07|121.00|71.00|Office chairs|MSMITH|2023003|", WizardTests.Lines(zip, "export_ap.txt")[1]);
+                Assert.Contains("|0|4000|Manual|2023001|101|2023-01-20|2023-01-20|Office supplies|200.00|0.00|", WizardTests.Lines(zip, "export_journalentries.txt")[3]);
+            }
         }
     }
 }

@@ -28,7 +28,7 @@ namespace RENVAFEN.Tests.Wizard
         /// Runs the steps on a thread of their own, closing (and keeping the text of) any message
         /// box that opens, so that nothing waits for a person.
         /// </summary>
-        private static List<string> Run(Action steps)
+        internal static List<string> Run(Action steps)
         {
             List<string> boxes = new List<string>();
             Exception error = null;
@@ -84,12 +84,12 @@ namespace RENVAFEN.Tests.Wizard
             }
         }
 
-        private static T Find<T>(Control control, string name) where T : Control
+        internal static T Find<T>(Control control, string name) where T : Control
         {
             return (T)control.Controls.Find(name, true).Single();
         }
 
-        private static FormWizardBase Shown()
+        internal static FormWizardBase Shown()
         {
             Application.DoEvents();
             return FormWizardBase._formList.Single(page => page.Visible);
@@ -157,7 +157,7 @@ namespace RENVAFEN.Tests.Wizard
             Directory.Delete(folder, true);
         }
 
-        private static string[] Lines(ZipArchive zip, string name)
+        internal static string[] Lines(ZipArchive zip, string name)
         {
             using (StreamReader reader = new StreamReader(zip.GetEntry(name).Open()))
             {
