@@ -1,0 +1,5 @@
+SELECT
+    databaseversionno                   AS Version,
+    identifiers                         AS Identifiers
+FROM
+    [$ndo$dbproperty]
