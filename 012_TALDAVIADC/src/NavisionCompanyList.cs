@@ -299,6 +299,11 @@ namespace TALDAVIA.DC
                             }
                             for (int y = 0; y < cpList[i].Periods.Count; y++)
                             {
+                                // Each period ends one second before the next one begins, so a
+                                // start of 1 Feb 00:00:00 gives the previous period an end of
+                                // 31 Jan 23:59:59; the last period lasts a month. The end is set
+                                // first, as DateAPAR below takes it.
+                                cpList[i].Periods[y].DateEnd = y + 1 < cpList[i].Periods.Count ? cpList[i].Periods[y + 1].DateBegin.AddSeconds(-1.0) : cpList[i].Periods[y].DateBegin.AddMonths(1).AddSeconds(-1.0);
                                 // A flagged period starts a new fiscal year, named after its start
                                 // year, and restarts the period number at 1. DateOpenBalance ends
                                 // as the start of the last flagged period.
@@ -337,13 +342,6 @@ namespace TALDAVIA.DC
                                     {
                                         iLowAY = cpList[i].Periods[y].FinancialPeriod;
                                     }
-                                }
-                                if (y > 0)
-                                {
-                                    // Each period ends one second before the next one begins, so a
-                                    // start of 1 Feb 00:00:00 gives the previous period an end of
-                                    // 31 Jan 23:59:59. The last period gets no end in this loop.
-                                    cpList[i].Periods[y - 1].DateEnd = cpList[i].Periods[y].DateBegin.AddSeconds(-1.0);
                                 }
                             }
                             // The high financial year is the latest fiscal year found, and the low

@@ -593,16 +593,17 @@ namespace TALDAVIA.DC
                                 NavisionCompany.DimensionSets.TryGetValue(GetInteger(rdr["SetID"]), out setValues);
                                 if (setValues != null && setValues.Count > 0)
                                 {
-                                    // Dimension numbers here start at 0 and follow the column
-                                    // order of the set row.
+                                    // Dimension numbers here start at 1, as in
+                                    // ReadJournalEntryDimensions, and follow the column order of
+                                    // the set row.
                                     for (int dim = 0; dim < setValues.Count; dim++)
                                     {
                                         entry.Dimensions.Add(new JournalEntryDimension
                                         {
-                                            Dimension = dim,
-                                            Description = "Global Dimension " + dim + " Code",
+                                            Dimension = dim + 1,
+                                            Description = "Global Dimension " + (dim + 1) + " Code",
                                             Value = setValues[dim],
-                                            ID = ((NAVISIONDimension)dim).ToString()
+                                            ID = ((NAVISIONDimension)(dim + 1)).ToString()
                                         });
                                     }
                                 }
@@ -617,10 +618,10 @@ namespace TALDAVIA.DC
                                     {
                                         entry.Dimensions.Add(new JournalEntryDimension
                                         {
-                                            Dimension = dim,
-                                            Description = "Global Dimension " + dim + " Code",
+                                            Dimension = dim + 1,
+                                            Description = "Global Dimension " + (dim + 1) + " Code",
                                             Value = GetString(rdr["DIM" + (dim + 1)]),
-                                            ID = ((NAVISIONDimension)dim).ToString()
+                                            ID = ((NAVISIONDimension)(dim + 1)).ToString()
                                         });
                                     }
                                 }

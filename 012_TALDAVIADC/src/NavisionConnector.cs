@@ -73,7 +73,7 @@ namespace TALDAVIA.DC
 				{
 					Name = "company",
 					Scope = ParameterScope.Selection,
-					Type = ParameterType.List,
+					Type = ParameterType.ObjectList,
 					DisplayName = "Company",
 					Description = "List of Navision companies",
 					Group = "Company"
@@ -166,7 +166,7 @@ namespace TALDAVIA.DC
 			// current date whenever it is enumerated.
 			_parameters = _navisionParameters;
 			_helpName = "Microsoft Dynamics NAV 4/5/2009/2013";
-			_supportedEntities = EntitySelectionFlags.Dimension | EntitySelectionFlags.GLAccount | EntitySelectionFlags.Customer | EntitySelectionFlags.Supplier | EntitySelectionFlags.Project | EntitySelectionFlags.Invoice | EntitySelectionFlags.Payment | EntitySelectionFlags.Journal | EntitySelectionFlags.PurchaseOrder;
+			_supportedEntities = EntitySelectionFlags.Dimension | EntitySelectionFlags.GLAccount | EntitySelectionFlags.Customer | EntitySelectionFlags.Supplier | EntitySelectionFlags.Project | EntitySelectionFlags.Invoice | EntitySelectionFlags.Payment | EntitySelectionFlags.Journal | EntitySelectionFlags.JournalEntries | EntitySelectionFlags.TaxCodes | EntitySelectionFlags.Periods | EntitySelectionFlags.UserNames | EntitySelectionFlags.UserGroupNames | EntitySelectionFlags.PurchaseOrder;
 		}
 
 		#endregion
