@@ -43,7 +43,8 @@ namespace TALDAVIA.DC
             using (SqlConnection con = new SqlConnection(_connStr))
             {
                 con.Open();
-                SqlCommand cmd = CreateCommand(con, string.Format(OpenItemsQuery, "crdnr", "C", _dateColumn));
+                SqlCommand cmd = CreateCommand(con, string.Format(OpenItemsQuery, "crdnr", _dateColumn));
+                cmd.Parameters.AddWithValue("@debcrd", "C");
                 cmd.Parameters.AddWithValue("@dateAPAR", Selection.General.DateAPAR);
                 using (SqlDataReader rdr = cmd.ExecuteReader())
                 {
@@ -64,7 +65,8 @@ namespace TALDAVIA.DC
             using (SqlConnection con = new SqlConnection(_connStr))
             {
                 con.Open();
-                SqlCommand cmd = CreateCommand(con, string.Format(OpenItemsQuery, "debnr", "D", _dateColumn));
+                SqlCommand cmd = CreateCommand(con, string.Format(OpenItemsQuery, "debnr", _dateColumn));
+                cmd.Parameters.AddWithValue("@debcrd", "D");
                 cmd.Parameters.AddWithValue("@dateAPAR", Selection.General.DateAPAR);
                 using (SqlDataReader rdr = cmd.ExecuteReader())
                 {
@@ -367,12 +369,12 @@ namespace TALDAVIA.DC
         }
 
         /// <summary>
-        /// {0} the relation column (debnr, crdnr), {1} the debcrd of its collective accounts, {2}
-        /// the date column. An invoice is the sum of its sales and purchase journal lines; what
-        /// is left of all its lines up to dateapar is open.
+        /// {0} the relation column (debnr, crdnr), {1} the date column; @debcrd is the debcrd of the
+        /// relation's collective accounts. An invoice is the sum of its sales and purchase journal
+        /// lines; what is left of all its lines up to dateapar is open.
         /// </summary>
         private const string OpenItemsQuery =
-            @"SELECT m.{0} AS RelationId, m.faktuurnr AS InvoiceNumber, MIN(m.{2}) AS InvoiceDate, MAX(m.vervdatfak) AS InvoiceDueDate,
+            @"SELECT m.{0} AS RelationId, m.faktuurnr AS InvoiceNumber, MIN(m.{1}) AS InvoiceDate, MAX(m.vervdatfak) AS InvoiceDueDate,
                      MIN(m.oms25) AS Descr, MAX(m.valcode) AS CurrencyCode, MAX(m.sysmodifier) AS UserID,
                      SUM(CASE WHEN d.type_dgbk IN ('V', 'I') THEN m.bedrag ELSE 0 END) AS InvoiceAmount,
                      SUM(m.bedrag) AS InvoiceOpenAmount,
@@ -381,7 +383,7 @@ namespace TALDAVIA.DC
                 FROM gbkmut m
                INNER JOIN grtbk g ON g.reknr = m.reknr
                INNER JOIN dagbk d ON d.dagbknr = m.dagbknr
-               WHERE g.debcrd = '{1}' AND LTRIM(RTRIM(m.faktuurnr)) <> '' AND m.{2} <= @dateAPAR
+               WHERE g.debcrd = @debcrd AND LTRIM(RTRIM(m.faktuurnr)) <> '' AND m.{1} <= @dateAPAR
                GROUP BY m.{0}, m.faktuurnr
               HAVING ROUND(SUM(m.bedrag), 2) <> 0
                ORDER BY m.{0}, m.faktuurnr";

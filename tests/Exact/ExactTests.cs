@@ -222,9 +222,12 @@ UPDATE gbkmut SET bdr_val = bedrag, valcode = 'EUR', sysmodifier = 5, sysmodifie
         public void DateRangeWithoutEntriesExportsNoEntries()
         {
             ISelection selection;
-            using (ICompanyReader reader = Import<Globe2003Connector>(new DateTime(2026, 1, 1), new DateTime(2026, 12, 31), 0, false, out selection))
+            using (ICompanyReader reader = Import<Globe2003Connector>(new DateTime(2022, 1, 1), new DateTime(2022, 12, 31), 0, false, out selection))
             {
                 Assert.Empty(reader.ReadJournalEntries());
+                // Nothing was invoiced yet at the reference date, the end of 2022.
+                Assert.Empty(reader.ReadAccountsReceivable());
+                Assert.Empty(reader.ReadAccountsPayable());
                 Assert.Empty(reader.ReadDebtorEntries());
                 Assert.Empty(reader.ReadCreditorEntries());
                 Assert.Empty(reader.ReadJournalEntryDimensions());
