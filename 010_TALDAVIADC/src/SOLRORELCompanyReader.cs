@@ -5,7 +5,7 @@ using System.Data.Odbc;
 using System.Data.OleDb;
 using System.Data.SqlClient;
 using System.Globalization;
-using Connector;
+using SOLRORELParameter = TALDAVIA.DC.Parameter;
 using IBM.Data.DB2;
 
 namespace TALDAVIA.DC
