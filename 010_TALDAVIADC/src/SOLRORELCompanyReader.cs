@@ -1395,7 +1395,7 @@ namespace TALDAVIA.DC
 
                             AccountPayable d = new AccountPayable()
                             {
-                                CreditorID = GetString(rdr["DebtorCode"]).Trim(),
+                                CreditorID = GetString(rdr["CreditorCode"]).Trim(),
                                 Description = GetString(rdr["Description"]),
                                 InvoiceNumber = GetString(rdr["InvoiceNumber"]),
                                 InvoiceDate = GetDateTime2(rdr["InvoiceDate"]),

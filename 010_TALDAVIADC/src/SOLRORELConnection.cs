@@ -94,7 +94,7 @@ namespace TALDAVIA.DC
                 throw new ArgumentNullException("parameter");
             }
 
-            if (parameter.Scope == ParameterScope.Company)
+            if (parameter.Scope == ParameterScope.Connection)
             {
                 switch (parameter.Name)
                 {

@@ -34,7 +34,7 @@ namespace TALDAVIA.DC
                 {
                     Name = "server",
                     Value = string.Empty,
-                    Scope = ParameterScope.Company,
+                    Scope = ParameterScope.Connection,
                     Type = ParameterType.String,
                     DisplayName = "Server",
                     Group = "Connection"
@@ -44,7 +44,7 @@ namespace TALDAVIA.DC
                 {
                     Name = "protocol",
                     Value = string.Empty,
-                    Scope = ParameterScope.Company,
+                    Scope = ParameterScope.Connection,
                     Type = ParameterType.String,
                     DisplayName = "Protocol",
                     Group = "Connection"
@@ -55,7 +55,7 @@ namespace TALDAVIA.DC
                     Name = "port",
                     Value = (int)(0),
                     Default = new ParameterNumberDefault(0, 0, 65535),
-                    Scope = ParameterScope.Company,
+                    Scope = ParameterScope.Connection,
                     Type = ParameterType.Integer,
                     DisplayName = "Port",
                     Group = "Connection"
@@ -65,7 +65,7 @@ namespace TALDAVIA.DC
                {
                    Name = "servicename",
                    Value = string.Empty,
-                   Scope = ParameterScope.Company,
+                   Scope = ParameterScope.Connection,
                    Type = ParameterType.String,
                    DisplayName = "Service name",
                    Group = "Connection"
@@ -75,7 +75,7 @@ namespace TALDAVIA.DC
                 {
                     Name = "username",
                     Value = string.Empty,
-                    Scope = ParameterScope.Company,
+                    Scope = ParameterScope.Connection,
                     Type = ParameterType.String,
                     DisplayName = "Username",
                     Group = "Connection"
@@ -85,7 +85,7 @@ namespace TALDAVIA.DC
                 {
                     Name = "password",
                     Value = string.Empty,
-                    Scope = ParameterScope.Company,
+                    Scope = ParameterScope.Connection,
                     Type = ParameterType.Password,
                     DisplayName = "Password",
                     Group = "Connection"
@@ -95,7 +95,7 @@ namespace TALDAVIA.DC
                 {
                     Name = "tableprefix",
                     Value = string.Empty,
-                    Scope = ParameterScope.Company,
+                    Scope = ParameterScope.Connection,
                     Type = ParameterType.String,
                     DisplayName = "Table prefix",
                     Group = "Connection"
