@@ -1,0 +1,11 @@
+SELECT A.D_LFDNR AS EntryNo, A.O_KSJAHR || '-' || A.O_BELKRE || A.O_NUMKRE || '-' || A.O_BELNUM AS EntryNoAll,
+       A.O_KSJAHR AS Kasjahr, A.O_POSNUM AS OPOSNUM, A.D_JOURNAL AS JournalCode,
+       SUBSTR(A.D_BUCDAT, 1, 6) || '01' AS YearPeriod, A.D_ERFDAT AS EntryDate, A.D_BELDAT AS DocumentDate,
+       A.D_KTOS AS LedgerAccountCode_Debit, A.D_KTOH AS LedgerAccountCode_Credit, A.D_TEXT AS DescriptionGL,
+       A.D_BETRAG AS GLAmount, A.D_MWSTKZ AS VATCode, A.D_MWSTBTR AS VATAmount, A.D_MWSTSH AS VatDC, A.D_MWSTNB AS VatYesNo,
+       CASE WHEN P.P_BEZTYP IN ({7}) THEN 'P' ELSE 'D' END AS DCType, P.P_BEZTYP AS DebKredType,
+       A.D_PERSNR AS DebtorCode, A.D_PERSNR AS CreditorCode, A.D_RECHNR AS InvoiceNumber, A.D_BENUTZER AS UserCode
+{5}FROM {0}.BUCHUNG A
+LEFT JOIN {0}.PERSON P ON P.P_MANDNR = A.D_MANDNR AND P.P_HAUHAL = {6} AND P.P_PERSNR = A.D_PERSNR
+WHERE A.D_MANDNR = {1} AND A.D_HAUHAL = {2} AND A.D_BUCDAT BETWEEN {3} AND {4}
+ORDER BY A.D_BUCDAT, A.D_LFDNR
