@@ -1,7 +1,6 @@
 namespace TALDAVIA.DC
 {
     using System.Globalization;
-    using CLTLib.Data;
     using GALRENIA.JDE.Properties;
 
     /// <summary>

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 
-using CLTLib.Data;
 
 namespace TALDAVIA.DC
 {

@@ -4,7 +4,6 @@ using System.Collections.Generic;
 namespace TALDAVIA.DC
 {
 
-    using CLTLib.Data;
     using GALRENIA.JDE.Properties;
 
     /// <summary>

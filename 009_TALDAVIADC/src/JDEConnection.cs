@@ -91,7 +91,7 @@ namespace TALDAVIA.DC
                 else
                 {
                     // Reached only for a connector type other than the three named above.
-                    throw (new JDEdwardsException("Unable to setp up a connection", null, null));
+                    throw (new JDEdwardsException("Unable to setp up a connection", (Exception)null, null));
                 }
             }
         }

@@ -1,6 +1,5 @@
 namespace TALDAVIA.DC
 {
-    using CLTLib.Data;
     using System.Globalization;
     using GALRENIA.JDE.Properties;
 
