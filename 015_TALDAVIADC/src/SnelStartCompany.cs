@@ -17,7 +17,7 @@ namespace TALDAVIA.DC
         {
             ID = id;
             Connection = connection;
-            Periods = new List<Base.Entity.Period>();
+            Periods = new List<Period>();
         }
 
         /// <summary>
@@ -26,7 +26,7 @@ namespace TALDAVIA.DC
         /// <param name="selection">The selection used for this import.</param>
         /// <param name="progressCallback">The progress reporting callback. If null, no progress will be reported. Always use a null check.</param>
         /// <returns>An implemented ICompanyReader that handles import of each object.</returns>
-        public override Base.Connector.ICompanyReader Import(Base.Connector.ISelection selection, ImportProgressCallback progressCallback)
+        public override ICompanyReader Import(ISelection selection, ImportProgressCallback progressCallback)
         {
             return new SnelStartCompanyReader(selection, progressCallback);  
         }

@@ -97,9 +97,9 @@ namespace TALDAVIA.DC
                                     while (sqlReader.Read())
                                     {
                                         SnelStartCompany snelStartCompany = new SnelStartCompany(connection, Convert.ToString(sqlReader["fldRelatieID"]));
-                                        // ID is replaced by a fixed label; the database name in
-                                        // Location is what tells the companies apart.
-                                        snelStartCompany.ID = "Administratie";
+                                        // The database name is the ID, so each entry reads as
+                                        // its own database.
+                                        snelStartCompany.ID = row["DbName"].ToString();
                                         snelStartCompany.Description = Convert.ToString(sqlReader["fldNaam"]);
                                         snelStartCompany.Location = row["DbName"].ToString();
                                         allCompanies.Add(snelStartCompany);

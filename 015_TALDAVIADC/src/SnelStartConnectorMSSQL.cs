@@ -5,9 +5,6 @@ using System.Linq;
 using System.Reflection;
 using System.Collections.Generic;
 using System.Data.SqlClient;
-using TALDAVIA.DC.Base.Connector;
-using TALDAVIA.DC.Base.DataTypes;
-using TALDAVIA.DC.Base.Entity;
 
 namespace TALDAVIA.DC
 {

@@ -1,0 +1,3 @@
+SELECT fldNummer AS Nummer, fldOmschrijving AS Omschrijving
+  FROM tblKostenplaats
+ ORDER BY fldNummer

@@ -1,0 +1,3 @@
+SELECT fldNummer AS Nummer, fldOmschrijving AS Omschrijving, fldRekeningsoort AS Soort
+  FROM tblGrootboek
+ ORDER BY fldNummer

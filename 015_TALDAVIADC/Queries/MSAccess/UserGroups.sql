@@ -1,0 +1,3 @@
+SELECT fldGebruikersgroepID AS Groep, fldNaam AS Naam
+  FROM tblGebruikersgroep
+ ORDER BY fldGebruikersgroepID

@@ -1,0 +1,3 @@
+SELECT fldNaam AS Gebruiker, fldVolledigeNaam AS Naam, fldGebruikersgroepID AS Groep
+  FROM tblGebruiker
+ ORDER BY fldNaam

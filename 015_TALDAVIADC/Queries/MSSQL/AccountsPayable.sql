@@ -1,0 +1,16 @@
+-- The invoices on the collective account of the creditors (fldFunctie 2) not settled on {0}: the
+-- invoice amount is what the purchase journal (fldSoort 3) booked, the open amount what all lines up to {0}
+-- leave.
+SELECT r.fldRelatiecode AS Relatiecode, b.fldFactuurnummer AS Factuurnummer, MIN(b.fldDatum) AS Factuurdatum,
+       MAX(b.fldVervaldatum) AS Vervaldatum, MIN(b.fldOmschrijving) AS Omschrijving, MAX(u.fldNaam) AS Gebruiker,
+       SUM(CASE WHEN d.fldSoort = 3 THEN b.fldCredit - b.fldDebet ELSE 0 END) AS Factuurbedrag,
+       SUM(b.fldCredit - b.fldDebet) AS Openstaand
+  FROM tblBoeking b
+ INNER JOIN tblGrootboek g ON g.fldGrootboekID = b.fldGrootboekID
+ INNER JOIN tblDagboek d ON d.fldDagboekID = b.fldDagboekID
+ INNER JOIN tblRelatie r ON r.fldRelatieID = b.fldRelatieID
+  LEFT JOIN tblGebruiker u ON u.fldGebruikerID = b.fldGebruikerID
+ WHERE g.fldFunctie = 2 AND b.fldFactuurnummer <> '' AND b.fldDatum <= {0}
+ GROUP BY r.fldRelatiecode, b.fldFactuurnummer
+HAVING ROUND(SUM(b.fldCredit - b.fldDebet), 2) <> 0
+ ORDER BY r.fldRelatiecode, b.fldFactuurnummer
