@@ -178,6 +178,9 @@ namespace TALDAVIA.DC
 			// Only these entity kinds can be requested from this connector.
 			_supportedEntities =
 				EntitySelectionFlags.Relation |
+				EntitySelectionFlags.Journals |
+				EntitySelectionFlags.AccountsPayable |
+				EntitySelectionFlags.AccountsReceivable |
 				EntitySelectionFlags.BalanceItem |
 				EntitySelectionFlags.Account |
 				EntitySelectionFlags.Item |
