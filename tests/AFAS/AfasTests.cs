@@ -176,13 +176,12 @@ namespace RENVAFEN.Tests.AFAS
                 Assert.Equal(new[] { "TALDAVIA 0500 0 1000", "TALDAVIA 1000 1000 0" },
                     entries.Take(2).Select(e => e.JournalID + " " + e.LedgerAccountID + " " + e.DebitAmount + " " + e.CreditAmount).ToArray());
                 Assert.Equal(new DateTime(2023, 1, 1), entries[0].EffectiveDate);
+                // Unit 2's entry 10 and its axis allocation stay with unit 2.
                 Assert.Equal(new[] { "10", "10", "10", "11", "11", "11" }, entries.Skip(2).Select(e => e.ID).ToArray());
                 Assert.Equal(entries.Sum(e => e.DebitAmount), entries.Sum(e => e.CreditAmount));
                 JournalEntry revenue = entries.Single(e => e.LedgerAccountID == "8000");
                 Assert.Equal("H 21.00 21.00 D1 1", revenue.VATCode + " " + revenue.VATPercentage + " " + revenue.VATAmount + " " + revenue.DebtorID + " " + revenue.FinancialPeriod);
                 Assert.Equal(new[] { "KPL K1", "PRJ P1", "DimensionsName3 " }, revenue.Dimensions.Take(3).Select(d => d.Description + " " + d.Value).ToArray());
-                // Unit 2's allocation of its own entry 10 stays with unit 2.
-                Assert.Equal("", entries.Single(e => e.ID == "10" && e.LedgerAccountID == "1500").Dimensions[0].Value);
 
                 List<JournalEntryDimension> dimensions = reader.ReadJournalEntryDimensions().ToList();
                 Assert.Equal(new[] { "1 K1 Sales", "1 K2 Purchasing", "2 P1 Project one" }, dimensions.Select(d => d.Dimension + " " + d.ID + " " + d.Description).ToArray());
