@@ -50,6 +50,9 @@ namespace TALDAVIA.DC
                                  | EntitySelectionFlags.DocumentsSales
                                  | EntitySelectionFlags.DocumentsPurchase
                                  | EntitySelectionFlags.Entries
+                                 | EntitySelectionFlags.Journals
+                                 | EntitySelectionFlags.Customers
+                                 | EntitySelectionFlags.Suppliers
                                  | EntitySelectionFlags.Matching
                                  | EntitySelectionFlags.Parameters;}
 

@@ -81,7 +81,7 @@ namespace TALDAVIA.DC
                 {
                     Name = "company",
                     Scope = ParameterScope.Company,
-                    Type = ParameterType.List,
+                    Type = ParameterType.ObjectList,
                     DisplayName = "Company",
                     Description = "List of companies",
                     Group = "Company"
@@ -178,6 +178,7 @@ namespace TALDAVIA.DC
             this._supportedEntities = EntitySelectionFlags.Accounts 
                 | EntitySelectionFlags.Budgets 
                 | EntitySelectionFlags.Journals 
+                | EntitySelectionFlags.JournalEntries
                 | EntitySelectionFlags.Project
                 | EntitySelectionFlags.Dimensions
                 | EntitySelectionFlags.Customers

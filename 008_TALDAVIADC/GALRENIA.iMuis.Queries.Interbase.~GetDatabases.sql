@@ -1,0 +1,3 @@
+SELECT admnr AS Id, naam AS Name, pad AS Location
+  FROM ADMXU
+ ORDER BY admnr
