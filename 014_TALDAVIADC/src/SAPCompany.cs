@@ -5,11 +5,7 @@ using System.Data.Common;
 
 using ERPConnect;
 using ERPConnect.Utils;
-using ERPConnect.Defaults;
-using ERPConnect.Tables;
-using ERPConnect.Structures;
 
-using Common;
 using TALDAVIA.Base;
 using TALDAVIA.Base.DynamicSQL;
 

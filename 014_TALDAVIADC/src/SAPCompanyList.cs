@@ -5,10 +5,8 @@ using System.Data.OleDb;
 using System.Data;
 
 using ERPConnect;
-using ERPConnect.Documents.Parameters;
 using ERPConnect.Utils;
 
-using Common;
 
 namespace TALDAVIA.DC
 {

@@ -1,4 +1,3 @@
-using Common;
 using ERPConnect;
 
 namespace TALDAVIA.DC

@@ -3,15 +3,9 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Data.SQLite;
 using System.Linq;
-using Connector;
 using ERPConnect;
 using ERPConnect.Utils;
 using TALDAVIA.Base;
-using TALDAVIA.Base.Date;
-using TALDAVIA.Base.Selection;
-using TALDAVIA.Base.Tests;
-using TALDAVIA.SAP.Common;
-using Factory = TALDAVIA.Base.Tests.Factory;
 
 namespace TALDAVIA.DC
 {	

@@ -346,7 +346,7 @@ namespace TALDAVIA.DC
 							catch (SQLiteException ex)
 							{
 								// Error 19 Constraint error
-								if (ex.ErrorCode == SQLiteErrorCode.Constraint)
+								if (ex.ResultCode == SQLiteErrorCode.Constraint)
 								{
 									// Constraint violations count as duplicates and the row is
 									// skipped, but the package still commits. Any other SQLite

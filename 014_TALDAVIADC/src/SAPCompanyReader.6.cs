@@ -5,7 +5,6 @@ using System.Data.SQLite;
 using System.Globalization;
 using System.IO;
 
-using RFCSDK;
 using TALDAVIA.Base.DynamicSQL;
 using GALRENIA.SAP;
 using GALRENIA.SAP.Properties;
@@ -685,17 +684,15 @@ namespace TALDAVIA.DC
           record = rdr;
 
           // Year 1 only validates the month and day. Year 1 is not a leap year, so BUTAG 29 with
-          // BUMON 2 throws, as does an impossible date like 31 April. YearStart is always 1.
+          // BUMON 2 throws, as does an impossible date like 31 April. DateBegin's year is always 1.
           DateTime _date = new DateTime(
                                                    1,
                                                    Convert.ToInt32(record["BUMON"]),
                                                    Convert.ToInt32(record["BUTAG"])
           );
           entry = new Period {
-                                                    ID = Convert.ToInt32(record["POPER"]),
-                                                    YearStart = _date.Year,
-                                                    DayStart = _date.Day,
-                                                    MonthStart = _date.Month,
+                                                    FinancialPeriod = Convert.ToInt32(record["POPER"]),
+                                                    DateBegin = _date,
           };
         } catch (Exception ex) {
           // Unlike the other readers, this catch wraps every exception, including SAPException.

@@ -886,7 +886,7 @@ namespace TALDAVIA.DC
         /// Reverse of StringToUInt64 for the padded form. It turns the value back into digits,
         /// removes the leading "1" marker, then strips the trailing '!' padding.
         /// </summary>
-        public string UInt64ToString(UInt64 value, uint toBase)
+        public string UInt64ToString(UInt64 value, uint toBase = 41)
         {
             string result = string.Empty;
 

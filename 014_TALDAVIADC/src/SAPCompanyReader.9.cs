@@ -5,15 +5,8 @@ using System.Data.Common;
 using System.Data;
 
 using ERPConnect;
-using ERPConnect.Defaults;
-using ERPConnect.Documents;
-using ERPConnect.Structures;
-using ERPConnect.Tables;
 using ERPConnect.Utils;
 
-using Common;
-using Common.UnitField;
-using Common.Checksum;
 
 using TALDAVIA.Base;
 using TALDAVIA.Base.DynamicSQL;

@@ -12,7 +12,7 @@ namespace TALDAVIA.DC
 
 	using TALDAVIA.Base;
 
-	using TALDAVIA.DC.Common;
+	using static TALDAVIA.DC.Common;
 
 	/// <summary>
 	/// Implementeringen af GALRENIA, DataCollector SAP ICompanReader interface 

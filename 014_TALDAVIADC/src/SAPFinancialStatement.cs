@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 
-using Common;
 
 namespace TALDAVIA.DC
 {
