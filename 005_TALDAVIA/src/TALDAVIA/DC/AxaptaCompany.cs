@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Data.SqlClient;
 
-using Connector;
 using GALRENIA.Axapta.Properties;
 
 namespace TALDAVIA.DC
@@ -170,7 +169,7 @@ namespace TALDAVIA.DC
 			{
 				throw new AxaptaException(
 					"The build number of Microsoft Dynamics AX cannot be determinined in the selected database.",
-					null,
+					(Exception)null,
 					null
 				    );
 			}
@@ -189,7 +188,7 @@ namespace TALDAVIA.DC
 			{
 				throw new AxaptaException(
 					$"U heeft de verkeerde connector geselecteerd.\r\nDe door u geselecteerde database kan alleen gelezen worden met behulp van een {(buildnumber < 6 ? "oudere" : "nieuwere")} connector.",
-					null,
+					(Exception)null,
 					null);
 			}
 

@@ -7,6 +7,7 @@ namespace TALDAVIA.DC
 	using System.Diagnostics;
 	using System.Globalization;
 	using Properties = GALRENIA.Axapta.Properties;
+	using AccountingEntity = EntitySelectionFlags;
 
 	public class AxaptaCompanyReader : ICompanyReader, IDisposable
 	{
