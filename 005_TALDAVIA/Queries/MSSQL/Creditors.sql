@@ -1,0 +1,20 @@
+-- Vendors of AX 4/2009 (VENDTABLE) with the number and IBAN of their default bank account.
+-- Slot 0: the quoted company ids.
+SELECT
+	CT.ACCOUNTNUM AS Id,
+	CT.NAME AS CompanyName,
+	CT.STREET AS StreetAddressStreet,
+	CT.ZIPCODE AS StreetAddressPostalCode,
+	CT.CITY AS StreetAddressCity,
+	CT.COUNTRYREGIONID AS StreetAddressCountry,
+	CT.PHONE AS Telephone,
+	CT.TELEFAX AS Fax,
+	CT.EMAIL AS Email,
+	CT.PAYMTERMID AS TermsOfPayment,
+	CT.VATNUM AS VATNumber,
+	ISNULL(BA.ACCOUNTNUM, '') AS BankAccount1,
+	ISNULL(BA.BANKIBAN, '') AS BankAccount2
+FROM VENDTABLE CT
+LEFT JOIN VENDBANKACCOUNT BA ON BA.VENDACCOUNT = CT.ACCOUNTNUM AND BA.ACCOUNTID = CT.BANKACCOUNT AND BA.DATAAREAID = CT.DATAAREAID
+WHERE CT.DATAAREAID IN ({0})
+ORDER BY CT.ACCOUNTNUM

@@ -1,0 +1,13 @@
+-- Fiscal periods of the company's ledger calendar (AX 2012 R2/R3). Type: 0 opening, 1 operating,
+-- 2 closing. Slots: 0 the quoted company ids, 1 the partition.
+SELECT
+	FCP.TYPE AS Type,
+	FCP.NAME AS Description,
+	FCP.STARTDATE AS DateBegin,
+	FCP.ENDDATE AS DateEnd
+FROM FISCALCALENDARPERIOD FCP
+JOIN LEDGER L ON L.FISCALCALENDAR = FCP.FISCALCALENDAR
+JOIN DIRPARTYTABLE CI ON CI.RECID = L.PRIMARYFORLEGALENTITY
+WHERE CI.DATAAREA IN ({0})
+	AND L.PARTITION = {1}
+ORDER BY FCP.STARTDATE, FCP.TYPE
