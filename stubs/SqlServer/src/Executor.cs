@@ -218,7 +218,7 @@ namespace SqlServerStandIn
           }
           var columns = new List<ColumnReader>();
           for (int i = 0; i < reader.FieldCount; i++)
-            columns.Add(new ColumnReader(reader.GetName(i), reader.GetDataTypeName(i)));
+            columns.Add(new ColumnReader(ColumnName(reader.GetName(i)), reader.GetDataTypeName(i)));
           var raw = new List<object[]>();
           while (!_formatOnly && reader.Read())
           {
@@ -240,6 +240,14 @@ namespace SqlServerStandIn
           return result;
         }
       }
+    }
+
+    /// <summary>A column of a subquery that SQLite names by its text, table.column, is named by the
+    /// column, as SQL Server names a column reference.</summary>
+    private static string ColumnName(string name)
+    {
+      Match m = Regex.Match(name, @"^(?:[A-Za-z_][\w$#@]*|""[^""]+"")\.(?:([A-Za-z_][\w$#@]*)|""([^""]+)"")$");
+      return !m.Success ? name : m.Groups[1].Success ? m.Groups[1].Value : m.Groups[2].Value;
     }
 
     /// <summary>A parameter value as the stand-in stores it (datetime as text, decimal as real).</summary>

@@ -145,8 +145,8 @@ namespace TALDAVIA.DC
                     list.Add(((AxaptaDimension)i).ToString());
                 }
                 var _dimensionParameters = new List<Parameter>();
-                // Ten parameters, Dimension1 to Dimension10, each start at 0, meaning no dimension
-                // is mapped.
+                // Ten parameters, Dimension1 to Dimension10, each start at "<not selected>", meaning
+                // no dimension is mapped.
                 for (int i = 1; i <= 10; i++)
                 {
                     var n = string.Format("Dimension{0}", i);
@@ -155,10 +155,10 @@ namespace TALDAVIA.DC
                             Name = n,
                             Description = n,
                             DisplayName = n,
-                            Value = 0,
+                            Value = "<not selected>",
                             Scope = ParameterScope.Entity,
                             Selection = SelectionFlags.CodesTitles,
-                            Type = ParameterType.CustomRadioGroup,
+                            Type = ParameterType.ObjectList,
                             Optional = true,
                             Group = "Dimensions"
                         };
