@@ -163,5 +163,88 @@ namespace RENVAFEN.Tests.Axapta
                 Assert.Equal(new[] { "admin|Administrator", "jdoe|John Doe" }, Lines(zip, "export_users.txt"));
             }
         }
+
+        [Fact]
+        public void Ax2012ConnectorExportsCompanyUsmfWithItsDimensionFromTheProgramsStart()
+        {
+            var companies = new List<string>();
+            var dimensions = new List<string>();
+            using (ZipArchive zip = Export(c => c is Axapta2012Connector, "AX2012", 1, companies, page =>
+            {
+                // Each dimension lists the two fixed ones and the system dimension of the database.
+                GridControl first = WizardTests.Find<GridControl>(page, "Dimension1");
+                dimensions.AddRange(((IEnumerable)first.DataSource).Cast<string>());
+                ((ColumnView)first.MainView).FocusedRowHandle = 2;
+                ((ColumnView)WizardTests.Find<GridControl>(page, "Dimension2").MainView).FocusedRowHandle = 1;
+            }))
+            {
+                Assert.Equal(new[] { "dat", "usmf" }, companies);
+                Assert.Equal(new[] { "JournalCategory", "PostingType", "Department" }, dimensions);
+                // Dimension 1 the department of the ledger dimension, 2 the posting type, the others
+                // the journal category (the first in their lists). The entry on another posting layer
+                // and company dat's are left out.
+                Assert.Equal(new[]
+                {
+                    "0|110100|TALDAVIA|2023000|OB-1|2023-01-01|2023-01-01|Opening|1000.00|0.00|0.00||||||0||2023-01-01||19|0|0|0|0|0|0|0|0",
+                    "0|300000|TALDAVIA|2023000|OB-1|2023-01-01|2023-01-01|Opening|0.00|1000.00|0.00||||||0||2023-01-01||19|0|0|0|0|0|0|0|0",
+                    "0|130100|TALDAVIA_CAT_2|2023001|SI-1|2023-01-10|2023-01-10|Invoice INV-1|121.00|0.00|0.00|||C10||jdoe|0|INV-1|2023-01-09||31|2|2|2|2|2|2|2|2",
+                    "0|401100|TALDAVIA_CAT_2|2023001|SI-1|2023-01-10|2023-01-10|Invoice INV-1|0.00|100.00|0.00|||C10||jdoe|0|INV-1|2023-01-09|SALES|51|2|2|2|2|2|2|2|2",
+                    "0|222200|TALDAVIA_CAT_2|2023001|SI-1|2023-01-10|2023-01-10|Invoice INV-1|0.00|21.00|0.00|||C10||jdoe|0|INV-1|2023-01-09||4|2|2|2|2|2|2|2|2",
+                    "0|601100|TALDAVIA_CAT_3|2023002|PI-1|2023-02-05|2023-02-05|Invoice VINV-77|50.00|0.00|0.00||||V20|jdoe|0|VINV-77|2023-02-03|ADMIN|71|3|3|3|3|3|3|3|3",
+                    "0|222300|TALDAVIA_CAT_3|2023002|PI-1|2023-02-05|2023-02-05|Invoice VINV-77|10.50|0.00|0.00||||V20|jdoe|0|VINV-77|2023-02-03||4|3|3|3|3|3|3|3|3",
+                    "0|200100|TALDAVIA_CAT_3|2023002|PI-1|2023-02-05|2023-02-05|Invoice VINV-77|0.00|60.50|0.00||||V20|jdoe|0|VINV-77|2023-02-03||41|3|3|3|3|3|3|3|3",
+                    "0|110100|Bank|2023002|PAY-1|2023-02-20|2023-02-20|Payment INV-1|100.00|0.00|0.00|||C10||jdoe|0||2023-02-20||14|15|15|15|15|15|15|15|15",
+                    "0|130100|Bank|2023002|PAY-1|2023-02-20|2023-02-20|Payment INV-1|0.00|100.00|0.00|||C10||jdoe|0||2023-02-20||31|15|15|15|15|15|15|15|15",
+                }, Lines(zip, "export_journalentries.txt"));
+                Assert.Equal(new[] { "ADMIN|Administration", "SALES|Sales department" }, Lines(zip, "export_journalentrydimensions1.txt"));
+                Assert.Contains("51|Sales order revenue", Lines(zip, "export_journalentrydimensions2.txt"));
+                Assert.Equal(new[] { "TALDAVIA|Opening balance|Miscellaneous|", "Bank|Bank journal|Bank|110100", "GenJrn|General journal|Miscellaneous|" },
+                    Lines(zip, "export_journals.txt").Where(line => !line.StartsWith("TALDAVIA_CAT_")));
+                Assert.Equal(new[] { "HIGH|Sales tax high|21|222200|222300" }, Lines(zip, "export_taxcodes.txt"));
+                Assert.Equal(new[] { "110100|Balance", "130100|Balance", "200100|Balance", "222200|Balance", "222300|Balance", "300000|Balance", "401100|ProfitAndLoss", "601100|ProfitAndLoss" },
+                    Lines(zip, "export_ledgeraccounts.txt").Select(line => line.Split('|')[0] + "|" + line.Split('|')[2]));
+                Assert.Equal(14, Lines(zip, "export_periods.txt").Length);
+                Assert.Equal(new[] { "C10|INV-1|2023-01-10|2023-02-09|121.00|21.00|Invoice INV-1|jdoe|2023001|USD|121.00|21.00|0" }, Lines(zip, "export_ar.txt"));
+                Assert.Equal(new[] { "V20|VINV-77|2023-02-05|2023-03-07|60.50|60.50|Invoice VINV-77|jdoe|2023002|USD|60.50|60.50|0" }, Lines(zip, "export_ap.txt"));
+                Assert.Equal(2, Lines(zip, "export_debitorentries.txt").Length);
+                Assert.Equal(new[] { "V20|TALDAVIA_CAT_3|2023002|VINV-77|2023-02-05|2023-03-07|2023-02-05|Invoice VINV-77|PI-1|-50.00|-10.50|0.00|-60.50|jdoe|Normal|0" },
+                    Lines(zip, "export_creditorentries.txt"));
+                // The party's address valid today, its primary phone and e-mail.
+                Assert.Equal("C10|Customer Ten|Pike Street 10|98101|Seattle|USA|206-555-0100||info@c10.example|||N30|US-123", Lines(zip, "export_debitors.txt")[1]);
+                Assert.Equal("V20|Vendor Twenty|Main Street 20|97201|Portland|USA|503-555-0200|503-555-0201||987654321||N14|US-987", Lines(zip, "export_creditors.txt")[1]);
+                Assert.Equal(new[] { "admin|Administrator", "jdoe|John Doe" }, Lines(zip, "export_users.txt"));
+            }
+        }
+
+        private void Refresh(IConnector connector, string database)
+        {
+            List<IParameter> parameters = connector.Parameters.ToList();
+            Parameter.Find(parameters, "server").Value = "127.0.0.1," + _server.Port;
+            Parameter.Find(parameters, "database").Value = database;
+            Parameter.Find(parameters, "integratedsecurity").Value = false;
+            Parameter.Find(parameters, "username").Value = "sa";
+            IConnection connection = connector.Connect(parameters);
+            Parameter.Find(parameters, "company").Refresh(connection);
+        }
+
+        [Fact]
+        public void Ax2009ConnectorRefusesTheAx2012Database()
+        {
+            var e = Assert.ThrowsAny<ConnectorException>(() => Refresh(new AxaptaConnector(), "AX2012"));
+            Assert.Equal("U heeft de verkeerde connector geselecteerd.\r\nDe door u geselecteerde database kan alleen gelezen worden met behulp van een nieuwere connector.", e.Message);
+        }
+
+        /// <summary>
+        /// A database without AX's setup log has no build to read: the connector's message, with
+        /// SQL Server's number for a missing object.
+        /// </summary>
+        [Fact]
+        public void DatabaseWithoutSetupLogGivesTheVersionError()
+        {
+            Create("OTHER", null);
+            var e = Assert.ThrowsAny<ConnectorException>(() => Refresh(new Axapta2012Connector(), "OTHER"));
+            Assert.Equal("The build number of Microsoft Dynamics AX cannot be determinined in the selected database.", e.Message);
+            Assert.Equal("208", e.ExceptionID);
+        }
     }
 }
