@@ -172,7 +172,7 @@ namespace TALDAVIA.DC
         /// <param name="username">The user name.</param>
         /// <param name="password">The user password.</param>
         /// <returns></returns>
-        private static string ConnectionStringDetail(IEnumerable<IParameter> parameters, string package, string dbname,
+        internal static string ConnectionStringDetail(IEnumerable<IParameter> parameters, string package, string dbname,
             string username, string password)
         {
             // The "Multivers" package connects through the local ODBC driver by way of MSDASQL;

@@ -1,4 +1,4 @@
-using Parameter = TALDAVIA.DC.Parameter<TALDAVIA.DC.ParameterType, TALDAVIA.DC.ParameterScope>;
+using Parameter = TALDAVIA.DC.Parameter;
 
 namespace TALDAVIA.DC
 {

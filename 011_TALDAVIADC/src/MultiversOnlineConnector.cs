@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Reflection;
-using Parameter = TALDAVIA.DC.Parameter<TALDAVIA.DC.ParameterType, TALDAVIA.DC.ParameterScope>;
+using Parameter = TALDAVIA.DC.Parameter;
 
 namespace TALDAVIA.DC
 {
