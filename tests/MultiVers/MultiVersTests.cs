@@ -74,7 +74,7 @@ namespace RENVAFEN.Tests.MultiVers
             List<IParameter> parameters = connector.Parameters.ToList();
             Parameter.Find(parameters, "password").Value = "ODBC";
             Parameter.Find(parameters, "yearfirst").Value = 2023;
-            Parameter.Find(parameters, "dateapar").Value = new DateTime(2023, 12, 31);
+            Parameter.Find(parameters, "dateapar").Value = new DateTime(2023, 3, 2);
             connection = connector.Connect(parameters);
             companies = Parameter.Find(parameters, "company");
             return parameters;
@@ -134,7 +134,8 @@ namespace RENVAFEN.Tests.MultiVers
             {
                 Assert.Equal(15, WizardTests.Lines(zip, "export_journalentries.txt").Length - 1);
                 Assert.Contains(WizardTests.Lines(zip, "export_journalentries.txt"), line => line.Contains("|8000|VRK|2023001|23100001|2023-01-20|2023-01-20|Vlees januari|0.00|200.00|-42.00|H|21|"));
-                Assert.Contains(WizardTests.Lines(zip, "export_ar.txt"), line => line.Contains("|F23-002|"));
+                Assert.Equal(new[] { "F23-002" }, WizardTests.Lines(zip, "export_ar.txt").Skip(1).Select(line => line.Split('|')[3]).ToArray());
+                Assert.Contains(WizardTests.Lines(zip, "export_ap.txt"), line => line.Contains("|L001|I-7781|2023-02-15|2023-03-17|605.00|305.00|"));
             }
         }
 
@@ -171,11 +172,12 @@ namespace RENVAFEN.Tests.MultiVers
                 Assert.Equal(new[] { "242 42", "121 21", "-242 0" }, debtorEntries.Select(e => e.TotalAmount.ToString("0") + " " + e.VatAmount.ToString("0")).ToArray());
                 Assert.Equal(new[] { CreditorDebtorEntryType.Invoice, CreditorDebtorEntryType.Payment }, reader.ReadCreditorEntries().Select(e => e.Type).ToArray());
 
-                // On 31 December F23-001 is paid, F23-002 open, I-7781 paid in part.
+                // On 2 March F23-001 is paid (1 March) and F23-002 open; the payment of I-7781
+                // comes later (5 March).
                 AccountReceivable receivable = reader.ReadAccountsReceivable().Single();
                 Assert.Equal("F23-002 121 121 2023/2", receivable.InvoiceNumber + " " + receivable.InvoiceAmount.ToString("0") + " " + receivable.InvoiceOpenAmount.ToString("0") + " " + receivable.FinancialYear + "/" + receivable.FinancialPeriod);
                 AccountPayable payable = reader.ReadAccountsPayable().Single();
-                Assert.Equal("I-7781 605 305 105", payable.InvoiceNumber + " " + payable.InvoiceAmount.ToString("0") + " " + payable.InvoiceOpenAmount.ToString("0") + " " + payable.InvoiceVatAmount.ToString("0"));
+                Assert.Equal("I-7781 605 605 105", payable.InvoiceNumber + " " + payable.InvoiceAmount.ToString("0") + " " + payable.InvoiceOpenAmount.ToString("0") + " " + payable.InvoiceVatAmount.ToString("0"));
             }
         }
 
