@@ -17,7 +17,7 @@ namespace TALDAVIA.DC
         /// </summary>
         protected static readonly string[] AccountStructure = { "GLOBJ+GLSUB", "GLMCU+GLOBJ+GLSUB", "GLMCU+GLOBJ", "GLOBJ" };
 
-        private static IEnumerable<IParameter> _jdeParametersOracle
+        internal static IEnumerable<IParameter> _jdeParametersOracle
         {
             get
             {
