@@ -74,7 +74,7 @@ namespace System.Data.OracleClient
             }
         }
 
-        /// <summary>Lower-case names of the tables and views of the data file (plus DUAL).</summary>
+        /// <summary>Names of the tables and views of the data file.</summary>
         internal HashSet<string> Tables
         {
             get { return _tables; }
@@ -83,49 +83,21 @@ namespace System.Data.OracleClient
         /// <summary>
         /// Resolves the descriptor to a data file and opens it. An unknown service or a missing data
         /// file gives ORA-12514, an unset or missing data folder ORA-12541, a descriptor without a host
-        /// ORA-12545, a protocol other than TCP ORA-12538. A SQLCipher-encrypted file opens with the
-        /// password as its key; a wrong password gives ORA-01017.
+        /// ORA-12545, a protocol other than TCP ORA-12538. User and password are taken as given.
         /// </summary>
         public override void Open()
         {
             if (_sqlite != null)
                 throw new InvalidOperationException("The connection is already open.");
 
-            var builder = new OracleConnectionStringBuilder(_connectionString);
-            string file = DataFile(builder.DataSource);
-
-            SQLiteConnection sqlite = Connect(file, null);
-            try
-            {
-                Probe(sqlite);
-            }
-            catch (SQLiteException ex) when (ex.ResultCode == SQLiteErrorCode.NotADb)
-            {
-                // Not readable without a key: an encrypted data file, whose key is the password.
-                sqlite.Dispose();
-                sqlite = string.IsNullOrEmpty(builder.Password) ? null : Connect(file, builder.Password);
-                try
-                {
-                    if (sqlite == null)
-                        throw new OracleException(1017, "invalid username/password; logon denied", ex);
-                    Probe(sqlite);
-                }
-                catch (SQLiteException inner)
-                {
-                    sqlite.Dispose();
-                    throw new OracleException(1017, "invalid username/password; logon denied", inner);
-                }
-            }
-
+            SQLiteConnection sqlite = Connect(DataFile(new OracleConnectionStringBuilder(_connectionString).DataSource));
             try
             {
                 OracleFunctions.Bind(sqlite);
                 var tables = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
                 using (var command = sqlite.CreateCommand())
                 {
-                    command.CommandText = "CREATE TEMP VIEW IF NOT EXISTS dual AS SELECT 'X' AS dummy";
-                    command.ExecuteNonQuery();
-                    command.CommandText = "SELECT name FROM sqlite_master WHERE type IN ('table', 'view') UNION SELECT name FROM sqlite_temp_master WHERE type IN ('table', 'view')";
+                    command.CommandText = "SELECT name FROM sqlite_master WHERE type IN ('table', 'view')";
                     using (var reader = command.ExecuteReader())
                         while (reader.Read())
                             tables.Add(reader.GetString(0));
@@ -221,14 +193,12 @@ namespace System.Data.OracleClient
             return match.Success ? match.Groups[1].Value : string.Empty;
         }
 
-        private static SQLiteConnection Connect(string file, string password)
+        private static SQLiteConnection Connect(string file)
         {
             var builder = new SQLiteConnectionStringBuilder { DataSource = file, FailIfMissing = true };
             var sqlite = new SQLiteConnection(builder.ConnectionString);
             try
             {
-                if (password != null)
-                    sqlite.SetPassword(password);
                 sqlite.Open();
             }
             catch (SQLiteException ex)
@@ -237,16 +207,6 @@ namespace System.Data.OracleClient
                 throw new OracleException(12514, "TNS:listener does not currently know of service requested in connect descriptor", ex);
             }
             return sqlite;
-        }
-
-        /// <summary>Reads the schema, which fails with "file is not a database" for an encrypted file.</summary>
-        private static void Probe(SQLiteConnection sqlite)
-        {
-            using (var command = sqlite.CreateCommand())
-            {
-                command.CommandText = "SELECT count(*) FROM sqlite_master";
-                command.ExecuteScalar();
-            }
         }
     }
 }

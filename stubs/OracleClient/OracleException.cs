@@ -45,8 +45,6 @@ namespace System.Data.OracleClient
                 return new OracleException(904, "invalid identifier (" + LastLine(message) + ")", ex);
             if (message.Contains("syntax error") || message.Contains("incomplete input"))
                 return new OracleException(900, "invalid SQL statement (" + LastLine(message) + ")", ex);
-            if (ex.ResultCode == SQLiteErrorCode.NotADb)
-                return new OracleException(1017, "invalid username/password; logon denied", ex);
             // No ORA number fits: the code stays 0 and the message is SQLite's own.
             return new OracleException(0, LastLine(message), ex);
         }

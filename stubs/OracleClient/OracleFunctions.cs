@@ -35,22 +35,19 @@ namespace System.Data.OracleClient
             }
         }
 
-        /// <summary>Adds NVL, DECODE, TO_DATE, TO_CHAR, TRUNC and SYSDATE to the connection.</summary>
+        /// <summary>Adds NVL, DECODE, TO_DATE and TO_CHAR to the connection.</summary>
         public static void Bind(SQLiteConnection connection)
         {
-            Add(connection, "nvl", 2, Nvl, true);
-            Add(connection, "decode", -1, Decode, true);
-            Add(connection, "to_date", -1, ToDate, true);
-            Add(connection, "to_char", -1, ToChar, true);
-            Add(connection, "trunc", -1, Trunc, true);
-            Add(connection, "sysdate", 0, args => DateText(DateTime.Now), false);
+            Add(connection, "nvl", 2, Nvl);
+            Add(connection, "decode", -1, Decode);
+            Add(connection, "to_date", -1, ToDate);
+            Add(connection, "to_char", -1, ToChar);
         }
 
-        private static void Add(SQLiteConnection connection, string name, int arguments, Func<object[], object> body, bool deterministic)
+        private static void Add(SQLiteConnection connection, string name, int arguments, Func<object[], object> body)
         {
             var attribute = new SQLiteFunctionAttribute(name, arguments, FunctionType.Scalar);
-            if (deterministic)
-                attribute.FuncFlags = SQLiteFunctionFlags.SQLITE_DETERMINISTIC;
+            attribute.FuncFlags = SQLiteFunctionFlags.SQLITE_DETERMINISTIC;
             connection.BindFunction(attribute, new Scalar(body));
         }
 
@@ -151,8 +148,7 @@ namespace System.Data.OracleClient
 
         private static readonly string[] Codes =
         {
-            "MONTH", "YYYY", "RRRR", "HH24", "HH12", "YEAR", "MON", "DAY", "A.M.", "P.M.",
-            "YY", "RR", "MM", "DD", "DY", "HH", "MI", "SS", "AM", "PM", "FM", "Q"
+            "YYYY", "RRRR", "HH24", "HH12", "YY", "RR", "MM", "DD", "HH", "MI", "SS", "FM"
         };
 
         private static List<Element> ParseModel(string model)
@@ -192,46 +188,6 @@ namespace System.Data.OracleClient
             return elements;
         }
 
-        /// <summary>Oracle writes a name in the case of the element: MON gives JAN, Mon Jan, mon jan.</summary>
-        private static string InCase(string name, string element)
-        {
-            if (element.Length > 1 && char.IsUpper(element[0]) && char.IsLower(element[1]))
-                return name.Substring(0, 1).ToUpperInvariant() + name.Substring(1).ToLowerInvariant();
-            return char.IsUpper(element[0]) ? name.ToUpperInvariant() : name.ToLowerInvariant();
-        }
-
-        private static string FormatDate(DateTime date, string model)
-        {
-            var text = new StringBuilder();
-            bool fill = true;
-            DateTimeFormatInfo names = Invariant.DateTimeFormat;
-            foreach (Element element in ParseModel(model))
-            {
-                switch (element.Code)
-                {
-                    case null: text.Append(element.Text); break;
-                    case "FM": fill = !fill; break;
-                    case "YYYY": case "RRRR": text.Append(date.Year.ToString("0000", Invariant)); break;
-                    case "YY": case "RR": text.Append((date.Year % 100).ToString("00", Invariant)); break;
-                    case "YEAR": text.Append(InCase(date.Year.ToString(Invariant), element.Text)); break;
-                    case "MONTH": text.Append(InCase(fill ? names.GetMonthName(date.Month).PadRight(9) : names.GetMonthName(date.Month), element.Text)); break;
-                    case "MON": text.Append(InCase(names.GetAbbreviatedMonthName(date.Month), element.Text)); break;
-                    case "MM": text.Append(date.Month.ToString(fill ? "00" : "0", Invariant)); break;
-                    case "DAY": text.Append(InCase(fill ? names.GetDayName(date.DayOfWeek).PadRight(9) : names.GetDayName(date.DayOfWeek), element.Text)); break;
-                    case "DY": text.Append(InCase(names.GetAbbreviatedDayName(date.DayOfWeek), element.Text)); break;
-                    case "DD": text.Append(date.Day.ToString(fill ? "00" : "0", Invariant)); break;
-                    case "HH24": text.Append(date.Hour.ToString(fill ? "00" : "0", Invariant)); break;
-                    case "HH": case "HH12": text.Append(((date.Hour + 11) % 12 + 1).ToString(fill ? "00" : "0", Invariant)); break;
-                    case "MI": text.Append(date.Minute.ToString(fill ? "00" : "0", Invariant)); break;
-                    case "SS": text.Append(date.Second.ToString(fill ? "00" : "0", Invariant)); break;
-                    case "AM": case "PM": text.Append(InCase(date.Hour < 12 ? "AM" : "PM", element.Text)); break;
-                    case "A.M.": case "P.M.": text.Append(InCase(date.Hour < 12 ? "A.M." : "P.M.", element.Text)); break;
-                    case "Q": text.Append(((date.Month + 2) / 3).ToString(Invariant)); break;
-                }
-            }
-            return text.ToString();
-        }
-
         /// <summary>The .NET exact-parse format for an Oracle date model (strict, or with 1-digit fields).</summary>
         private static string ParseFormat(string model, bool lenient)
         {
@@ -247,18 +203,12 @@ namespace System.Data.OracleClient
                     case "FM": break;
                     case "YYYY": case "RRRR": format.Append("yyyy"); break;
                     case "YY": case "RR": format.Append("yy"); break;
-                    case "MONTH": format.Append("MMMM"); break;
-                    case "MON": format.Append("MMM"); break;
                     case "MM": format.Append(lenient ? "M" : "MM"); break;
-                    case "DAY": format.Append("dddd"); break;
-                    case "DY": format.Append("ddd"); break;
                     case "DD": format.Append(lenient ? "d" : "dd"); break;
                     case "HH24": format.Append(lenient ? "H" : "HH"); break;
                     case "HH": case "HH12": format.Append(lenient ? "h" : "hh"); break;
                     case "MI": format.Append(lenient ? "m" : "mm"); break;
                     case "SS": format.Append(lenient ? "s" : "ss"); break;
-                    case "AM": case "PM": format.Append("tt"); break;
-                    default: throw Error(1821, "date format not recognized");
                 }
             }
             return format.ToString();
@@ -266,9 +216,9 @@ namespace System.Data.OracleClient
 
         #endregion
 
-        #region TO_DATE, TO_CHAR, TRUNC
+        #region TO_DATE, TO_CHAR
 
-        /// <summary>TO_DATE(text [, model]): the date as date text. Without a model: date text or DD-MON-RR.</summary>
+        /// <summary>TO_DATE(text [, model]): the date as date text. Without a model: date text.</summary>
         private static object ToDate(object[] args)
         {
             if (args.Length < 1 || args.Length > 3)
@@ -277,34 +227,25 @@ namespace System.Data.OracleClient
                 return null;
             string text = Convert.ToString(args[0], Invariant).Trim();
             DateTime date;
-            string[] formats = args.Length > 1 && !IsNull(args[1])
-                ? new[] { ParseFormat(Convert.ToString(args[1], Invariant), false), ParseFormat(Convert.ToString(args[1], Invariant), true) }
-                : new[] { "dd-MMM-yy", "dd-MMM-yyyy" };
-            if (DateTime.TryParseExact(text, formats, Invariant, DateTimeStyles.AllowWhiteSpaces, out date) || TryParseDateText(text, out date))
+            string model = args.Length > 1 && !IsNull(args[1]) ? Convert.ToString(args[1], Invariant) : null;
+            if ((model != null && DateTime.TryParseExact(text, new[] { ParseFormat(model, false), ParseFormat(model, true) }, Invariant, DateTimeStyles.AllowWhiteSpaces, out date))
+                || TryParseDateText(text, out date))
                 return DateText(date);
             throw Error(1861, "literal does not match format string");
         }
 
-        /// <summary>TO_CHAR(date or number [, model]).</summary>
+        /// <summary>TO_CHAR(text or number): the text, or the number as text.</summary>
         private static object ToChar(object[] args)
         {
-            if (args.Length < 1 || args.Length > 3)
+            if (args.Length != 1)
                 throw Error(909, "invalid number of arguments");
             object value = args[0];
-            if (IsNull(value))
-                return null;
-            string model = args.Length > 1 && !IsNull(args[1]) ? Convert.ToString(args[1], Invariant) : null;
-
-            DateTime date;
-            if (value is string && TryParseDateText((string)value, out date))
-                return model == null ? (string)value : FormatDate(date, model);
-            if (value is string && model == null)
-                return value;
-
+            if (IsNull(value) || value is string)
+                return IsNull(value) ? null : value;
             double number;
             if (!TryNumber(value, out number))
                 throw Error(1722, "invalid number");
-            return model == null ? NumberText(number) : FormatNumber(number, model);
+            return NumberText(number);
         }
 
         /// <summary>A number as Oracle writes it without a model: 12.5 gives "12.5", 0.5 ".5".</summary>
@@ -316,82 +257,6 @@ namespace System.Data.OracleClient
             if (text.StartsWith("0.", StringComparison.Ordinal)) text = text.Substring(1);
             else if (text.StartsWith("-0.", StringComparison.Ordinal)) text = "-" + text.Substring(2);
             return text;
-        }
-
-        /// <summary>A number by a model of 9, 0, D or ".", G or ",", with FM to drop the padding.</summary>
-        private static string FormatNumber(double number, string model)
-        {
-            bool fill = true;
-            var format = new StringBuilder();
-            int width = 0;
-            foreach (char c in model.ToUpperInvariant().Replace("FM", "\u0001"))
-            {
-                switch (c)
-                {
-                    case '\u0001': fill = false; continue;
-                    case '9': format.Append('#'); break;
-                    case '0': format.Append('0'); break;
-                    case 'D': case '.': format.Append('.'); break;
-                    case 'G': case ',': format.Append(','); break;
-                    default: throw Error(1481, "invalid number format model");
-                }
-                width++;
-            }
-            // Oracle always writes the last digit before the decimal point.
-            string pattern = format.ToString();
-            int point = pattern.IndexOf('.');
-            int last = (point < 0 ? pattern.Length : point) - 1;
-            if (last >= 0 && pattern[last] == '#')
-                pattern = pattern.Substring(0, last) + "0" + pattern.Substring(last + 1);
-
-            string text = number.ToString(pattern, Invariant);
-            if (text.TrimStart('-').Length > width)
-                return new string('#', width + 1);
-            return fill ? text.PadLeft(width + 1) : text;
-        }
-
-        /// <summary>TRUNC(date [, model]) to the day, month (MM), year (YYYY), quarter (Q), hour or minute;
-        /// TRUNC(number [, places]) toward zero.</summary>
-        private static object Trunc(object[] args)
-        {
-            if (args.Length < 1 || args.Length > 2)
-                throw Error(909, "invalid number of arguments");
-            object value = args[0];
-            if (IsNull(value))
-                return null;
-            object model = args.Length > 1 && !IsNull(args[1]) ? args[1] : null;
-
-            DateTime date;
-            if (value is string && TryParseDateText((string)value, out date))
-            {
-                switch (model == null ? "DD" : Convert.ToString(model, Invariant).Trim().ToUpperInvariant())
-                {
-                    case "DD": case "DDD": case "J":
-                        return DateText(date.Date);
-                    case "MM": case "MON": case "MONTH": case "RM":
-                        return DateText(new DateTime(date.Year, date.Month, 1));
-                    case "Y": case "YY": case "YYY": case "YYYY": case "SYYYY": case "YEAR": case "SYEAR":
-                        return DateText(new DateTime(date.Year, 1, 1));
-                    case "Q":
-                        return DateText(new DateTime(date.Year, (date.Month - 1) / 3 * 3 + 1, 1));
-                    case "HH": case "HH12": case "HH24":
-                        return DateText(date.Date.AddHours(date.Hour));
-                    case "MI":
-                        return DateText(date.Date.AddHours(date.Hour).AddMinutes(date.Minute));
-                    default:
-                        throw Error(1898, "too many precision specifiers");
-                }
-            }
-
-            double number;
-            if (!TryNumber(value, out number))
-                throw Error(1722, "invalid number");
-            int places = model == null ? 0 : Convert.ToInt32(model, Invariant);
-            double scale = Math.Pow(10, places);
-            double result = Math.Truncate(number * scale) / scale;
-            if (places <= 0 && Math.Abs(result) < 9.2e18)
-                return (long)result;
-            return result;
         }
 
         #endregion

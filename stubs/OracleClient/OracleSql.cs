@@ -1,6 +1,6 @@
 // Part of the stand-in for Oracle's client (System.Data.OracleClient, which needs OCI): rewrites the
 // Oracle SQL the connectors send into SQL that SQLite runs. Functions (NVL, DECODE, TO_DATE,
-// TO_CHAR, TRUNC, SYSDATE) are added to SQLite by OracleFunctions; DUAL is a view of the connection.
+// TO_CHAR) are added to SQLite by OracleFunctions.
 using System.Collections.Generic;
 using System.Text;
 
@@ -24,7 +24,6 @@ namespace System.Data.OracleClient
         /// and "PRODDTA.F0010" read "fnd_product_groups" and "F0010" (a name the file lacks keeps its
         /// prefix, and SQLite's "no such table" becomes ORA-00942);</item>
         /// <item>a name holding "$" (v$instance) is quoted, so a table of that name is found;</item>
-        /// <item>SYSDATE becomes the call sysdate();</item>
         /// <item>":name" binds stay (SQLite binds them by name) and are collected.</item>
         /// </list>
         /// A ";" outside literals gives ORA-00911 as on Oracle, which runs one statement at a time.
@@ -71,12 +70,6 @@ namespace System.Data.OracleClient
                     continue;
                 }
 
-                if (string.Equals(token.Text, "sysdate", StringComparison.OrdinalIgnoreCase) && !FollowedByParenthesis(tokens, i))
-                {
-                    text.Append("sysdate()");
-                    continue;
-                }
-
                 text.Append(token.Text);
             }
 
@@ -87,17 +80,6 @@ namespace System.Data.OracleClient
         private static string NameOf(Token token)
         {
             return token.Kind == Kind.QuotedName ? token.Text.Substring(1, token.Text.Length - 2).Replace("\"\"", "\"") : token.Text;
-        }
-
-        private static bool FollowedByParenthesis(List<Token> tokens, int i)
-        {
-            for (int j = i + 1; j < tokens.Count; j++)
-            {
-                if (tokens[j].Kind == Kind.Space || tokens[j].Kind == Kind.Comment)
-                    continue;
-                return tokens[j].Text == "(";
-            }
-            return false;
         }
 
         private enum Kind { Space, Comment, Literal, QuotedName, Word, Number, Bind, Other }
