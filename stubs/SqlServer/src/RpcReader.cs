@@ -58,18 +58,6 @@ namespace SqlServerStandIn
       byte type = _r.ReadByte();
       switch (type)
       {
-        case 0x1F: return null;                          // NULL
-        case 0x30: return (long)_r.ReadByte();           // tinyint
-        case 0x32: return _r.ReadByte() != 0;            // bit
-        case 0x34: return (long)_r.ReadInt16();          // smallint
-        case 0x38: return (long)_r.ReadInt32();          // int
-        case 0x7F: return _r.ReadInt64();                // bigint
-        case 0x3B: return (double)_r.ReadSingle();       // real
-        case 0x3E: return _r.ReadDouble();               // float
-        case 0x3C: return Money(8);                      // money
-        case 0x7A: return Money(4);                      // smallmoney
-        case 0x3D: return DateTimeValue(8);              // datetime
-        case 0x3A: return DateTimeValue(4);              // smalldatetime
         case 0x26:                                       // intn
           {
             _r.ReadByte();
@@ -97,12 +85,6 @@ namespace SqlServerStandIn
               return null;
             return len == 4 ? (double)_r.ReadSingle() : _r.ReadDouble();
           }
-        case 0x6E:                                       // moneyn
-          {
-            _r.ReadByte();
-            byte len = _r.ReadByte();
-            return len == 0 ? null : Money(len);
-          }
         case 0x6F:                                       // datetimen
           {
             _r.ReadByte();
@@ -126,72 +108,15 @@ namespace SqlServerStandIn
               value /= 10m;
             return positive ? value : -value;
           }
-        case 0x24:                                       // uniqueidentifier
-          {
-            _r.ReadByte();
-            byte len = _r.ReadByte();
-            return len == 0 ? (object)null : new Guid(_r.ReadBytes(16)).ToString();
-          }
-        case 0x28:                                       // date
-          {
-            byte len = _r.ReadByte();
-            return len == 0 ? (object)null : DateOf(_r.ReadBytes(3));
-          }
-        case 0x29:                                       // time
-        case 0x2A:                                       // datetime2
-        case 0x2B:                                       // datetimeoffset
-          {
-            byte scale = _r.ReadByte();
-            byte len = _r.ReadByte();
-            if (len == 0)
-              return null;
-            int timeLength = scale <= 2 ? 3 : scale <= 4 ? 4 : 5;
-            byte[] time = _r.ReadBytes(timeLength);
-            long units = 0;
-            for (int i = timeLength - 1; i >= 0; i--)
-              units = units * 256 + time[i];
-            for (int i = scale; i < 7; i++)
-              units *= 10;
-            var timeOfDay = new TimeSpan(units);
-            if (type == 0x29)
-              return timeOfDay.ToString();
-            DateTime date = DateOf(_r.ReadBytes(3)) + timeOfDay;
-            if (type == 0x2B)
-              date = date.AddMinutes(_r.ReadInt16()); // offset: the value is sent in UTC
-            return date;
-          }
         case 0xE7:                                       // nvarchar
         case 0xEF:                                       // nchar
-        case 0xA7:                                       // varchar
-        case 0xAF:                                       // char
           {
             ushort maxLength = _r.ReadUInt16();
             _r.ReadBytes(5); // collation
             byte[] data = maxLength == 0xFFFF ? ReadPlp() : ReadShortData();
             if (data == null)
               return null;
-            return type == 0xE7 || type == 0xEF ? Encoding.Unicode.GetString(data) : Encoding.GetEncoding(1252).GetString(data);
-          }
-        case 0xA5:                                       // varbinary
-        case 0xAD:                                       // binary
-          {
-            ushort maxLength = _r.ReadUInt16();
-            return maxLength == 0xFFFF ? ReadPlp() : ReadShortData();
-          }
-        case 0x63:                                       // ntext
-        case 0x23:                                       // text
-        case 0x22:                                       // image
-          {
-            _r.ReadInt32(); // max length
-            if (type != 0x22)
-              _r.ReadBytes(5);
-            int len = _r.ReadInt32();
-            if (len < 0)
-              return null;
-            byte[] data = _r.ReadBytes(len);
-            if (type == 0x22)
-              return data;
-            return type == 0x63 ? Encoding.Unicode.GetString(data) : Encoding.GetEncoding(1252).GetString(data);
+            return Encoding.Unicode.GetString(data);
           }
         default:
           throw new SqlServerError(8009, 16, "The SQL Server stand-in does not handle parameters of TDS type 0x" + type.ToString("X2") + ".");
@@ -228,12 +153,6 @@ namespace SqlServerStandIn
       return data.ToArray();
     }
 
-    private decimal Money(int length)
-    {
-      long units = length == 4 ? _r.ReadInt32() : ((long)_r.ReadInt32() << 32) | _r.ReadUInt32();
-      return units / 10000m;
-    }
-
     private DateTime DateTimeValue(int length)
     {
       var baseDate = new DateTime(1900, 1, 1);
@@ -246,12 +165,6 @@ namespace SqlServerStandIn
       int d = _r.ReadInt32();
       uint ticks = _r.ReadUInt32();
       return baseDate.AddDays(d).AddMilliseconds(Math.Round(ticks / 0.3));
-    }
-
-    private static DateTime DateOf(byte[] bytes)
-    {
-      int days = bytes[0] | (bytes[1] << 8) | (bytes[2] << 16);
-      return new DateTime(1, 1, 1).AddDays(days);
     }
   }
 }

@@ -1,5 +1,5 @@
-// Stands in for Microsoft SQL Server: the T-SQL functions SQLite lacks (GETDATE, LEN, DAY,
-// MONTH, YEAR), bound to each SQLite connection of the stand-in.
+// Stands in for Microsoft SQL Server: the T-SQL functions SQLite lacks (GETDATE, DAY, MONTH,
+// YEAR), bound to each SQLite connection of the stand-in.
 using System;
 using System.Data.SQLite;
 using System.Globalization;
@@ -13,7 +13,6 @@ namespace SqlServerStandIn
     public static void Bind(SQLiteConnection connection)
     {
       connection.BindFunction(new SQLiteFunctionAttribute("GETDATE", 0, FunctionType.Scalar), new GetDate());
-      connection.BindFunction(new SQLiteFunctionAttribute("LEN", 1, FunctionType.Scalar), new Len());
       connection.BindFunction(new SQLiteFunctionAttribute("DAY", 1, FunctionType.Scalar), new DatePart(d => d.Day));
       connection.BindFunction(new SQLiteFunctionAttribute("MONTH", 1, FunctionType.Scalar), new DatePart(d => d.Month));
       connection.BindFunction(new SQLiteFunctionAttribute("YEAR", 1, FunctionType.Scalar), new DatePart(d => d.Year));
@@ -38,17 +37,6 @@ namespace SqlServerStandIn
       public override object Invoke(object[] args)
       {
         return Format(DateTime.Now);
-      }
-    }
-
-    /// <summary>Characters without the trailing blanks, as SQL Server's LEN counts.</summary>
-    private sealed class Len : SQLiteFunction
-    {
-      public override object Invoke(object[] args)
-      {
-        if (args[0] == null || args[0] is DBNull)
-          return null;
-        return (long)Convert.ToString(args[0], CultureInfo.InvariantCulture).TrimEnd(' ').Length;
       }
     }
 

@@ -17,7 +17,6 @@ namespace SqlServerStandIn
     private readonly Catalog _catalog;
     private TdsStream _stream;
     private Executor _executor;
-    private string _loginDatabase;
 
     public TdsSession(TcpClient client, Catalog catalog)
     {
@@ -165,7 +164,6 @@ namespace SqlServerStandIn
         return false;
       }
       database = _catalog.Canonical(database);
-      _loginDatabase = database;
       _executor = new Executor(_catalog, database);
       if (packetSize < 512 || packetSize > 32767)
         packetSize = 4096;
