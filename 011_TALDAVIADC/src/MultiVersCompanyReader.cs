@@ -14,11 +14,6 @@ namespace TALDAVIA.DC
     public class MultiVersCompanyReader : ICompanyReader, IDisposable
     {
         /// <summary>
-        /// Call back function for the progress of the import.
-        /// </summary>
-        private ImportProgressCallback _progressCallBack;
-
-        /// <summary>
         /// The ODBC connection string of the administration's database.
         /// </summary>
         private readonly string _connectionString;
@@ -27,8 +22,6 @@ namespace TALDAVIA.DC
 
         public MultiVersCompanyReader(ISelection selection, ImportProgressCallback progressCallBack)
         {
-            _progressCallBack = progressCallBack;
-
             // Throws InvalidCastException when the selection's company is of another connector.
             MultiVersCompany company = (MultiVersCompany)selection.Company;
             IConnection connection = company.Connection;

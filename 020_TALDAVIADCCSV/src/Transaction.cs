@@ -10,11 +10,8 @@ namespace TALDAVIA.DC.CSV
     /// </summary>
     public class Transaction : DbTransaction
     {
-        private DataWriter _writer;
-
         public Transaction(DataWriter writer)
         {
-            _writer = writer;
         }
 
         public override IsolationLevel IsolationLevel

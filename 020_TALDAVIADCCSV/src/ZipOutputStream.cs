@@ -11,11 +11,9 @@ namespace TALDAVIA.DC.CSV
     public class ZipOutputStream
     {
         private ICSharpCode.SharpZipLib.Zip.ZipOutputStream _zip;
-        private string _password;
 
         public ZipOutputStream(string fileName, string password, string comment)
         {
-            _password = password;
             _zip = new ICSharpCode.SharpZipLib.Zip.ZipOutputStream(File.Create(fileName));
             _zip.SetComment(comment);
             if (!string.IsNullOrEmpty(password))
@@ -24,15 +22,11 @@ namespace TALDAVIA.DC.CSV
 
         /// <summary>
         /// Starts a new entry and returns the stream its text is written to. Closing that stream
-        /// finishes the entry, which must happen before the next entry is started. With a
-        /// password, encrypt asks for AES-256 instead of the classic zip password scheme.
+        /// finishes the entry, which must happen before the next entry is started.
         /// </summary>
         public Stream CreateSubStream(string entryName, bool encrypt)
         {
-            var entry = new ICSharpCode.SharpZipLib.Zip.ZipEntry(entryName);
-            if (encrypt && !string.IsNullOrEmpty(_password))
-                entry.AESKeySize = 256;
-            _zip.PutNextEntry(entry);
+            _zip.PutNextEntry(new ICSharpCode.SharpZipLib.Zip.ZipEntry(entryName));
             return new SubStream(_zip);
         }
 

@@ -11,11 +11,8 @@ namespace TALDAVIA.DC.FDB
     /// </summary>
     public class Transaction : DbTransaction
     {
-        private readonly DataWriter _writer;
-
         public Transaction(DataWriter writer)
         {
-            _writer = writer;
         }
 
         public override IsolationLevel IsolationLevel

@@ -199,8 +199,6 @@ namespace TALDAVIA.DC
 
     public class UserGroup
     {
-        public static readonly UserGroup Empty = new UserGroup();
-
         public string ID { get; set; }
         public string Name { get; set; }
     }

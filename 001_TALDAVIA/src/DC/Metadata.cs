@@ -60,11 +60,6 @@ namespace TALDAVIA.DC
 
         public Metadata(ISelection selection)
         {
-            if (selection == null)
-            {
-                throw new ArgumentNullException("selection");
-            }
-
             ICompany company = selection.Company;
             IConnector connector = company == null ? null : company.Connection.Connector;
             PlugInName = connector == null ? string.Empty : connector.Description;
