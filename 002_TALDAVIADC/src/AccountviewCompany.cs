@@ -14,6 +14,13 @@ namespace TALDAVIA.DC
         /// </summary>
         public static string[] _DimensionFieldName = new string[] { "<undefined>", "TRN.COST_CODE", "TRN.PC_CODE" };
 
+        /// <summary>
+        /// The names of dimensions 1 and 2 that the reader fills, in the order of _DimensionFieldName.
+        /// </summary>
+        private readonly List<string> _dimensionsNames = new List<string> { "Kostenplaats", "Kostensoort" };
+
+        public override IList<string> DimensionNames => _dimensionsNames.AsReadOnly();
+
         public AccountviewCompany(IConnection connection, string id)
         {
             ID = id;

@@ -298,6 +298,10 @@ namespace TALDAVIA.DC
 
             c.SetParameters(parameters);
 
+            // The reader dates every entry in the company's actual year: the selected year.
+            if (c.Company != null)
+                c.Company.ActualFinancialYear = c.General.YearPeriodFirst.Year;
+
             return c;
         }
     }

@@ -40,6 +40,16 @@ namespace RENVAFEN.Tests.AccountView
                 Assert.Equal(odbc.Message, error.Message);
                 Assert.Contains("'Microsoft Visual FoxPro Driver'", error.Message);
                 Assert.Empty((BindingList<AccountviewCompanyProxy>)companies.Default);
+
+                // A company the connection opens names the two dimensions the reader fills, and
+                // Select gives it the selected year, which the reader puts on every entry.
+                ICompany company = connection.Open("ADM1");
+                Assert.Equal(new[] { "Kostenplaats", "Kostensoort" }, company.DimensionNames);
+                companies.Value = new AccountviewCompanyProxy(company);
+                Parameter.Find(parameters, "yearfirst").Value = 2021;
+                ISelection selection = connector.Select(parameters);
+                Assert.Same(company, selection.Company);
+                Assert.Equal(2021, selection.Company.ActualFinancialYear);
             }
             finally
             {
