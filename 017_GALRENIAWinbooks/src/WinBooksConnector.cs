@@ -75,7 +75,7 @@ namespace GALRENIA.Winbooks
                     Name = "language",
                     Scope = ParameterScope.User,
                     Value = 0,
-                    Type = ParameterType.Number,
+                    Type = ParameterType.StringList,
                     Default = new List<string>(Languages),
                     DisplayName = "Language",
                     Group = "Parameters"

@@ -21,6 +21,13 @@ namespace RENVAFEN.Tests.Winbooks
             IParameter companies = Parameter.Find(parameters, "company");
             Exception error = Assert.ThrowsAny<Exception>(() => companies.Refresh(connection));
             Assert.StartsWith("Microsoft OLE DB Provider for Visual FoxPro not found.", error.Message);
+
+            // The language is a list: the program's combo box stores the chosen index, and the
+            // selection the reader gets reads the chosen language.
+            IParameter language = Parameter.Find(parameters, "language");
+            Assert.Equal("Nld", Parameter.Find(connector.Select(parameters).Parameters, "language").ValueString);
+            language.Value = 1;
+            Assert.Equal("Fra", Parameter.Find(connector.Select(parameters).Parameters, "language").ValueString);
         }
     }
 }
