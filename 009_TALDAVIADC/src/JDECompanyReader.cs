@@ -112,6 +112,31 @@ namespace TALDAVIA.DC {
             return "'" + value + "'";
         }
 
+        /// <summary>
+        /// Builds the account ID from MCU, object and subsidiary, as the accountStructure parameter
+        /// chooses. Take mcu "100", obj "1110", sub "X". Structure "0" gives "1110.X", "1" gives
+        /// "100.1110.X", "2" gives "100.1110", and "3" gives "1110". Any other value keeps obj
+        /// alone. The entries and the ledger accounts both use it, so their IDs match.
+        /// </summary>
+        static string AccountID(string accountStructure, string mcu, string obj, string sub) {
+            var account = obj;
+            switch (accountStructure) {
+                case "0":
+                    account = (sub.Length == 0 ? obj : obj + '.' + sub);
+                    break;
+                case "1":
+                    account = (sub.Length == 0 ? mcu + '.' + obj : mcu + '.' + obj + '.' + sub);
+                    break;
+                case "2":
+                    account = (obj.Length == 0 ? mcu : mcu + '.' + obj);
+                    break;
+                case "3":
+                    account = obj;
+                    break;
+            }
+            return account;
+        }
+
         public IEnumerable<JournalEntry> ReadJournalEntries() {
             // The cast throws InvalidCastException when the selected company is not a JDECompany.
             var c = (JDECompany)Selection.Company;
@@ -206,27 +231,7 @@ namespace TALDAVIA.DC {
                             var mcu = GetString(rdr["GMMCU"]).Trim();
                             var obj = GetString(rdr["GMOBJ"]).Trim();
                             var sub = GetString(rdr["GMSUB"]).Trim();
-                            account = obj;
-
-                            // Builds the account ID from MCU, object and subsidiary. Take mcu
-                            // "100", obj "1110", sub "X". Structure "0" gives "1110.X", "1" gives
-                            // "100.1110.X", "2" gives "100.1110", and "3" gives "1110". Any other
-                            // value keeps obj alone. ReadLedgerAccounts always uses mcu.obj[.sub],
-                            // so the IDs match only under structure "1".
-                            switch (accountStructure) {
-                                case "0":
-                                    account = (sub.Length == 0 ? obj : obj + '.' + sub);
-                                    break;
-                                case "1":
-                                    account = (sub.Length == 0 ? mcu + '.' + obj : mcu + '.' + obj + '.' + sub);
-                                    break;
-                                case "2":
-                                    account = (obj.Length == 0 ? mcu : mcu + '.' + obj);
-                                    break;
-                                case "3":
-                                    account = obj;
-                                    break;
-                            }
+                            account = AccountID(accountStructure, mcu, obj, sub);
 
                             // Amounts are stored in hundredths, and the sign chooses the side. For
                             // example, -12345 becomes a credit of 123.45, and 12345 a debit of
@@ -320,21 +325,7 @@ namespace TALDAVIA.DC {
                         var obj = GetString(rdr["GLOBJ"]).Trim();
                         var sub = GetString(rdr["GLSUB"]).Trim();
 
-                        var account = obj;
-                        switch (accountStructure) {
-                            case "0":
-                                account = (sub.Length == 0 ? obj : obj + '.' + sub);
-                                break;
-                            case "1":
-                                account = (sub.Length == 0 ? mcu + '.' + obj : mcu + '.' + obj + '.' + sub);
-                                break;
-                            case "2":
-                                account = (obj.Length == 0 ? mcu : mcu + '.' + obj);
-                                break;
-                            case "3":
-                                account = obj;
-                                break;
-                        }
+                        var account = AccountID(accountStructure, mcu, obj, sub);
 
                         // The warning goes through the progress callback; the row is still read
                         // and yielded.
@@ -616,6 +607,8 @@ namespace TALDAVIA.DC {
             IParameter ledgerParameter = Parameter.Find(Selection.Parameters, "gl.leadingledger");
             var leadingLedger = ledgerParameter.Value.ToString();
 
+            var accountStructure = Parameter.Find(cnn.Parameters, "accountStructure").Value.ToString();
+
             using (var con = DatabaseReader.ConnectionFactory(cnn.Connector, cnn.ConnectionString)) {
                 try {
                     con.Open();
@@ -665,9 +658,7 @@ namespace TALDAVIA.DC {
                             continue;
                         var sub = GetString(rdr["GMSUB"]).Trim();
 
-                        number = (sub.Length == 0 ?
-                                    mcu + '.' + obj
-                                    : mcu + '.' + obj + '.' + sub);
+                        number = AccountID(accountStructure, mcu, obj, sub);
 
                         JDEAccount ac = acc.Find(
                                 a2 => a2.Number.Equals(number, StringComparison.OrdinalIgnoreCase)

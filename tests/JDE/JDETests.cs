@@ -106,12 +106,13 @@ namespace RENVAFEN.Tests.JDE
             "Debtor|3001|Beta Retail NV|Veldstraat 10, Unit 2|9000|Gent|BE|09-2233445|info@beta.example|BE0123456789|N30",
             "DE 3001 Invoice 2001 2023-02-07 2023-02-09 2023-03-11 2023 2 RI 1210 1000 210 SO-55 Invoice February MSMITH",
             "DE 3001 CreditNote 2002 2023-03-21 2023-03-21 2023-03-21 2023 3 RM -100 -100 0 SO-55 Credit March MSMITH",
-            "GL 100.1000 Balance Assets",
-            "GL 100.1110 Balance Bank",
-            "GL 100.1210 Balance Accounts receivable",
-            "GL 100.4110 Balance Accounts payable",
-            "GL 100.5010 ProfitAndLoss Sales",
-            "GL 100.6010.01 ProfitAndLoss Office paper",
+            // Numbered as the entries are, by the default account structure GLOBJ+GLSUB.
+            "GL 1000 Balance Assets",
+            "GL 1110 Balance Bank",
+            "GL 1210 Balance Accounts receivable",
+            "GL 4110 Balance Accounts payable",
+            "GL 5010 ProfitAndLoss Sales",
+            "GL 6010.01 ProfitAndLoss Office paper",
             // The balances brought forward into 2023 of ledger AA (not BA, not 2022), on the balance sheet accounts.
             "JE  TALDAVIA 2023 0 1110 5000 0 2023-01-01 2023-01-01 2023-01-01    Reconstructed opening balance (2023) ",
             "JE  TALDAVIA 2023 0 1210 1000 0 2023-01-01 2023-01-01 2023-01-01    Reconstructed opening balance (2023) ",
@@ -209,8 +210,6 @@ namespace RENVAFEN.Tests.JDE
                 WizardTests.Find<SpinEdit>(page, "yearfirst").Value = 2023;
                 WizardTests.Find<DateEdit>(page, "dateopenbal").DateTime = new DateTime(2023, 1, 1);
                 WizardTests.Find<DateEdit>(page, "dateapar").DateTime = new DateTime(2023, 12, 31);
-                // GLMCU+GLOBJ+GLSUB: the entries' accounts as the ledger accounts are numbered.
-                WizardTests.Find<ComboBox>(page, "accountStructure").SelectedIndex = 1;
                 page.OnNextClick(page, EventArgs.Empty);
 
                 page = WizardTests.Shown();
@@ -229,8 +228,12 @@ namespace RENVAFEN.Tests.JDE
 
             using (ZipArchive zip = ZipFile.OpenRead(Path.Combine(_folder, "export.zip")))
             {
-                Assert.Contains("|0|100.6010.01|Office paper|ProfitAndLoss", WizardTests.Lines(zip, "export_ledgeraccounts.txt")[6]);
-                Assert.Contains("|0|100.6010.01|PV|2023003|3001|2023-03-03|2023-03-03|Office paper|242.00|0.00|", WizardTests.Lines(zip, "export_journalentries.txt")[8]);
+                // The default account structure GLOBJ+GLSUB numbers the ledger accounts as the entries.
+                string[] accounts = WizardTests.Lines(zip, "export_ledgeraccounts.txt");
+                string[] entries = WizardTests.Lines(zip, "export_journalentries.txt");
+                Assert.Contains("|0|6010.01|Office paper|ProfitAndLoss", accounts[6]);
+                Assert.Contains("|0|6010.01|PV|2023003|3001|2023-03-03|2023-03-03|Office paper|242.00|0.00|", entries[8]);
+                Assert.Empty(entries.Skip(1).Select(line => line.Split('|')[3]).Except(accounts.Skip(1).Select(line => line.Split('|')[2])));
                 Assert.Contains("|0|3001|RI|2023002|2001|2023-02-07|2023-03-11|2023-02-09|Invoice February|SO-55|1000.00|210.00|0.00|1210.00|MSMITH|", WizardTests.Lines(zip, "export_debitorentries.txt")[1]);
             }
         }
