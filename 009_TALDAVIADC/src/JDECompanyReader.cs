@@ -8,10 +8,10 @@ namespace TALDAVIA.DC {
     /// <summary>
     /// Reads one company through ICompanyReader. Each Read method is a lazy iterator that opens its
     /// own connection on the first MoveNext, so casting and connection errors show up during
-    /// enumeration, not at the call. The journals, users and dimensionsArray fields carry data
-    /// between calls. ReadJournalEntries must run before ReadJournals and
-    /// ReadJournalEntryDimensions, and all entry readers before ReadUsers. The dictionaries are not
-    /// synchronized.
+    /// enumeration, not at the call. The journals, users, dimensionsArray and vatCodes fields carry
+    /// data between calls. ReadJournalEntries must run before ReadJournals,
+    /// ReadJournalEntryDimensions and ReadTaxCodes, and all entry readers before ReadUsers. The
+    /// dictionaries are not synchronized.
     /// </summary>
     public class JDECompanyReader : ICompanyReader, IDisposable {
         /// <summary>
@@ -350,14 +350,18 @@ namespace TALDAVIA.DC {
                         }
 
                         // "V" sets the creditor and "C" the debtor; any other non-empty type sets
-                        // neither.
+                        // neither. Their tax code keys are recorded once each for ReadTaxCodes.
                         if (!string.IsNullOrEmpty(GetString(rdr["CustSupType"]).Trim())) {
                             if (GetString(rdr["CustSupType"]).Trim() == "V") {
                                 creditorID = GetString(rdr["CustSupNumber"]).Trim();
                                 supplierTaxCode = "PT" + GetString(rdr["VATCode"]).Trim();
+                                if (!vatCodes.ContainsKey(supplierTaxCode))
+                                    vatCodes.Add(supplierTaxCode, string.Empty);
                             } else if (GetString(rdr["CustSupType"]).Trim() == "C") {
                                 debtorID = GetString(rdr["CustSupNumber"]).Trim();
                                 customerTaxCode = "RT" + GetString(rdr["VATCode"]).Trim();
+                                if (!vatCodes.ContainsKey(customerTaxCode))
+                                    vatCodes.Add(customerTaxCode, string.Empty);
                             }
                         }
 
@@ -478,7 +482,8 @@ namespace TALDAVIA.DC {
                         cmd.CommandTimeout = 10000;
                         // The format gets the full key and the key without its two-letter prefix,
                         // so "PT5" also passes "5". A key shorter than two characters throws
-                        // ArgumentOutOfRangeException. Nothing is read while vatCodes is empty.
+                        // ArgumentOutOfRangeException. The keys are those of the entry lines, so
+                        // ReadJournalEntries must run first.
                         cmd.CommandText = String.Format(QueryResourceReader.GetQueryResource(cnn.Connector, "Vatcodes.sql"), cnn.TablePrefix, item.Key, item.Key.Substring(2), Selection.Company.ID);
 
                         DbDataReader rdr;
@@ -495,7 +500,7 @@ namespace TALDAVIA.DC {
                                 taxCode.Description = GetString(rdr["Name1"]).Trim();
                                 taxCode.Percentage = GetDouble(rdr["Percentage"]);
 
-                                string err = item.Key.Substring(0);
+                                string err = item.Key.Substring(0, 2);
                                 switch (err) {
                                     case "PT":
                                         taxCode.LedgerAccountReceivable = GetString(rdr["AccountNumber"]);
@@ -515,9 +520,10 @@ namespace TALDAVIA.DC {
                         }
 
                         rdr.Dispose();
-                        cmd.Dispose();
                     }
                 }
+                // The command serves every key, so it is disposed only after the last one.
+                cmd.Dispose();
             }
         }
 

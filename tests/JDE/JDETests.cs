@@ -128,6 +128,9 @@ namespace RENVAFEN.Tests.JDE
             "J PV Voucher",
             "J RI Invoice",
             "DIM 1 501", "DIM 1 502", "DIM 1 503", "DIM 2 G", "DIM 2 IB", "DIM 2 V", "DIM 3 RC", "DIM 4 JE", "DIM 4 RI", "DIM 4 PV", "DIM 5 AA", "DIM 8 INV-77",
+            // The tax rate of the customer's lines (RT) and of the supplier's lines (PT), not the unused NL9.
+            "TAX NL21 VAT high 21% 21 4210 ",
+            "TAX NL21 VAT high 21% 21  1510",
             "U JDOE",
             "U MSMITH",
         };
@@ -271,6 +274,8 @@ namespace RENVAFEN.Tests.JDE
                 yield return string.Join(" ", "J", j.ID, j.Description);
             foreach (JournalEntryDimension d in reader.ReadJournalEntryDimensions())
                 yield return string.Join(" ", "DIM", d.Dimension, d.ID);
+            foreach (TaxCode t in reader.ReadTaxCodes())
+                yield return string.Join(" ", "TAX", t.ID, t.Description, t.Percentage.ToString(CultureInfo.InvariantCulture), t.LedgerAccountPayable, t.LedgerAccountReceivable);
             foreach (User u in reader.ReadUsers())
                 yield return string.Join(" ", "U", u.ID);
         }

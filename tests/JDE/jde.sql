@@ -1,14 +1,17 @@
 -- A hand-made JD Edwards database for the tests: companies 00001 and 00002, the ledger types and
--- document types (user defined codes), the first income statement object (AAI GLG4), accounts,
--- balances, ledger lines of 2023, customer and supplier open items and the address book. Dates are
--- JDE Julian dates (123015 = 2023-01-15), amounts in hundredths.
+-- document types (user defined codes), the first income statement object (AAI GLG4), the tax rates
+-- (F4008) with their tax accounts (AAI PT/RT + tax rate), accounts, balances, ledger lines of 2023,
+-- customer and supplier open items and the address book. Dates are JDE Julian dates (123015 =
+-- 2023-01-15), amounts in hundredths, tax rates in thousandths of a percent.
 CREATE TABLE F0010 (CCCO CHAR(5), CCNAME CHAR(30), CCAN8 INTEGER);
 INSERT INTO F0010 VALUES ('00000', 'Default company', 0), ('00001', 'Taldavia Demo BV', 1), ('00002', 'Taldavia Belgie BV', 2);
 CREATE TABLE F0005 (DRSY CHAR(4), DRRT CHAR(2), DRKY CHAR(10), DRDL01 CHAR(30));
 INSERT INTO F0005 VALUES ('00', 'DT', 'JE', 'Journal entry'), ('00', 'DT', 'PV', 'Voucher'), ('00', 'DT', 'RI', 'Invoice'),
   ('00', 'DT', 'RM', 'Credit memo'), ('09', 'LT', 'AA', 'Actual amounts'), ('09', 'LT', 'BA', 'Budget amounts');
 CREATE TABLE F0012 (KGITEM CHAR(6), KGCO CHAR(5), KGOBJ CHAR(6));
-INSERT INTO F0012 VALUES ('GLG4', '00000', '5000');
+INSERT INTO F0012 VALUES ('GLG4', '00000', '5000'), ('PTNL21', '00001', '1510'), ('RTNL21', '00001', '4210');
+CREATE TABLE F4008 (TATXA1 CHAR(10), TADS CHAR(30), TATXR1 FLOAT);
+INSERT INTO F4008 VALUES ('NL21', 'VAT high 21%', 21000), ('NL9', 'VAT low 9%', 9000);
 CREATE TABLE F0901 (GMCO CHAR(5), GMAID CHAR(8), GMMCU CHAR(12), GMOBJ CHAR(6), GMSUB CHAR(8), GMDL01 CHAR(30), GMLDA CHAR(1), GMPEC CHAR(1));
 INSERT INTO F0901 VALUES ('00001', '00000001', '100', '1000', '', 'Assets', '3', 'N'), ('00001', '00000002', '100', '1110', '', 'Bank', '5', ''),
   ('00001', '00000003', '100', '1210', '', 'Accounts receivable', '5', ''), ('00001', '00000004', '100', '4110', '', 'Accounts payable', '5', ''),
