@@ -37,6 +37,11 @@ namespace DevExpress.XtraEditors
 		protected override void OnTextChanged(EventArgs e)
 		{
 			base.OnTextChanged(e);
+			OnEditValueChanged(e);
+		}
+
+		protected virtual void OnEditValueChanged(EventArgs e)
+		{
 			EditValueChanged?.Invoke(this, e);
 		}
 	}
@@ -116,10 +121,13 @@ namespace DevExpress.XtraEditors
 
 	/// <summary>
 	/// Date editor on a text box. An empty box holds DateTime.MinValue; any date can be held, also
-	/// before 1753.
+	/// before 1753. Setting DateTime raises EditValueChanged at once; typed text raises it only when
+	/// it is accepted, on Enter or on leaving the field, not on every keystroke.
 	/// </summary>
 	public class DateEdit : TextEdit
 	{
+		private string _acceptedText = string.Empty;
+
 		public DateTime DateTime
 		{
 			get
@@ -129,7 +137,40 @@ namespace DevExpress.XtraEditors
 			}
 			set
 			{
-				Text = value == System.DateTime.MinValue ? string.Empty : value.ToString("d", CultureInfo.CurrentCulture);
+				_acceptedText = value == System.DateTime.MinValue ? string.Empty : value.ToString("d", CultureInfo.CurrentCulture);
+				Text = _acceptedText;
+			}
+		}
+
+		protected override void OnEditValueChanged(EventArgs e)
+		{
+			if (Text == _acceptedText)
+			{
+				base.OnEditValueChanged(e);
+			}
+		}
+
+		protected override void OnKeyDown(KeyEventArgs e)
+		{
+			if (e.KeyCode == Keys.Enter)
+			{
+				AcceptText();
+			}
+			base.OnKeyDown(e);
+		}
+
+		protected override void OnLeave(EventArgs e)
+		{
+			AcceptText();
+			base.OnLeave(e);
+		}
+
+		private void AcceptText()
+		{
+			if (Text != _acceptedText)
+			{
+				_acceptedText = Text;
+				base.OnEditValueChanged(EventArgs.Empty);
 			}
 		}
 	}

@@ -57,8 +57,9 @@ namespace RENVAFEN.Tests.Axapta
         /// <summary>
         /// From the program's start: picks the connector, logs on to the database, takes the company
         /// in row <paramref name="row"/> of the company grid (whose ids it returns in
-        /// <paramref name="companies"/>), the year 2023 and its periods, lets
-        /// <paramref name="dimensions"/> fill the AX 2012 dimension page and writes a CSV zip.
+        /// <paramref name="companies"/>), the year 2023 and its periods with a typed AP/AR
+        /// reference date, lets <paramref name="dimensions"/> fill the AX 2012 dimension page and
+        /// writes a CSV zip.
         /// </summary>
         private ZipArchive Export(Func<IConnector, bool> connector, string database, int row, List<string> companies, Action<FormWizardBase> dimensions = null)
         {
@@ -87,7 +88,18 @@ namespace RENVAFEN.Tests.Axapta
 
                 page = WizardTests.Shown();
                 WizardTests.Find<SpinEdit>(page, "yearfirst").Value = 2023;
+                // The reference date typed in full, key by key, then the field left: the first
+                // digits of its year (2002 at "11/30/2") are no date to check yet.
+                DateEdit dateapar = WizardTests.Find<DateEdit>(page, "dateapar");
+                dateapar.Focus();
+                string typed = new DateTime(2023, 11, 30).ToString("d");
+                for (int length = 1; length <= typed.Length; length++)
+                {
+                    dateapar.Text = typed.Substring(0, length);
+                }
+                WizardTests.Find<SpinEdit>(page, "yearfirst").Focus();
                 page.OnNextClick(page, EventArgs.Empty);
+                Assert.Equal(new DateTime(2023, 11, 30), ((IParameter)dateapar.Tag).Value);
 
                 page = WizardTests.Shown();
                 if (dimensions != null)
