@@ -2,6 +2,7 @@
 // namespaces) that RENVAFEN uses: a GridControl showing its data source in a System.Windows.Forms
 // DataGridView, and a GridView giving the row, focus and hit-test members RENVAFEN calls.
 using System;
+using System.Collections.Generic;
 using System.ComponentModel;
 using System.Drawing;
 using System.Windows.Forms;
@@ -71,7 +72,22 @@ namespace DevExpress.XtraGrid
 				_grid.BindingContext = new BindingContext();
 			}
 			_grid.DataSource = null;
-			_grid.DataSource = _dataSource;
+			IEnumerable<string> strings = _dataSource as IEnumerable<string>;
+			if (strings == null)
+			{
+				_grid.DataSource = _dataSource;
+			}
+			else
+			{
+				// A list of strings shows as one text column of the strings (bound, the grid would
+				// show their one property, Length).
+				_grid.Columns.Clear();
+				_grid.Columns.Add("Column", "Column");
+				foreach (string text in strings)
+				{
+					_grid.Rows.Add(text);
+				}
+			}
 			_mainView?.PopulateColumns();
 		}
 	}
@@ -120,7 +136,8 @@ namespace DevExpress.XtraGrid.Views.Base
 		public int RowCount => GridControl?.Grid.Rows.Count ?? 0;
 
 		/// <summary>
-		/// The data item of the row (a DataRowView for a table), or null for no such row.
+		/// The data item of the row (a DataRowView for a table, the string for a list of strings), or
+		/// null for no such row.
 		/// </summary>
 		public object GetRow(int rowHandle)
 		{
@@ -129,7 +146,7 @@ namespace DevExpress.XtraGrid.Views.Base
 			{
 				return null;
 			}
-			return grid.Rows[rowHandle].DataBoundItem;
+			return grid.Rows[rowHandle].DataBoundItem ?? grid.Rows[rowHandle].Cells[0].Value;
 		}
 
 		internal virtual void Attach(GridControl gridControl)

@@ -183,9 +183,10 @@ namespace RENVAFEN.Tests.Axapta
             var dimensions = new List<string>();
             using (ZipArchive zip = Export(c => c is Axapta2012Connector, "AX2012", 1, companies, page =>
             {
-                // Each dimension lists the two fixed ones and the system dimension of the database.
+                // Each dimension lists the two fixed ones and the system dimension of the database,
+                // by name.
                 GridControl first = WizardTests.Find<GridControl>(page, "Dimension1");
-                dimensions.AddRange(((IEnumerable)first.DataSource).Cast<string>());
+                dimensions.AddRange(first.Controls.OfType<DataGridView>().Single().Rows.Cast<DataGridViewRow>().Select(r => string.Join("|", r.Cells.Cast<DataGridViewCell>().Select(c => c.FormattedValue))));
                 ((ColumnView)first.MainView).FocusedRowHandle = 2;
                 ((ColumnView)WizardTests.Find<GridControl>(page, "Dimension2").MainView).FocusedRowHandle = 1;
             }))
