@@ -82,9 +82,12 @@ namespace TALDAVIA.DC
 				{
 					var list = new List<string>();
 
+					// A dimension left "<not selected>" is unmapped and has no name, so no writer
+					// makes a file or table of it.
 					for (var i = 1; i <= DimensionMaxValue; i++)
 					{
-						list.Add(Parameter.Find(_connection.Parameters, $"Dimension{i}").ValueString);
+						var name = Parameter.Find(_connection.Parameters, $"Dimension{i}").ValueString;
+						list.Add(name == "<not selected>" ? string.Empty : name);
 					}
 
 					return list.AsReadOnly();
@@ -392,9 +395,9 @@ namespace TALDAVIA.DC
 				{
 					sqlConnection.Open();
 
-					// The two fixed dimensions always head the list, even when the query returns
-					// no rows.
-					var dimensions = new List<string> {"JournalCategory", "PostingType"};
+					// "<not selected>" (the dimension left unmapped) and the two fixed dimensions
+					// always head the list, even when the query returns no rows.
+					var dimensions = new List<string> {"<not selected>", "JournalCategory", "PostingType"};
 
 					using (var sqlCommand = sqlConnection.CreateCommand())
 					{
