@@ -217,11 +217,11 @@ namespace RENVAFEN.Tests.Oracle
         }
 
         /// <summary>
-        /// From the program's start: the wizard lists the R12 ledger and its balancing segments in
-        /// grids, and writes company 01 of 2023 to a CSV zip.
+        /// From the program's start: the wizard lists the ledger (R11: the set of books) and its
+        /// balancing segments in grids, and writes company 01 of 2023, with every entity the entity
+        /// page offers, to a CSV zip; gives the zip.
         /// </summary>
-        [Fact]
-        public void WizardWritesTheOracle12LedgerToACsvZip()
+        private ZipArchive ExportThroughTheWizard<T>(string service, string processed) where T : IConnector
         {
             List<string> boxes = WizardTests.Run(() =>
             {
@@ -229,22 +229,22 @@ namespace RENVAFEN.Tests.Oracle
                 FormWizardBase page = main.Start();
                 page.Show();
                 ListBox connectors = WizardTests.Find<ListBox>(page, "_connectors");
-                connectors.SelectedItem = connectors.Items.Cast<IConnector>().Single(c => c is Oracle12Connector);
+                connectors.SelectedItem = connectors.Items.Cast<IConnector>().Single(c => c is T);
                 page.OnNextClick(page, EventArgs.Empty);
 
                 page = WizardTests.Shown();
                 WizardTests.Find<Control>(page, "server").Text = "127.0.0.1";
                 WizardTests.Find<SpinEdit>(page, "port").Value = 1521;
-                WizardTests.Find<Control>(page, "servicename").Text = "FIN12";
+                WizardTests.Find<Control>(page, "servicename").Text = service;
                 WizardTests.Find<Control>(page, "username").Text = "apps";
                 page.OnNextClick(page, EventArgs.Empty);
 
                 page = WizardTests.Shown();
-                Assert.Equal("Vision NL", ((IEnumerable)WizardTests.Find<GridControl>(page, "ledger_id").DataSource).Cast<Oracle12Ledger>().Single().Description);
+                Assert.Equal("1", ((IEnumerable)WizardTests.Find<GridControl>(page, "ledger_id").DataSource).Cast<object>().Single().ToString());
                 page.OnNextClick(page, EventArgs.Empty);
 
                 page = WizardTests.Shown();
-                Assert.Equal(new[] { "01", "02" }, ((IEnumerable)WizardTests.Find<GridControl>(page, "balancing_segment").DataSource).Cast<Oracle12Segment>().Select(s => s.ID).ToArray());
+                Assert.Equal(new[] { "01", "02" }, ((IEnumerable)WizardTests.Find<GridControl>(page, "balancing_segment").DataSource).Cast<object>().Select(s => s.ToString()).ToArray());
                 page.OnNextClick(page, EventArgs.Empty);
 
                 page = WizardTests.Shown();
@@ -267,14 +267,41 @@ namespace RENVAFEN.Tests.Oracle
 
                 page = WizardTests.Shown();
                 Assert.IsType<FormImport>(page);
-                Assert.Contains("+ : 8 records processed (in balance)", WizardTests.Find<ListBox>(page, "_messages").Items.Cast<object>().Select(item => item.ToString()));
+                Assert.Contains(processed, WizardTests.Find<ListBox>(page, "_messages").Items.Cast<object>().Select(item => item.ToString()));
             });
             Assert.Empty(boxes);
+            return ZipFile.OpenRead(Path.Combine(_folder, "export.zip"));
+        }
 
-            using (ZipArchive zip = ZipFile.OpenRead(Path.Combine(_folder, "export.zip")))
+        [Fact]
+        public void WizardWritesTheOracle12LedgerToACsvZip()
+        {
+            using (ZipArchive zip = ExportThroughTheWizard<Oracle12Connector>("FIN12", "+ : 8 records processed (in balance)"))
             {
                 Assert.Contains("|0|S001|INV-100|2023-03-08|2023-04-07|121.00|71.00|Office chairs|MSMITH|2023003|", WizardTests.Lines(zip, "export_ap.txt")[1]);
                 Assert.Contains("|0|4000|Manual|2023001|101|2023-01-20|2023-01-20|Office supplies|200.00|0.00|", WizardTests.Lines(zip, "export_journalentries.txt")[3]);
+                Assert.Equal(new[] { "0500", "1100", "1300", "1600", "4000", "8000" }, WizardTests.Lines(zip, "export_ledgeraccounts.txt").Skip(1).Select(line => line.Split('|')[2]).ToArray());
+                Assert.Equal(new[] { 2, 6, 2 }, new[] { 1, 2, 3 }.Select(dimension => WizardTests.Lines(zip, "export_journalentrydimensions" + dimension + ".txt").Length - 1).ToArray());
+                Assert.Equal(new[] { "0|0|JDOE|John Doe", "1|0|MSMITH|Mary Smith" }, WizardTests.Lines(zip, "export_users.txt").Skip(1).ToArray());
+                // Manual follows Receivables and has a type of its own.
+                Assert.EndsWith("|0|Manual|Manual|-1|", WizardTests.Lines(zip, "export_journals.txt")[4]);
+            }
+        }
+
+        [Fact]
+        public void WizardWritesTheOracle11SetOfBooksToACsvZip()
+        {
+            Func<string, string> periodInvoiceTotalAndType = line => string.Join("|", line.Split('|').Where((field, i) => i == 4 || i == 5 || i == 14 || i == 16));
+            using (ZipArchive zip = ExportThroughTheWizard<Oracle11Connector>("FIN11", "+ : 6 records processed (in balance)"))
+            {
+                Assert.Contains("|0|S001|INV-100|2023-03-08|2023-04-07|121.00|71.00|Office chairs|MSMITH|2023003|", WizardTests.Lines(zip, "export_ap.txt")[1]);
+                Assert.Contains("|0|C001|AR-200|2023-02-05|2023-02-19|242.00|142.00|Shop fittings|MSMITH|2023002|", WizardTests.Lines(zip, "export_ar.txt")[1]);
+                Assert.Contains("|0|S001|Acme Supplies BV|Industrieweg 1|3542 AD|Utrecht|", WizardTests.Lines(zip, "export_creditors.txt")[1]);
+                Assert.Equal(new[] { "2023003|INV-100|121.00|Normal", "2023004|INV-100|-50.00|Credit" }, WizardTests.Lines(zip, "export_creditorentries.txt").Skip(1).Select(periodInvoiceTotalAndType).ToArray());
+                Assert.Contains("|0|C001|Beta Retail NV|Marktplein 3|9000|Gent|", WizardTests.Lines(zip, "export_debitors.txt")[1]);
+                Assert.Equal(new[] { "2023002|AR-200|242.00|Normal", "2023003|AR-200|-100.00|Credit" }, WizardTests.Lines(zip, "export_debitorentries.txt").Skip(1).Select(periodInvoiceTotalAndType).ToArray());
+                // Manual follows Receivables and has a type of its own.
+                Assert.EndsWith("|0|Manual|Manual|Unknown|", WizardTests.Lines(zip, "export_journals.txt")[3]);
             }
         }
     }

@@ -186,7 +186,7 @@ namespace TALDAVIA.DC
         PayTerm = 0,
         Parameters = 0,
         Units = 0,
-        DataCopy = 0,
-        Custom = 0
+        DataCopy = APAR | LedgerAccounts | Journals | JournalEntries | JournalEntryDimensions | UserNames,
+        Custom = LedgerAccounts | JournalEntryDimensions | UserNames | UserGroupNames
     }
 }

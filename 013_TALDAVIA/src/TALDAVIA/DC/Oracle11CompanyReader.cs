@@ -1135,12 +1135,12 @@ namespace TALDAVIA.DC
                     Description = "Opening balance"
                 };
 
-            JournalType typ = JournalType.Unknown;
-
             // _journals is filled only while creditor, debtor and journal entries are enumerated.
             // Enumerating this before them yields only the opening-balance journal.
             foreach (KeyValuePair<string, string> journal in this._journals)
             {
+                JournalType typ = JournalType.Unknown;
+
                 switch (journal.Key)
                 {
                     case "Receivables":

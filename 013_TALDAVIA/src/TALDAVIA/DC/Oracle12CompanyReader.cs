@@ -638,9 +638,8 @@ namespace TALDAVIA.DC {
                                             Description = "Opening balance"};
             }
 
-            JournalType lType = (JournalType)(-1);
-
             foreach (KeyValuePair<string,string> lKeyValue in _journals) {
+                JournalType lType = (JournalType)(-1);
                 // The key is the mapped journal ID, so these names match only codes of 25
                 // characters or fewer, which MapJournalId passes through unchanged.
                 switch (lKeyValue.Key) {
