@@ -227,6 +227,13 @@ namespace RENVAFEN.Tests.Venice
             {
                 Assert.Contains(WizardTests.Lines(zip, "export_ar.txt"), line => line.Contains("|2024000001|2024-03-10|2024-04-09|121.00|100.00|"));
                 Assert.Contains(WizardTests.Lines(zip, "export_ap.txt"), line => line.Contains("|2024000005|2024-04-02|2024-05-02|100.00|100.00|"));
+                // The invoice and the payments that settle it, each on the relation's entries.
+                string[] debtorEntries = WizardTests.Lines(zip, "export_debitorentries.txt");
+                Assert.Equal(4, debtorEntries.Length);
+                Assert.Contains("|0|1|BNK-3|2024005|2024000001|2024-01-02|2024-05-01|2024-05-01|||-21.00|0.00|0.00|-21.00|ANN|Credit|", debtorEntries[2]);
+                string[] creditorEntries = WizardTests.Lines(zip, "export_creditorentries.txt");
+                Assert.Equal(3, creditorEntries.Length);
+                Assert.Contains("|0|3|AKP-1|2024004|2024000005|2024-04-02|2024-05-02|2024-04-02|Invoice 5||-100.00|0.00|0.00|-100.00|ANN|Normal|", creditorEntries[1]);
             }
         }
     }

@@ -161,7 +161,7 @@ namespace TALDAVIA.DC
         Transaction = JournalEntries | Invoice,
         Administration = Periods | TaxCodes | UserNames | UserGroupNames,
         MasterData = Creditors | Debtors | Journals | TaxCodes | Periods | JournalEntryDimensions,
-        CompanyStatics = Creditors | Debtors | Journals | TaxCodes | UserNames | UserGroupNames,
+        CompanyStatics = Creditors | CreditorEntries | Debtors | DebtorEntries | Journals | TaxCodes | UserNames | UserGroupNames,
         ST22 = 0,
         MJA = 0,
         Budgets = 0,
