@@ -155,6 +155,10 @@ namespace GALRENIA.Winbooks
                                 | EntitySelectionFlags.Orders
                                 | EntitySelectionFlags.OrderLines
                                 | EntitySelectionFlags.Invoices
+                                | EntitySelectionFlags.Journals
+                                | EntitySelectionFlags.JournalEntries
+                                | EntitySelectionFlags.JournalEntryDimensions
+                                | EntitySelectionFlags.Periods
                                 | EntitySelectionFlags.InvoiceLines;
         }
 
