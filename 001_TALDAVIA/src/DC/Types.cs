@@ -161,7 +161,7 @@ namespace TALDAVIA.DC
         Transaction = JournalEntries | Invoice,
         Administration = Periods | TaxCodes | UserNames | UserGroupNames,
         MasterData = Creditors | Debtors | Journals | TaxCodes | Periods | JournalEntryDimensions,
-        CompanyStatics = Creditors | Debtors | Journals | TaxCodes | UserNames | UserGroupNames,
+        CompanyStatics = Creditors | CreditorEntries | Debtors | DebtorEntries | Journals | TaxCodes | UserNames | UserGroupNames,
         ST22 = 0,
         MJA = 0,
         Budgets = 0,
@@ -186,7 +186,7 @@ namespace TALDAVIA.DC
         PayTerm = 0,
         Parameters = 0,
         Units = 0,
-        DataCopy = 0,
-        Custom = 0
+        DataCopy = APAR | LedgerAccounts | Journals | JournalEntries | JournalEntryDimensions | UserNames,
+        Custom = LedgerAccounts | JournalEntryDimensions | UserNames | UserGroupNames
     }
 }
