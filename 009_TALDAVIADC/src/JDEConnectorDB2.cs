@@ -46,7 +46,7 @@ namespace TALDAVIA.DC
                 | EntitySelectionFlags.InventoryBalance
                 | EntitySelectionFlags.InventoryItem
                 | EntitySelectionFlags.Address
-                | EntitySelectionFlags.PaymentTerm | EntitySelectionFlags.Journals | EntitySelectionFlags.UserNames;
+                | EntitySelectionFlags.PaymentTerm | EntitySelectionFlags.Journals | EntitySelectionFlags.UserNames | EntitySelectionFlags.TaxCodes;
         }
 
         public override IConnection Connect(IEnumerable<IParameter> parameters)

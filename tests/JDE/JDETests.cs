@@ -238,6 +238,7 @@ namespace RENVAFEN.Tests.JDE
                 Assert.Contains("|0|6010.01|PV|2023003|3001|2023-03-03|2023-03-03|Office paper|242.00|0.00|", entries[8]);
                 Assert.Empty(entries.Skip(1).Select(line => line.Split('|')[3]).Except(accounts.Skip(1).Select(line => line.Split('|')[2])));
                 Assert.Contains("|0|3001|RI|2023002|2001|2023-02-07|2023-03-11|2023-02-09|Invoice February|SO-55|1000.00|210.00|0.00|1210.00|MSMITH|", WizardTests.Lines(zip, "export_debitorentries.txt")[1]);
+                Assert.Equal(new[] { "NL21|VAT high 21%|21|4210|", "NL21|VAT high 21%|21||1510" }, WizardTests.Lines(zip, "export_taxcodes.txt").Skip(1).Select(line => line.Split(new[] { '|' }, 3)[2]));
             }
         }
 
