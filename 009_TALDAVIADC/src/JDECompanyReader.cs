@@ -8,10 +8,10 @@ namespace TALDAVIA.DC {
     /// <summary>
     /// Reads one company through ICompanyReader. Each Read method is a lazy iterator that opens its
     /// own connection on the first MoveNext, so casting and connection errors show up during
-    /// enumeration, not at the call. The journals, users and dimensionsArray fields carry data
-    /// between calls. ReadJournalEntries must run before ReadJournals and
-    /// ReadJournalEntryDimensions, and all entry readers before ReadUsers. The dictionaries are not
-    /// synchronized.
+    /// enumeration, not at the call. The journals, users, dimensionsArray and vatCodes fields carry
+    /// data between calls. ReadJournalEntries must run before ReadJournals,
+    /// ReadJournalEntryDimensions and ReadTaxCodes, and all entry readers before ReadUsers. The
+    /// dictionaries are not synchronized.
     /// </summary>
     public class JDECompanyReader : ICompanyReader, IDisposable {
         /// <summary>
@@ -112,6 +112,31 @@ namespace TALDAVIA.DC {
             return "'" + value + "'";
         }
 
+        /// <summary>
+        /// Builds the account ID from MCU, object and subsidiary, as the accountStructure parameter
+        /// chooses. Take mcu "100", obj "1110", sub "X". Structure "0" gives "1110.X", "1" gives
+        /// "100.1110.X", "2" gives "100.1110", and "3" gives "1110". Any other value keeps obj
+        /// alone. The entries and the ledger accounts both use it, so their IDs match.
+        /// </summary>
+        static string AccountID(string accountStructure, string mcu, string obj, string sub) {
+            var account = obj;
+            switch (accountStructure) {
+                case "0":
+                    account = (sub.Length == 0 ? obj : obj + '.' + sub);
+                    break;
+                case "1":
+                    account = (sub.Length == 0 ? mcu + '.' + obj : mcu + '.' + obj + '.' + sub);
+                    break;
+                case "2":
+                    account = (obj.Length == 0 ? mcu : mcu + '.' + obj);
+                    break;
+                case "3":
+                    account = obj;
+                    break;
+            }
+            return account;
+        }
+
         public IEnumerable<JournalEntry> ReadJournalEntries() {
             // The cast throws InvalidCastException when the selected company is not a JDECompany.
             var c = (JDECompany)Selection.Company;
@@ -206,27 +231,7 @@ namespace TALDAVIA.DC {
                             var mcu = GetString(rdr["GMMCU"]).Trim();
                             var obj = GetString(rdr["GMOBJ"]).Trim();
                             var sub = GetString(rdr["GMSUB"]).Trim();
-                            account = obj;
-
-                            // Builds the account ID from MCU, object and subsidiary. Take mcu
-                            // "100", obj "1110", sub "X". Structure "0" gives "1110.X", "1" gives
-                            // "100.1110.X", "2" gives "100.1110", and "3" gives "1110". Any other
-                            // value keeps obj alone. ReadLedgerAccounts always uses mcu.obj[.sub],
-                            // so the IDs match only under structure "1".
-                            switch (accountStructure) {
-                                case "0":
-                                    account = (sub.Length == 0 ? obj : obj + '.' + sub);
-                                    break;
-                                case "1":
-                                    account = (sub.Length == 0 ? mcu + '.' + obj : mcu + '.' + obj + '.' + sub);
-                                    break;
-                                case "2":
-                                    account = (obj.Length == 0 ? mcu : mcu + '.' + obj);
-                                    break;
-                                case "3":
-                                    account = obj;
-                                    break;
-                            }
+                            account = AccountID(accountStructure, mcu, obj, sub);
 
                             // Amounts are stored in hundredths, and the sign chooses the side. For
                             // example, -12345 becomes a credit of 123.45, and 12345 a debit of
@@ -320,21 +325,7 @@ namespace TALDAVIA.DC {
                         var obj = GetString(rdr["GLOBJ"]).Trim();
                         var sub = GetString(rdr["GLSUB"]).Trim();
 
-                        var account = obj;
-                        switch (accountStructure) {
-                            case "0":
-                                account = (sub.Length == 0 ? obj : obj + '.' + sub);
-                                break;
-                            case "1":
-                                account = (sub.Length == 0 ? mcu + '.' + obj : mcu + '.' + obj + '.' + sub);
-                                break;
-                            case "2":
-                                account = (obj.Length == 0 ? mcu : mcu + '.' + obj);
-                                break;
-                            case "3":
-                                account = obj;
-                                break;
-                        }
+                        var account = AccountID(accountStructure, mcu, obj, sub);
 
                         // The warning goes through the progress callback; the row is still read
                         // and yielded.
@@ -359,14 +350,18 @@ namespace TALDAVIA.DC {
                         }
 
                         // "V" sets the creditor and "C" the debtor; any other non-empty type sets
-                        // neither.
+                        // neither. Their tax code keys are recorded once each for ReadTaxCodes.
                         if (!string.IsNullOrEmpty(GetString(rdr["CustSupType"]).Trim())) {
                             if (GetString(rdr["CustSupType"]).Trim() == "V") {
                                 creditorID = GetString(rdr["CustSupNumber"]).Trim();
                                 supplierTaxCode = "PT" + GetString(rdr["VATCode"]).Trim();
+                                if (!vatCodes.ContainsKey(supplierTaxCode))
+                                    vatCodes.Add(supplierTaxCode, string.Empty);
                             } else if (GetString(rdr["CustSupType"]).Trim() == "C") {
                                 debtorID = GetString(rdr["CustSupNumber"]).Trim();
                                 customerTaxCode = "RT" + GetString(rdr["VATCode"]).Trim();
+                                if (!vatCodes.ContainsKey(customerTaxCode))
+                                    vatCodes.Add(customerTaxCode, string.Empty);
                             }
                         }
 
@@ -487,7 +482,8 @@ namespace TALDAVIA.DC {
                         cmd.CommandTimeout = 10000;
                         // The format gets the full key and the key without its two-letter prefix,
                         // so "PT5" also passes "5". A key shorter than two characters throws
-                        // ArgumentOutOfRangeException. Nothing is read while vatCodes is empty.
+                        // ArgumentOutOfRangeException. The keys are those of the entry lines, so
+                        // ReadJournalEntries must run first.
                         cmd.CommandText = String.Format(QueryResourceReader.GetQueryResource(cnn.Connector, "Vatcodes.sql"), cnn.TablePrefix, item.Key, item.Key.Substring(2), Selection.Company.ID);
 
                         DbDataReader rdr;
@@ -504,7 +500,7 @@ namespace TALDAVIA.DC {
                                 taxCode.Description = GetString(rdr["Name1"]).Trim();
                                 taxCode.Percentage = GetDouble(rdr["Percentage"]);
 
-                                string err = item.Key.Substring(0);
+                                string err = item.Key.Substring(0, 2);
                                 switch (err) {
                                     case "PT":
                                         taxCode.LedgerAccountReceivable = GetString(rdr["AccountNumber"]);
@@ -524,9 +520,10 @@ namespace TALDAVIA.DC {
                         }
 
                         rdr.Dispose();
-                        cmd.Dispose();
                     }
                 }
+                // The command serves every key, so it is disposed only after the last one.
+                cmd.Dispose();
             }
         }
 
@@ -616,6 +613,8 @@ namespace TALDAVIA.DC {
             IParameter ledgerParameter = Parameter.Find(Selection.Parameters, "gl.leadingledger");
             var leadingLedger = ledgerParameter.Value.ToString();
 
+            var accountStructure = Parameter.Find(cnn.Parameters, "accountStructure").Value.ToString();
+
             using (var con = DatabaseReader.ConnectionFactory(cnn.Connector, cnn.ConnectionString)) {
                 try {
                     con.Open();
@@ -665,9 +664,7 @@ namespace TALDAVIA.DC {
                             continue;
                         var sub = GetString(rdr["GMSUB"]).Trim();
 
-                        number = (sub.Length == 0 ?
-                                    mcu + '.' + obj
-                                    : mcu + '.' + obj + '.' + sub);
+                        number = AccountID(accountStructure, mcu, obj, sub);
 
                         JDEAccount ac = acc.Find(
                                 a2 => a2.Number.Equals(number, StringComparison.OrdinalIgnoreCase)
