@@ -7,10 +7,6 @@ namespace DevExpress.XtraEditors.DXErrorProvider
 {
 	public class DXErrorProvider : ErrorProvider
 	{
-		public DXErrorProvider()
-		{
-		}
-
 		public DXErrorProvider(IContainer container)
 			: base(container)
 		{

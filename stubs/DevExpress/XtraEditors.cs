@@ -48,8 +48,7 @@ namespace DevExpress.XtraEditors
 
 	/// <summary>
 	/// Number editor. Value is the number as typed, also when it lies outside MinValue..MaxValue: the
-	/// caller checks the limits and writes a corrected value back. Up and Down step the value by one
-	/// within the limits.
+	/// caller checks the limits and writes a corrected value back.
 	/// </summary>
 	public class SpinEdit : TextEdit
 	{
@@ -73,22 +72,6 @@ namespace DevExpress.XtraEditors
 			{
 				Text = (Properties.IsFloatValue ? value : decimal.Truncate(value)).ToString(CultureInfo.CurrentCulture);
 			}
-		}
-
-		protected override void OnKeyDown(KeyEventArgs e)
-		{
-			if (e.KeyCode == Keys.Up || e.KeyCode == Keys.Down)
-			{
-				decimal value = Value + (e.KeyCode == Keys.Up ? 1 : -1);
-				if (Properties.MaxValue > Properties.MinValue)
-				{
-					value = Math.Min(Properties.MaxValue, Math.Max(Properties.MinValue, value));
-				}
-				Value = value;
-				SelectionStart = TextLength;
-				e.Handled = true;
-			}
-			base.OnKeyDown(e);
 		}
 
 		protected override void OnKeyPress(KeyPressEventArgs e)
@@ -176,8 +159,7 @@ namespace DevExpress.XtraEditors
 	}
 
 	/// <summary>
-	/// Text editor with a button at its right end: pressing the button raises ButtonPressed, and
-	/// releasing it on the button ButtonClick.
+	/// Text editor with a button at its right end: clicking the button raises ButtonClick.
 	/// </summary>
 	public class ButtonEdit : TextEdit
 	{
@@ -186,18 +168,9 @@ namespace DevExpress.XtraEditors
 		public ButtonEdit()
 		{
 			_button = new Button { Text = "...", TabStop = false, Cursor = Cursors.Default };
-			_button.MouseDown += (sender, e) =>
-			{
-				if (e.Button == MouseButtons.Left)
-				{
-					ButtonPressed?.Invoke(this, new ButtonPressedEventArgs());
-				}
-			};
 			_button.Click += (sender, e) => ButtonClick?.Invoke(this, new ButtonPressedEventArgs());
 			Controls.Add(_button);
 		}
-
-		public event ButtonPressedEventHandler ButtonPressed;
 
 		protected override void OnLayout(LayoutEventArgs levent)
 		{

@@ -7,7 +7,7 @@ namespace DevExpress.XtraEditors.Controls
 	public delegate void ButtonPressedEventHandler(object sender, ButtonPressedEventArgs e);
 
 	/// <summary>
-	/// Raised by ButtonEdit when its button is pressed or clicked.
+	/// Raised by ButtonEdit when its button is clicked.
 	/// </summary>
 	public class ButtonPressedEventArgs : EventArgs
 	{
@@ -19,7 +19,6 @@ namespace DevExpress.XtraEditors.Controls
 	public enum TextEditStyles
 	{
 		Standard,
-		DisableTextEditor,
-		HideTextEditor
+		DisableTextEditor
 	}
 }

@@ -313,15 +313,6 @@ namespace DevExpress.XtraLayout
 			Items.Add(item);
 			return item;
 		}
-
-		/// <summary>
-		/// Adds the item (a control item or a group) at the end of the group.
-		/// </summary>
-		public BaseLayoutItem AddItem(BaseLayoutItem item)
-		{
-			Items.Add(item);
-			return item;
-		}
 	}
 
 	/// <summary>
