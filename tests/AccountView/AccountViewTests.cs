@@ -50,29 +50,12 @@ namespace RENVAFEN.Tests.AccountView
                 ISelection selection = connector.Select(parameters);
                 Assert.Same(company, selection.Company);
                 Assert.Equal(2021, selection.Company.ActualFinancialYear);
+                Assert.IsType<AccountviewCompanyReader>(selection.Company.Import(selection, null));
             }
             finally
             {
                 Directory.Delete(Path.GetDirectoryName(folder), true);
             }
-        }
-
-        [Fact]
-        public void SelectTakesTheChosenCompanyAndDatesForTheReader()
-        {
-            // The company, the dates and the opening-balance switch are selection parameters: the
-            // company chosen in the list and the AP/AR date reach the selection the reader gets.
-            var connector = Find();
-            var parameters = connector.Parameters.ToList();
-            Parameter.Find(parameters, "filename").Value = @"C:\ACV\sys_vfp\sys_vfp.dbc";
-            IConnection connection = connector.Connect(parameters);
-            var company = new AccountviewCompany(connection, "ADM1") { Location = "ADM1" };
-            Parameter.Find(parameters, "company").Value = new AccountviewCompanyProxy(company);
-            Parameter.Find(parameters, "dateapar").Value = new DateTime(2023, 6, 30);
-            ISelection selection = connector.Select(parameters);
-            Assert.Same(company, selection.Company);
-            Assert.Equal(new DateTime(2023, 6, 30), selection.General.DateAPAR);
-            Assert.IsType<AccountviewCompanyReader>(selection.Company.Import(selection, null));
         }
     }
 }

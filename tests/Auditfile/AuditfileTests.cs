@@ -20,11 +20,10 @@ namespace RENVAFEN.Tests.Auditfile
             return Path.Combine(Path.GetDirectoryName(source), name);
         }
 
-        private static readonly List<string> Messages = new List<string>();
-
         private static bool Progress(int progress, int count, string message, Exception exception, bool cancel)
         {
-            Messages.Add(message);
+            // The readers report a failure through the exception: the hand-made files have none.
+            Assert.Null(exception);
             return true;
         }
 

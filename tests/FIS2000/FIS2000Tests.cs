@@ -26,13 +26,12 @@ namespace RENVAFEN.Tests.FIS2000
 
         public FIS2000Tests()
         {
-            // As a user does: the drivers through ODBCSYSINI, a copy of odbc.ini with the DSN's
+            // As a user does: the drivers through ODBCSYSINI (OdbcSettings), a copy of odbc.ini with the DSN's
             // database file through ODBCINI.
             Directory.CreateDirectory(_folder);
             string database = Path.Combine(_folder, "fis2000.db");
             string odbcIni = Path.Combine(_folder, "odbc.ini");
             File.WriteAllText(odbcIni, File.ReadAllText(Source("../../stubs/odbc/odbc.ini")).Replace("Database=fis2000.db", "Database=" + database));
-            Environment.SetEnvironmentVariable("ODBCSYSINI", Source("../../stubs/odbc"));
             Environment.SetEnvironmentVariable("ODBCINI", odbcIni);
 
             Execute(File.ReadAllText(Source("fis2000.sql")).Split(new[] { ";\n" }, StringSplitOptions.RemoveEmptyEntries));

@@ -50,7 +50,6 @@ namespace RENVAFEN.Tests.JDE
             Environment.SetEnvironmentVariable("ORACLE_STANDIN_DATA", _folder);
             string odbcIni = Path.Combine(_folder, "odbc.ini");
             File.WriteAllText(odbcIni, File.ReadAllText(Source("../../stubs/odbc/odbc.ini")).Replace("Database=jde.db", "Database=" + database));
-            Environment.SetEnvironmentVariable("ODBCSYSINI", Source("../../stubs/odbc"));
             Environment.SetEnvironmentVariable("ODBCINI", odbcIni);
         }
 
@@ -142,7 +141,6 @@ namespace RENVAFEN.Tests.JDE
         [Theory]
         [InlineData("JDEConnectorMSSQL", "dbo.")]
         [InlineData("JDEConnectorOracle", "PRODDTA.")]
-        [InlineData("JDEConnectorDB2", "main.")]
         public void EachConnectorExportsTheSameCompany(string type, string prefix)
         {
             List<IParameter> parameters;

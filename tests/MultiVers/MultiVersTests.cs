@@ -35,7 +35,6 @@ namespace RENVAFEN.Tests.MultiVers
         public MultiVersTests()
         {
             Directory.CreateDirectory(_folder);
-            Environment.SetEnvironmentVariable("ODBCSYSINI", Source("../../stubs/odbc"));
             Execute("MVLMAIN",
                 "CREATE TABLE ADMINISTRATIES (ADMINNR INTEGER, ADMINISTRATIE VARCHAR(10), OMSCHRIJVING VARCHAR(40), DBNAME VARCHAR(10), DBONLINE CHAR(1), PREFIX VARCHAR(3))",
                 "INSERT INTO ADMINISTRATIES VALUES (7, 'MVL00002', 'Slagerij Zuid', 'MVL00002', 'W', 'MVL')",
@@ -73,8 +72,6 @@ namespace RENVAFEN.Tests.MultiVers
             IConnector connector = Connector.EnumerateConnectors(folder).OfType<MultiVersConnector>().Single();
             List<IParameter> parameters = connector.Parameters.ToList();
             Parameter.Find(parameters, "password").Value = "ODBC";
-            Parameter.Find(parameters, "yearfirst").Value = 2023;
-            Parameter.Find(parameters, "dateapar").Value = new DateTime(2023, 3, 2);
             connection = connector.Connect(parameters);
             companies = Parameter.Find(parameters, "company");
             return parameters;
@@ -133,51 +130,15 @@ namespace RENVAFEN.Tests.MultiVers
             using (ZipArchive zip = ZipFile.OpenRead(Path.Combine(_folder, "export.zip")))
             {
                 Assert.Equal(15, WizardTests.Lines(zip, "export_journalentries.txt").Length - 1);
-                Assert.Contains(WizardTests.Lines(zip, "export_journalentries.txt"), line => line.Contains("|8000|VRK|2023001|23100001|2023-01-20|2023-01-20|Vlees januari|0.00|200.00|-42.00|H|21|"));
+                // The cost centre and dossier of a line are its dimensions.
+                Assert.Contains(WizardTests.Lines(zip, "export_journalentries.txt"), line => line.Contains("|8000|VRK|2023001|23100001|2023-01-20|2023-01-20|Vlees januari|0.00|200.00|-42.00|H|21|||JAN|0|F23-001|2023-01-20|KP10|D7|"));
+                Assert.Contains("|0|H|Hoog tarief|21|1800|1810", WizardTests.Lines(zip, "export_taxcodes.txt")[1]);
+                Assert.Contains("|0|K001|Hotel De Kroon|Markt 1|8011 AA|Zwolle|", WizardTests.Lines(zip, "export_debitors.txt")[1]);
+                Assert.Contains("|0|L001|Molen De Hoop|", WizardTests.Lines(zip, "export_creditors.txt")[1]);
+                Assert.Equal(new[] { "200.00|42.00|242.00|Normal", "100.00|21.00|121.00|Normal", "-242.00|0.00|-242.00|Credit" },
+                    WizardTests.Lines(zip, "export_debitorentries.txt").Skip(1).Select(line => string.Join("|", line.Split('|').Where((field, i) => i == 11 || i == 12 || i == 14 || i == 16))).ToArray());
                 Assert.Equal(new[] { "F23-002" }, WizardTests.Lines(zip, "export_ar.txt").Skip(1).Select(line => line.Split('|')[3]).ToArray());
                 Assert.Contains(WizardTests.Lines(zip, "export_ap.txt"), line => line.Contains("|L001|I-7781|2023-02-15|2023-03-17|605.00|305.00|"));
-            }
-        }
-
-        [Fact]
-        public void ReaderKeepsTheSelectedYearAndTheItemsOpenOnTheReferenceDate()
-        {
-            IConnection connection;
-            IParameter companies;
-            List<IParameter> parameters = Connect(out connection, out companies);
-            companies.Refresh(connection);
-            companies.Value = ((BindingList<MultiVersCompanyProxy>)companies.Default).Single(c => c.ID == "7");
-            ISelection selection = connection.Connector.Select(parameters);
-            selection.Entities = connection.Connector.SupportedEntities;
-
-            using (ICompanyReader reader = selection.Company.Import(selection, (p, c, m, e, b) => true))
-            {
-                Assert.Equal(LedgerAccountType.ProfitAndLoss, reader.ReadLedgerAccounts().Single(a => a.ID == "8000").Type);
-                Assert.Equal(JournalType.Sales, reader.ReadJournals().Single(j => j.ID == "VRK").Type);
-                Assert.Equal("1810", reader.ReadTaxCodes().Single().LedgerAccountReceivable);
-                Assert.Equal("Zwolle", reader.ReadDebtors().Single().StreetAddress.City);
-                Assert.Equal("L001", reader.ReadCreditors().Single().ID);
-
-                // 2023 only, the opening balance (period 0) included; the cost centre and dossier
-                // of a line are its dimensions.
-                List<JournalEntry> entries = reader.ReadJournalEntries().ToList();
-                Assert.Equal(15, entries.Count);
-                Assert.Equal(2510m, entries.Sum(e => e.DebitAmount));
-                Assert.Equal(2510m, entries.Sum(e => e.CreditAmount));
-                JournalEntry sale = entries.First(e => e.LedgerAccountID == "8000");
-                Assert.Equal(new[] { "Kostenplaats=KP10", "Dossier=D7" }, sale.Dimensions.Select(d => d.Description + "=" + d.Value).ToArray());
-
-                List<DebtorEntry> debtorEntries = reader.ReadDebtorEntries().ToList();
-                Assert.Equal(new[] { CreditorDebtorEntryType.Invoice, CreditorDebtorEntryType.Invoice, CreditorDebtorEntryType.Payment }, debtorEntries.Select(e => e.Type).ToArray());
-                Assert.Equal(new[] { "242 42", "121 21", "-242 0" }, debtorEntries.Select(e => e.TotalAmount.ToString("0") + " " + e.VatAmount.ToString("0")).ToArray());
-                Assert.Equal(new[] { CreditorDebtorEntryType.Invoice, CreditorDebtorEntryType.Payment }, reader.ReadCreditorEntries().Select(e => e.Type).ToArray());
-
-                // On 2 March F23-001 is paid (1 March) and F23-002 open; the payment of I-7781
-                // comes later (5 March).
-                AccountReceivable receivable = reader.ReadAccountsReceivable().Single();
-                Assert.Equal("F23-002 121 121 2023/2", receivable.InvoiceNumber + " " + receivable.InvoiceAmount.ToString("0") + " " + receivable.InvoiceOpenAmount.ToString("0") + " " + receivable.FinancialYear + "/" + receivable.FinancialPeriod);
-                AccountPayable payable = reader.ReadAccountsPayable().Single();
-                Assert.Equal("I-7781 605 605 105", payable.InvoiceNumber + " " + payable.InvoiceAmount.ToString("0") + " " + payable.InvoiceOpenAmount.ToString("0") + " " + payable.InvoiceVatAmount.ToString("0"));
             }
         }
 

@@ -153,36 +153,6 @@ namespace RENVAFEN.Tests.Oracle
         }
 
         [Fact]
-        public void Oracle12ExportsLedgerOfCompany01()
-        {
-            var connector = Find<Oracle12Connector>();
-            var ledgers = new List<object>();
-            ISelection selection = Select(connector, "FIN12", ledgers);
-            Assert.Equal("1 Vision NL", string.Join("|", ledgers.Cast<Oracle12Ledger>().Select(l => l.ID + " " + l.Description)));
-
-            using (ICompanyReader reader = selection.Company.Import(selection, Progress))
-            {
-                Assert.Equal("Oracle eBusiness suite 12.1.3 | database 11.2.0.4.0", selection.Company.Connection.Version);
-                Assert.Equal(new[] { "Company", "Account", "Cost Center" }, selection.Company.DimensionNames.ToArray());
-                AssertExport(reader);
-
-                // The first period is 0, so the opening balance of period 1 leads the entries.
-                List<JournalEntry> entries = reader.ReadJournalEntries().ToList();
-                Assert.Equal(new[] { "TALDAVIA 0 0500 -1000", "TALDAVIA 0 1100 1000" },
-                    entries.Take(2).Select(e => e.JournalID + " " + e.FinancialPeriod + " " + e.LedgerAccountID + " " + (e.DebitAmount - e.CreditAmount)).ToArray());
-                AssertEntries(entries.Skip(2));
-
-                List<Journal> journals = reader.ReadJournals().ToList();
-                Assert.Equal(new[] { "TALDAVIA", "Payables", "Receivables", "Manual" }, journals.Select(j => j.ID).ToArray());
-                Assert.Equal(JournalType.Purchases, journals[1].Type);
-                Assert.Equal(new[] { "1:01", "1:02", "2:0500", "2:1100", "2:1300", "2:1600", "2:4000", "2:8000", "3:000", "3:100" },
-                    reader.ReadJournalEntryDimensions().Select(d => d.Dimension + ":" + d.ID).ToArray());
-                Assert.Equal(new[] { "JDOE", "MSMITH" }, reader.ReadUsers().Select(u => u.ID).ToArray());
-                Assert.Equal("GENERAL_LEDGER_SUPER_USER General Ledger Super User", string.Join("|", reader.ReadUserGroups().Select(g => g.ID + " " + g.Name)));
-            }
-        }
-
-        [Fact]
         public void Oracle11ExportsSetOfBooksOfCompany01()
         {
             var connector = Find<Oracle11Connector>();
@@ -213,7 +183,10 @@ namespace RENVAFEN.Tests.Oracle
                 return new Oracle11Ledger { ID = "999", Description = "Closed", AccountIDSegment = ledger.AccountIDSegment, BalancingSegment = ledger.BalancingSegment, SegmentValueSet = ledger.SegmentValueSet };
             });
 
-            Assert.Throws<ArgumentException>(() => selection.Company.Import(selection, Progress));
+            // The reader's own plain ArgumentException, not one of a failing call inside it.
+            ArgumentException error = Assert.Throws<ArgumentException>(() => selection.Company.Import(selection, Progress));
+            Assert.Equal(new ArgumentException().Message, error.Message);
+            Assert.Null(error.InnerException);
         }
 
         /// <summary>
@@ -279,7 +252,14 @@ namespace RENVAFEN.Tests.Oracle
             using (ZipArchive zip = ExportThroughTheWizard<Oracle12Connector>("FIN12", "+ : 8 records processed (in balance)"))
             {
                 Assert.Contains("|0|S001|INV-100|2023-03-08|2023-04-07|121.00|71.00|Office chairs|MSMITH|2023003|", WizardTests.Lines(zip, "export_ap.txt")[1]);
-                Assert.Contains("|0|4000|Manual|2023001|101|2023-01-20|2023-01-20|Office supplies|200.00|0.00|", WizardTests.Lines(zip, "export_journalentries.txt")[3]);
+                string[] entries = WizardTests.Lines(zip, "export_journalentries.txt");
+                // The first period is 0, so the opening balance of period 1 leads the entries.
+                Assert.Equal(new[] { "0500|TALDAVIA|2023000|0.00|1000.00", "1100|TALDAVIA|2023000|1000.00|0.00" },
+                    entries.Skip(1).Take(2).Select(line => string.Join("|", line.Split('|').Where((field, i) => i == 3 || i == 4 || i == 5 || i == 10 || i == 11))).ToArray());
+                Assert.Contains("|0|4000|Manual|2023001|101|2023-01-20|2023-01-20|Office supplies|200.00|0.00|", entries[3]);
+                Assert.Contains("|0|S001|Payables|2023003|INV-100|2023-03-08|2023-04-07|2023-03-10|Office chairs|INV-100|100.00|21.00|0.00|121.00|MSMITH|", WizardTests.Lines(zip, "export_creditorentries.txt")[1]);
+                Assert.Contains("|0|C001|Receivables|2023002|AR-200|2023-02-05|2023-02-19|2023-02-05|Shop fittings|AR-200|200.00|42.00|0.00|242.00|MSMITH|", WizardTests.Lines(zip, "export_debitorentries.txt")[1]);
+                Assert.Equal(new[] { "TALDAVIA", "Payables", "Receivables", "Manual" }, WizardTests.Lines(zip, "export_journals.txt").Skip(1).Select(line => line.Split('|')[2]).ToArray());
                 Assert.Equal(new[] { "0500", "1100", "1300", "1600", "4000", "8000" }, WizardTests.Lines(zip, "export_ledgeraccounts.txt").Skip(1).Select(line => line.Split('|')[2]).ToArray());
                 Assert.Equal(new[] { 2, 6, 2 }, new[] { 1, 2, 3 }.Select(dimension => WizardTests.Lines(zip, "export_journalentrydimensions" + dimension + ".txt").Length - 1).ToArray());
                 Assert.Equal(new[] { "0|0|JDOE|John Doe", "1|0|MSMITH|Mary Smith" }, WizardTests.Lines(zip, "export_users.txt").Skip(1).ToArray());

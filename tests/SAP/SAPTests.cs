@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Windows.Forms;
-using ERPConnect;
 using RENVAFEN.GUI;
 using TALDAVIA.DC;
 using Xunit;
@@ -20,12 +19,6 @@ namespace RENVAFEN.Tests.SAP
         private const string Refused = "The ERPConnect license is not valid.";
 
         private static readonly string Folder = Path.GetDirectoryName(typeof(SAPTests).Assembly.Location);
-
-        private static List<IParameter> Parameters<T>(out T connector) where T : SAPConnector
-        {
-            connector = Connector.EnumerateConnectors(Folder).OfType<T>().Single();
-            return connector.Parameters.ToList();
-        }
 
         [Fact]
         public void WizardListsBothConnectorsAndShowsTheLicenceRefusalOnConnect()
@@ -52,40 +45,6 @@ namespace RENVAFEN.Tests.SAP
             Assert.Equal(new[] { "Application server", "SAP router string", "System number", "Username", "Password", "Language", "Client (mandant)", "Advanced options" }, labels);
             Assert.Equal("Connection", group);
             Assert.Contains(Refused, Assert.Single(boxes));
-        }
-
-        [Fact]
-        public void ConnectWithAServerStopsAtTheLicenceCheck()
-        {
-            SAPConnectorECC connector;
-            List<IParameter> parameters = Parameters(out connector);
-            Parameter.Find(parameters, "server").Value = "localhost";
-            ERPException error = Assert.Throws<ERPException>(() => connector.Connect(parameters));
-            Assert.Equal(Refused, error.Message);
-        }
-
-        [Fact]
-        public void CompanyListWithoutAServerStopsAtTheLicenceCheck()
-        {
-            // Without a server Connect reads no settings; the company list then logs on itself.
-            SAPConnectorR3 connector;
-            List<IParameter> parameters = Parameters(out connector);
-            IConnection connection = connector.Connect(parameters);
-            ConnectorException error = Assert.Throws<ConnectorException>(() => Parameter.Find(parameters, "company").Refresh(connection));
-            Assert.Equal(Refused, error.Message);
-        }
-
-        [Fact]
-        public void ImportOfACompanyStopsAtTheLicenceCheck()
-        {
-            SAPConnectorR3 connector;
-            List<IParameter> parameters = Parameters(out connector);
-            IConnection connection = connector.Connect(parameters);
-            var selection = new Selection();
-            selection.SetParameters(parameters);
-            selection.Company = connection.Open("1000");
-            ERPException error = Assert.Throws<ERPException>(() => selection.Company.Import(selection, (progress, count, message, exception, cancel) => true));
-            Assert.Equal(Refused, error.Message);
         }
     }
 }

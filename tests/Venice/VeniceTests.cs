@@ -29,11 +29,6 @@ namespace RENVAFEN.Tests.Venice
                 Directory.Delete(_cabinet, true);
         }
 
-        private static bool Progress(int progress, int count, string message, Exception exception, bool cancel)
-        {
-            return true;
-        }
-
         /// <summary>A cabinet of one dossier, DOSS1, with the year 2024, made for the product named.</summary>
         private void MakeCabinet(string product)
         {
@@ -123,57 +118,6 @@ namespace RENVAFEN.Tests.Venice
         }
 
         [Fact]
-        public void DossierExportsWithOpenItemsAsOfTheReferenceDate()
-        {
-            MakeCabinet("Venice");
-            VeniceConnector connector;
-            BindingList<VeniceCompanyProxy> companies;
-            List<IParameter> parameters = Connect(out connector, out companies);
-            VeniceCompanyProxy dossier = companies.Single();
-            Assert.Equal("DOSS1", dossier.Id);
-            Assert.Equal("Handmade NV", dossier.Description);
-
-            Parameter.Find(parameters, "company").Value = dossier;
-            Parameter.Find(parameters, "yearfirst").Value = 2024;
-            Parameter.Find(parameters, "dateapar").Value = new DateTime(2024, 6, 30);
-            ISelection selection = connector.Select(parameters);
-            var reader = (VeniceCompanyReader)selection.Company.Import(selection, Progress);
-            using (reader)
-            {
-                // Paid in full today, yet open at 30 June by the payments booked after it.
-                AccountReceivable ar = reader.ReadAccountsReceivable().Single();
-                Assert.Equal("2024000001", ar.InvoiceNumber);
-                Assert.Equal(121m, ar.InvoiceAmount);
-                Assert.Equal(100m, ar.InvoiceOpenAmount);
-                AccountPayable ap = reader.ReadAccountsPayable().Single();
-                Assert.Equal("3", ap.CreditorID);
-                Assert.Equal(100m, ap.InvoiceOpenAmount);
-
-                // The bank book exists only in FBK: its ledger account is the bank prefix, its
-                // subprefix and its number.
-                Journal bank = reader.ReadJournals().Single();
-                Assert.Equal("BNK-3", bank.ID);
-                Assert.Equal("5500001", bank.LedgerAccountID);
-                Assert.Equal(new[] { "5500001" }, reader.ReadLedgerAccounts().Select(l => l.ID).ToArray());
-
-                List<JournalEntry> entries = reader.ReadJournalEntries().ToList();
-                Assert.Equal(9, entries.Count);
-                JournalEntry payment = entries.Single(e => e.JournalID == "BNK-3" && e.EffectiveDate == new DateTime(2024, 5, 1) && e.LedgerAccountID == "400");
-                Assert.Equal("1", payment.DebtorID);
-                Assert.Equal("2024000001", payment.InvoiceNumber);
-                Assert.Equal(21m, payment.CreditAmount);
-                Assert.Equal(5, payment.FinancialPeriod);
-
-                Debtor debtor = reader.ReadDebtors().Single();
-                Assert.Equal("First Customer", debtor.CompanyName);
-                Assert.Equal("09 123 45 67", debtor.Telephone);
-                Assert.Equal(3, reader.ReadDebtorEntries().Count());
-                Assert.Equal(13, reader.ReadPeriods().Count());
-                Assert.Equal("ANN", reader.ReadUsers().Single().ID);
-            }
-        }
-
-        [Fact]
         public void CabinetOfAnotherProductListsNoDossier()
         {
             MakeCabinet("Other");
@@ -191,7 +135,7 @@ namespace RENVAFEN.Tests.Venice
         public void ProgramExportsTheDossierToACsvZip()
         {
             MakeCabinet("Venice");
-            WizardTests.Run(() =>
+            List<string> boxes = WizardTests.Run(() =>
             {
                 var main = new global::RENVAFEN.RENVAFEN(Path.GetDirectoryName(typeof(global::RENVAFEN.RENVAFEN).Assembly.Location));
                 FormWizardBase page = main.Start();
@@ -222,9 +166,12 @@ namespace RENVAFEN.Tests.Venice
                 WizardTests.Find<Control>(page, "pathname").Text = _cabinet;
                 page.OnNextClick(page, EventArgs.Empty);
             });
+            // The clock's year, the default, lies outside the dossier's one year.
+            Assert.Contains("is not allowed for Financial year; it must lie between 2024 and 2024.", Assert.Single(boxes));
 
             using (ZipArchive zip = ZipFile.OpenRead(Path.Combine(_cabinet, "export.zip")))
             {
+                // Paid in full today, yet open at 30 June by the payments booked after it.
                 Assert.Contains(WizardTests.Lines(zip, "export_ar.txt"), line => line.Contains("|2024000001|2024-03-10|2024-04-09|121.00|100.00|"));
                 Assert.Contains(WizardTests.Lines(zip, "export_ap.txt"), line => line.Contains("|2024000005|2024-04-02|2024-05-02|100.00|100.00|"));
                 // The invoice and the payments that settle it, each on the relation's entries.
@@ -234,6 +181,17 @@ namespace RENVAFEN.Tests.Venice
                 string[] creditorEntries = WizardTests.Lines(zip, "export_creditorentries.txt");
                 Assert.Equal(3, creditorEntries.Length);
                 Assert.Contains("|0|3|AKP-1|2024004|2024000005|2024-04-02|2024-05-02|2024-04-02|Invoice 5||-100.00|0.00|0.00|-100.00|ANN|Normal|", creditorEntries[1]);
+
+                // The bank book exists only in FBK: its ledger account is the bank prefix, its
+                // subprefix and its number.
+                Assert.EndsWith("|0|BNK-3|Bank|Bank|5500001", Assert.Single(WizardTests.Lines(zip, "export_journals.txt").Skip(1)));
+                Assert.Equal(new[] { "5500001" }, WizardTests.Lines(zip, "export_ledgeraccounts.txt").Skip(1).Select(line => line.Split('|')[2]));
+                string[] entries = WizardTests.Lines(zip, "export_journalentries.txt");
+                Assert.Equal(9, entries.Length - 1);
+                Assert.Contains(entries, line => line.Contains("|400|BNK-3|2024005|1|2024-01-02|2024-05-01||0.00|21.00|0.00|||1||ANN|0|2024000001|"));
+                Assert.Contains("|0|1|First Customer|||Gent||09 123 45 67|", WizardTests.Lines(zip, "export_debitors.txt")[1]);
+                Assert.Equal(13, WizardTests.Lines(zip, "export_periods.txt").Length - 1);
+                Assert.Equal(new[] { "ANN" }, WizardTests.Lines(zip, "export_users.txt").Skip(1).Select(line => line.Split('|')[2]));
             }
         }
     }
