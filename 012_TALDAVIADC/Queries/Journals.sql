@@ -1,7 +1,7 @@
 SELECT
     S.[Code]                            AS Code,
     S.[Description]                     AS Description,
-    (SELECT TOP 1 T.[Type] FROM [{0}$Gen_ Journal Template] AS T
+    (SELECT TOP 1 CASE WHEN T.[Type] IN (3, 4) AND T.[Bal_ Account Type] = 3 THEN T.[Type] + 8 ELSE T.[Type] END FROM [{0}$Gen_ Journal Template] AS T
         WHERE T.[Source Code] = S.[Code] ORDER BY T.[Name]) AS Type,
     (SELECT TOP 1 T.[Bal_ Account Type] FROM [{0}$Gen_ Journal Template] AS T
         WHERE T.[Source Code] = S.[Code] ORDER BY T.[Name]) AS BAType,

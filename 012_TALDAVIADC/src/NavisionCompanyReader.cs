@@ -715,8 +715,9 @@ namespace TALDAVIA.DC
                     {
                         journal.ID = GetString(rdr["Code"]);
                         journal.Description = GetString(rdr["Description"]);
-                        // Types 11 and 12 both map to Bank. Any unlisted value, including DBNull
-                        // read as 0, becomes Memorial.
+                        // Types 11 and 12 (the query's cash receipts and payments templates that
+                        // balance to a bank account) both map to Bank. Any unlisted value, including
+                        // DBNull read as 0, becomes Memorial.
                         switch (GetInteger(rdr["Type"]))
                         {
                             case 1:
@@ -898,15 +899,20 @@ namespace TALDAVIA.DC
                 cmd.CommandTimeout = CommandTimeoutSeconds;
                 cmd.CommandText = QueryResourceReader.GetQueryResource(_internalVersion == 2013 ? "Users2013.sql" : "Users.sql");
                 SqlDataReader rdr = NavisionDatabaseOperations.ExecuteReader(cmd);
+                User user = null;
                 while (rdr.Read())
                 {
-                    User user = new User();
+                    User previous = user;
                     try
                     {
-                        user.ID = GetString(rdr["UserID"]);
-                        user.Name = GetString(rdr["UserName"]);
-                        // Each row yields its own User with a single group. Rows are not merged by
-                        // UserID.
+                        // The rows come ordered by user, one per role: a user's rows make one User
+                        // with a group per role.
+                        if (user == null || user.ID != GetString(rdr["UserID"]))
+                        {
+                            user = new User();
+                            user.ID = GetString(rdr["UserID"]);
+                            user.Name = GetString(rdr["UserName"]);
+                        }
                         user.Groups.Add(GetString(rdr["RoleID"]));
                     }
                     catch (NavisionException)
@@ -917,6 +923,13 @@ namespace TALDAVIA.DC
                     {
                         throw new NavisionException(Resources.MSG_GET_FIELD_ERROR, ex, cmd.CommandText);
                     }
+                    if (previous != null && previous != user)
+                    {
+                        yield return previous;
+                    }
+                }
+                if (user != null)
+                {
                     yield return user;
                 }
                 rdr.Dispose();

@@ -15,7 +15,7 @@ namespace TALDAVIA.DC
         public static void Open(SqlConnection con)
         {
             // Any failure from Open is rethrown as a NavisionException with the connection string
-            // as info. A SqlException inner exception makes its error number the exception ID.
+            // in its message and as info. A SqlException inner exception makes its error number the exception ID.
             try
             {
                 con.Open();
@@ -23,7 +23,7 @@ namespace TALDAVIA.DC
             catch (Exception ex)
             {
                 throw new NavisionException(
-                    GALRENIA.Navision.Properties.Resources.MSG_SQL_CONNECT_ERROR,
+                    string.Format(GALRENIA.Navision.Properties.Resources.MSG_SQL_CONNECT_ERROR, con.ConnectionString),
                     ex,
                     con.ConnectionString);
             }

@@ -1,10 +1,17 @@
 using System;
+using System.Collections;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Data.SQLite;
 using System.Globalization;
 using System.IO;
+using System.IO.Compression;
 using System.Linq;
+using System.Windows.Forms;
+using DevExpress.XtraEditors;
+using DevExpress.XtraGrid;
+using RENVAFEN.GUI;
+using RENVAFEN.Tests.Wizard;
 using TALDAVIA.DC;
 using Xunit;
 
@@ -83,7 +90,7 @@ namespace RENVAFEN.Tests.Navision
             {
                 Table(db, "Company", "Name", "CRONUS Test", "Second Co.");
                 Table(db, "User", "User ID|Name", "ADMIN|Administrator", "JDOE|John Doe");
-                Table(db, "Member Of", "User ID|Role ID|Company", "ADMIN|SUPER|", "JDOE|BASIC|CRONUS Test");
+                Table(db, "Member Of", "User ID|Role ID|Company", "ADMIN|SUPER|", "JDOE|BASIC|CRONUS Test", "JDOE|SUPER|");
                 Table(db, "User Role", "Role ID|Name", "SUPER|Superuser", "BASIC|Basic user");
             }
             return db;
@@ -261,6 +268,8 @@ namespace RENVAFEN.Tests.Navision
                 Assert.Equal(new[] { "TALDAVIA", "CASHRECJNL", "GENJNL", "PURCHASES", "SALES" }, journals.Select(j => j.ID).ToArray());
                 Assert.Equal("1000", journals.Single(j => j.ID == "CASHRECJNL").LedgerAccountID);
                 Assert.Equal(JournalType.Sales, journals.Single(j => j.ID == "SALES").Type);
+                // The cash receipts template balances to a bank account.
+                Assert.Equal(JournalType.Bank, journals.Single(j => j.ID == "CASHRECJNL").Type);
 
                 Debtor debtor = reader.ReadDebtors().Single();
                 Assert.Equal("Amsterdam", debtor.StreetAddress.City);
@@ -282,8 +291,74 @@ namespace RENVAFEN.Tests.Navision
                 Assert.Equal(-60.5m, creditorEntry.TotalAmount);
                 Assert.Equal("VINV-77", creditorEntry.Reference);
 
-                Assert.Equal(new[] { "ADMIN SUPER", "JDOE BASIC" }, reader.ReadUsers().Select(u => u.ID + " " + u.Groups.Single()).ToArray());
+                // One user per user, with a group per role.
+                Assert.Equal(new[] { "ADMIN SUPER", "JDOE BASIC SUPER" }, reader.ReadUsers().Select(u => u.ID + " " + string.Join(" ", u.Groups)).ToArray());
                 Assert.Equal(new[] { "SUPER", "BASIC" }, reader.ReadUserGroups().Select(g => g.ID).ToArray());
+            }
+        }
+
+        /// <summary>
+        /// From the program's start: a wrong database name gives the connection message with its
+        /// connection string; back on the database page, the right name lists the companies and
+        /// the first is written to a CSV zip, each user once and the cash receipts journal as bank.
+        /// </summary>
+        [Fact]
+        public void ProgramShowsTheWrongDatabaseAndWritesTheFirstCompanyToACsvZip()
+        {
+            CreateNav2009Database();
+            List<string> boxes = WizardTests.Run(() =>
+            {
+                var main = new global::RENVAFEN.RENVAFEN(Path.GetDirectoryName(typeof(global::RENVAFEN.RENVAFEN).Assembly.Location));
+                FormWizardBase page = main.Start();
+                page.Show();
+                ListBox connectors = WizardTests.Find<ListBox>(page, "_connectors");
+                connectors.SelectedItem = connectors.Items.Cast<IConnector>().Single(c => c is NavisionConnector);
+                page.OnNextClick(page, EventArgs.Empty);
+
+                FormWizardBase database = WizardTests.Shown();
+                WizardTests.Find<Control>(database, "server").Text = "127.0.0.1," + _server.Port;
+                WizardTests.Find<Control>(database, "database").Text = "NAV2008";
+                WizardTests.Find<CheckEdit>(database, "integratedsecurity").Checked = false;
+                WizardTests.Find<Control>(database, "username").Text = "sa";
+                WizardTests.Find<Control>(database, "password").Text = "secret";
+                database.OnNextClick(database, EventArgs.Empty);
+                page = WizardTests.Shown();
+                page.OnPreviousClick(page, EventArgs.Empty);
+
+                Assert.Same(database, WizardTests.Shown());
+                WizardTests.Find<Control>(database, "database").Text = "NAV2009";
+                database.OnNextClick(database, EventArgs.Empty);
+                page = WizardTests.Shown();
+                Assert.Equal(2, ((IList)WizardTests.Find<GridControl>(page, "company").DataSource).Count);
+                page.OnNextClick(page, EventArgs.Empty);
+                Assert.Equal("CRONUS Test", main.Company.ID);
+
+                page = WizardTests.Shown();
+                WizardTests.Find<SpinEdit>(page, "yearfirst").Value = 2023;
+                WizardTests.Find<SpinEdit>(page, "periodlast").Value = 3;
+                WizardTests.Find<DateEdit>(page, "dateapar").DateTime = new DateTime(2023, 2, 10);
+                WizardTests.Find<DateEdit>(page, "dateopenbal").DateTime = new DateTime(2023, 1, 1);
+                page.OnNextClick(page, EventArgs.Empty);
+
+                page = WizardTests.Shown();
+                Assert.IsType<FormDestination>(page);
+                ComboBox writer = WizardTests.Find<ComboBox>(page, "writer");
+                writer.SelectedIndex = writer.Items.IndexOf("GALRENIA.CSV");
+                WizardTests.Find<Control>(page, "filename").Text = "export.zip";
+                WizardTests.Find<Control>(page, "pathname").Text = _folder;
+                page.OnNextClick(page, EventArgs.Empty);
+
+                page = WizardTests.Shown();
+                Assert.IsType<FormImport>(page);
+            });
+            // The stand-in refuses the login to a database it does not hold.
+            Assert.Contains("Failed to connect SQL connection. SQL: Data Source=127.0.0.1," + _server.Port + ";Initial Catalog=NAV2008;", boxes[0]);
+
+            using (ZipArchive zip = ZipFile.OpenRead(Path.Combine(_folder, "export.zip")))
+            {
+                string[] users = WizardTests.Lines(zip, "export_users.txt");
+                Assert.Equal(new[] { "ADMIN", "JDOE" }, users.Skip(1).Select(line => line.Split('|')[2]).ToArray());
+                Assert.Contains("|CASHRECJNL|Cash receipt journal|Bank|1000", WizardTests.Lines(zip, "export_journals.txt")[2]);
             }
         }
 
