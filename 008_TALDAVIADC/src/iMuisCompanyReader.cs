@@ -300,6 +300,11 @@ namespace TALDAVIA.DC
             item.InvoiceAmount = GetDecimal(record["InvoiceAmount"]) * sign;
             item.InvoiceOpenAmount = GetDecimal(record["OpenAmount"]) * sign;
             item.UserID = GetString(record["UserId"]);
+            // The lines carry no currency: an item is in the administration's currency, the euro,
+            // so its currency amounts are its amounts.
+            item.CurrencyCode = "EUR";
+            item.CurrencyInvoiceAmount = item.InvoiceAmount;
+            item.CurrencyInvoiceOpenAmount = item.InvoiceOpenAmount;
         }
 
         private static void FillRelation(CreditorDebtor relation, IDataRecord record)
@@ -336,7 +341,9 @@ namespace TALDAVIA.DC
             entry.DueDate = GetDateTime(record["DueDate"]);
             entry.Description = GetString(record["Description"]);
             entry.TotalAmount = GetDecimal(record["Amount"]);
-            entry.NettAmount = entry.TotalAmount;
+            // The VAT of the entry's voucher (its lines' btw_bdr_3, with the entry's sign).
+            entry.VatAmount = GetDecimal(record["VatAmount"]);
+            entry.NettAmount = entry.TotalAmount - entry.VatAmount;
             entry.UserID = GetString(record["UserId"]);
             switch (GetJournalType(GetString(record["JournalType"])))
             {

@@ -60,7 +60,7 @@ INSERT INTO ADMXU VALUES (1, 'Handmade Trading BV', 'D:\imuis\adm');");
 
         /// <summary>
         /// Administration 1 of 2024: an opening balance in period 0, a sales invoice in March paid
-        /// in July, a purchase invoice in April left open.
+        /// in part in May (by another user) and in full in July, a purchase invoice in April left open.
         /// </summary>
         private void CreateCompanyDatabase(string name)
         {
@@ -93,8 +93,10 @@ INSERT INTO gbkmut VALUES
   (6, 2024, 4, '60', '24002', '2024-04-01 00:00:00', '1600', 'Invoice P-17', -60.5, NULL, 0, 'P-17', '2024-05-01 00:00:00', NULL, '200', NULL, NULL, 'ANN'),
   (7, 2024, 4, '60', '24002', '2024-04-01 00:00:00', '4000', 'Office supplies', 50, '2', 10.5, 'P-17', NULL, NULL, '200', 'ADM', NULL, 'ANN'),
   (8, 2024, 4, '60', '24002', '2024-04-01 00:00:00', '1500', 'VAT', 10.5, NULL, 0, 'P-17', NULL, NULL, '200', NULL, NULL, 'ANN'),
-  (9, 2024, 7, '10', '24003', '2024-07-10 00:00:00', '1000', 'Payment 24001', 242, NULL, 0, NULL, NULL, NULL, NULL, NULL, NULL, 'ANN'),
-  (10, 2024, 7, '10', '24003', '2024-07-10 00:00:00', '1300', 'Payment 24001', -242, NULL, 0, '24001', NULL, '100', NULL, NULL, NULL, 'ANN');";
+  (9, 2024, 7, '10', '24003', '2024-07-10 00:00:00', '1000', 'Payment 24001', 142, NULL, 0, NULL, NULL, NULL, NULL, NULL, NULL, 'ANN'),
+  (10, 2024, 7, '10', '24003', '2024-07-10 00:00:00', '1300', 'Payment 24001', -142, NULL, 0, '24001', NULL, '100', NULL, NULL, NULL, 'ANN'),
+  (11, 2024, 5, '10', '24004', '2024-05-15 00:00:00', '1000', 'Deelbetaling 24001', 100, NULL, 0, NULL, NULL, NULL, NULL, NULL, NULL, 'CAR'),
+  (12, 2024, 5, '10', '24004', '2024-05-15 00:00:00', '1300', 'Deelbetaling 24001', -100, NULL, 0, '24001', NULL, '100', NULL, NULL, NULL, 'CAR');";
             for (int month = 1; month <= 12; month++)
             {
                 DateTime begin = new DateTime(2024, month, 1);
@@ -188,17 +190,22 @@ INSERT INTO gbkmut VALUES
 
             using (ZipArchive zip = ZipFile.OpenRead(Path.Combine(_folder, "export.zip")))
             {
-                // Invoice 24001 is paid only in July, after the reference date.
-                Assert.Contains("|100|24001|2024-03-05|2024-04-04|242.00|242.00|Invoice 24001|BOB|2024003|", WizardTests.Lines(zip, "export_ar.txt")[1]);
-                Assert.Contains("|200|P-17|2024-04-01|2024-05-01|60.50|60.50|Invoice P-17|ANN|2024004|", WizardTests.Lines(zip, "export_ap.txt")[1]);
+                // Invoice 24001 is paid in part in May and in full only in July, after the reference
+                // date: the open item keeps the invoice's text and user, in euros.
+                Assert.Contains("|100|24001|2024-03-05|2024-04-04|242.00|142.00|Invoice 24001|BOB|2024003|EUR|242.00|142.00|", WizardTests.Lines(zip, "export_ar.txt")[1]);
+                Assert.Contains("|200|P-17|2024-04-01|2024-05-01|60.50|60.50|Invoice P-17|ANN|2024004|EUR|60.50|60.50|", WizardTests.Lines(zip, "export_ap.txt")[1]);
                 string[] entries = WizardTests.Lines(zip, "export_journalentries.txt");
-                Assert.Equal(11, entries.Length);
+                Assert.Equal(13, entries.Length);
                 // The opening balance of period 0 carries the opening balance date.
                 Assert.Contains("|1000|90|2024000|24000|2024-01-01|2024-01-01|Opening balance|500.00|0.00|", entries[1]);
                 Assert.Contains("|8000|70|2024003|24001|2024-03-05|2024-03-05|Goods|0.00|200.00|-42.00|2||100||BOB|0|24001|2024-03-05|VRK|P1|", entries[4]);
                 Assert.Contains("|0|VRK|Sales", WizardTests.Lines(zip, "export_journalentrydimensions1.txt")[2]);
                 Assert.Contains("|100|First Customer|Market Square 3|3811 AA|Amersfoort|NL|", WizardTests.Lines(zip, "export_debitors.txt")[1]);
-                Assert.Equal(3, WizardTests.Lines(zip, "export_debitorentries.txt").Length);
+                // The relation entries' VAT is their voucher's: net is total less VAT.
+                string[] debtorEntries = WizardTests.Lines(zip, "export_debitorentries.txt");
+                Assert.Equal(4, debtorEntries.Length);
+                Assert.Contains("|100|70|2024003|24001|2024-03-05|2024-04-04|2024-03-05|Invoice 24001|24001|200.00|42.00|0.00|242.00|BOB|", debtorEntries[1]);
+                Assert.Contains("|200|60|2024004|P-17|2024-04-01|2024-05-01|2024-04-01|Invoice P-17|24002|-50.00|-10.50|0.00|-60.50|ANN|", WizardTests.Lines(zip, "export_creditorentries.txt")[1]);
             }
         }
 
