@@ -77,7 +77,8 @@ namespace RENVAFEN.Tests.AFAS
 
         /// <summary>
         /// Units 1 (a year of monthly periods, 2023) and 2; entries of 2022 (the opening balance),
-        /// 2023 and 2024; unit 2 has an entry with the same number as one of unit 1.
+        /// 2023 (a sales invoice paid in part by another user) and 2024; unit 2 has an entry with the
+        /// same number as one of unit 1.
         /// </summary>
         private void CreateProfitDatabase()
         {
@@ -108,8 +109,10 @@ namespace RENVAFEN.Tests.AFAS
                     "1|11|1|INK|4000|2023|2|2023-02-05|2023-02-03|Invoice INK-77|INK-77|50|0|H|10.5||C1|2023-03-07|EUR|BOB",
                     "1|11|2|INK|1500|2023|2|2023-02-05|2023-02-03|Invoice INK-77|INK-77|10.5|0||0||C1|2023-03-07|EUR|BOB",
                     "1|11|3|INK|1600|2023|2|2023-02-05|2023-02-03|Invoice INK-77|INK-77|0|60.5||0||C1|2023-03-07|EUR|BOB",
-                    "1|12|1|BNK|1000|2023|3|2023-03-01|2023-03-01|Payment 23001|23001|121|0||0|D1|||EUR|BOB",
-                    "1|12|2|BNK|1300|2023|3|2023-03-01|2023-03-01|Payment 23001|23001|0|121||0|D1|||EUR|BOB",
+                    "1|12|1|BNK|1000|2023|3|2023-03-01|2023-03-01|Payment 23001|23001|100|0||0|D1|||EUR|BOB",
+                    "1|12|2|BNK|1300|2023|3|2023-03-01|2023-03-01|Payment 23001|23001|0|100||0|D1|||EUR|BOB",
+                    "1|13|1|BNK|1000|2023|2|2023-02-15|2023-02-15|Deelbetaling 23001|23001|21|0||0|D1|||EUR|CAR",
+                    "1|13|2|BNK|1300|2023|2|2023-02-15|2023-02-15|Deelbetaling 23001|23001|0|21||0|D1|||EUR|CAR",
                     "1|20|1|MEM|1000|2024|1|2024-01-05|2024-01-05|Next year||10|0||0||||EUR|BOB",
                     "1|20|2|MEM|8000|2024|1|2024-01-05|2024-01-05|Next year||0|10||0||||EUR|BOB",
                     "2|10|1|MEM|1000|2023|1|2023-01-02|2023-01-02|Other unit||7|0||0||||EUR|ANN",
@@ -177,7 +180,7 @@ namespace RENVAFEN.Tests.AFAS
                     entries.Take(2).Select(e => e.JournalID + " " + e.LedgerAccountID + " " + e.DebitAmount + " " + e.CreditAmount).ToArray());
                 Assert.Equal(new DateTime(2023, 1, 1), entries[0].EffectiveDate);
                 // Unit 2's entry 10 and its axis allocation stay with unit 2.
-                Assert.Equal(new[] { "10", "10", "10", "11", "11", "11" }, entries.Skip(2).Select(e => e.ID).ToArray());
+                Assert.Equal(new[] { "10", "10", "10", "11", "11", "11", "13", "13" }, entries.Skip(2).Select(e => e.ID).ToArray());
                 Assert.Equal(entries.Sum(e => e.DebitAmount), entries.Sum(e => e.CreditAmount));
                 JournalEntry revenue = entries.Single(e => e.LedgerAccountID == "8000");
                 Assert.Equal("H 21.00 21.00 D1 1", revenue.VATCode + " " + revenue.VATPercentage + " " + revenue.VATAmount + " " + revenue.DebtorID + " " + revenue.FinancialPeriod);
@@ -186,9 +189,11 @@ namespace RENVAFEN.Tests.AFAS
                 List<JournalEntryDimension> dimensions = reader.ReadJournalEntryDimensions().ToList();
                 Assert.Equal(new[] { "1 K1 Sales", "1 K2 Purchasing", "2 P1 Project one" }, dimensions.Select(d => d.Dimension + " " + d.ID + " " + d.Description).ToArray());
 
-                // At 28 February the sales invoice (paid in March) and the purchase invoice are open.
+                // At 28 February the sales invoice (paid in part, in full in March) and the purchase
+                // invoice are open; the sales invoice keeps its own text and user.
                 AccountReceivable receivable = reader.ReadAccountsReceivable().Single();
-                Assert.Equal("D1 23001 121 121 2023 1", receivable.DebtorID + " " + receivable.InvoiceNumber + " " + receivable.InvoiceAmount + " " + receivable.InvoiceOpenAmount + " " + receivable.FinancialYear + " " + receivable.FinancialPeriod);
+                Assert.Equal("D1 23001 121 100 2023 1", receivable.DebtorID + " " + receivable.InvoiceNumber + " " + receivable.InvoiceAmount + " " + receivable.InvoiceOpenAmount + " " + receivable.FinancialYear + " " + receivable.FinancialPeriod);
+                Assert.Equal("Invoice 23001 BOB", receivable.Description + " " + receivable.UserID);
                 AccountPayable payable = reader.ReadAccountsPayable().Single();
                 Assert.Equal("C1 INK-77 60.5 2023-03-07", payable.CreditorID + " " + payable.InvoiceNumber + " " + payable.InvoiceOpenAmount + " " + payable.InvoiceDueDate.ToString("yyyy-MM-dd"));
 
@@ -243,9 +248,9 @@ namespace RENVAFEN.Tests.AFAS
 
             using (ZipArchive zip = ZipFile.OpenRead(Path.Combine(_folder, "export.zip")))
             {
-                Assert.Equal(2 + 8, WizardTests.Lines(zip, "export_journalentries.txt").Length - 1);
+                Assert.Equal(2 + 10, WizardTests.Lines(zip, "export_journalentries.txt").Length - 1);
                 Assert.Contains(WizardTests.Lines(zip, "export_journalentries.txt"), line => line.Contains("|8000|VK|2023001|10|2023-01-10|2023-01-10|Invoice 23001|0.00|100.00|21.00|H|21.00|D1||BOB|"));
-                Assert.Contains(WizardTests.Lines(zip, "export_ar.txt"), line => line.Contains("|23001|"));
+                Assert.Contains(WizardTests.Lines(zip, "export_ar.txt"), line => line.Contains("|D1|23001|2023-01-10|2023-02-09|121.00|100.00|Invoice 23001|BOB|"));
                 Assert.Contains(WizardTests.Lines(zip, "export_ap.txt"), line => line.Contains("|INK-77|"));
                 Assert.Contains(WizardTests.Lines(zip, "export_debitors.txt"), line => line.Contains("|D1|Customer One|"));
             }
