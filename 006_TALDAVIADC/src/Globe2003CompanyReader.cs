@@ -371,11 +371,12 @@ namespace TALDAVIA.DC
         /// <summary>
         /// {0} the relation column (debnr, crdnr), {1} the date column; @debcrd is the debcrd of the
         /// relation's collective accounts. An invoice is the sum of its sales and purchase journal
-        /// lines; what is left of all its lines up to dateapar is open.
+        /// lines, with their description and user; what is left of all its lines up to dateapar is open.
         /// </summary>
         private const string OpenItemsQuery =
             @"SELECT m.{0} AS RelationId, m.faktuurnr AS InvoiceNumber, MIN(m.{1}) AS InvoiceDate, MAX(m.vervdatfak) AS InvoiceDueDate,
-                     MIN(m.oms25) AS Descr, MAX(m.valcode) AS CurrencyCode, MAX(m.sysmodifier) AS UserID,
+                     MIN(CASE WHEN d.type_dgbk IN ('V', 'I') THEN m.oms25 END) AS Descr, MAX(m.valcode) AS CurrencyCode,
+                     MIN(CASE WHEN d.type_dgbk IN ('V', 'I') THEN m.sysmodifier END) AS UserID,
                      SUM(CASE WHEN d.type_dgbk IN ('V', 'I') THEN m.bedrag ELSE 0 END) AS InvoiceAmount,
                      SUM(m.bedrag) AS InvoiceOpenAmount,
                      SUM(CASE WHEN d.type_dgbk IN ('V', 'I') THEN m.bdr_val ELSE 0 END) AS CurrencyInvoiceAmount,

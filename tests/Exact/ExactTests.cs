@@ -62,8 +62,11 @@ INSERT INTO gbkmut (ID, dagbknr, bkstnr, datum, ReportingDate, reknr, oms25, bed
   (13, '60', '24004', '2024-04-01 00:00:00', '2024-04-01 00:00:00', '1500', 'VAT', 10.50, NULL, '200', 'P-17', NULL, '2', 0, NULL),
   -- Dated on the last day of the year, reported in the next.
   (14, '90', '24005', '2024-12-31 00:00:00', '2025-01-02 00:00:00', '4000', 'Accrual', 30, NULL, NULL, NULL, NULL, NULL, 0, 'ADM'),
-  (15, '90', '24005', '2024-12-31 00:00:00', '2025-01-02 00:00:00', '1000', 'Accrual', -30, NULL, NULL, NULL, NULL, NULL, 0, NULL);
-UPDATE gbkmut SET bdr_val = bedrag, valcode = 'EUR', sysmodifier = 5, sysmodified = '2024-06-30 10:00:00';";
+  (15, '90', '24005', '2024-12-31 00:00:00', '2025-01-02 00:00:00', '1000', 'Accrual', -30, NULL, NULL, NULL, NULL, NULL, 0, NULL),
+  -- A part payment of invoice 24003, by another user.
+  (16, '10', '24006', '2024-05-10 00:00:00', '2024-05-10 00:00:00', '1000', 'Deelbetaling 24003', 100, NULL, NULL, NULL, NULL, NULL, 0, NULL),
+  (17, '10', '24006', '2024-05-10 00:00:00', '2024-05-10 00:00:00', '1300', 'Deelbetaling 24003', -100, '100', NULL, '24003', NULL, NULL, 0, NULL);
+UPDATE gbkmut SET bdr_val = bedrag, valcode = 'EUR', sysmodifier = CASE WHEN bkstnr = '24006' THEN 6 ELSE 5 END, sysmodified = '2024-06-30 10:00:00';";
                 for (int year = 2023; year <= 2024; year++)
                 {
                     for (int month = 1; month <= 12; month++)
@@ -164,7 +167,7 @@ UPDATE gbkmut SET bdr_val = bedrag, valcode = 'EUR', sysmodifier = 5, sysmodifie
                 List<JournalEntry> opening = entries.Where(e => e.JournalID == "TALDAVIA").ToList();
                 Assert.Equal(new[] { "0500", "1000", "1300", "1500" }, opening.Select(e => e.LedgerAccountID).ToArray());
                 Assert.Equal(621m, opening.Sum(e => e.DebitAmount));
-                Assert.Equal(10, entries.Count - opening.Count);
+                Assert.Equal(12, entries.Count - opening.Count);
                 Assert.DoesNotContain(entries, e => e.ID == "24001");
                 JournalEntry revenue = entries.Single(e => e.LedgerAccountID == "8000");
                 Assert.Equal(200m, revenue.CreditAmount);
@@ -174,16 +177,18 @@ UPDATE gbkmut SET bdr_val = bedrag, valcode = 'EUR', sysmodifier = 5, sysmodifie
                 Assert.Equal(new[] { "VRK", "", "5", "20240630" }, revenue.Dimensions.Select(d => d.Value).ToArray());
                 Assert.Equal("P-17", entries.Single(e => e.LedgerAccountID == "1600").InvoiceNumber);
 
-                // At 31 December invoice 24001 is paid and 24003 and P-17 are open.
+                // At 31 December invoice 24001 is paid and 24003 (paid in part) and P-17 are open;
+                // 24003 keeps its own text and user.
                 AccountReceivable receivable = reader.ReadAccountsReceivable().Single();
                 Assert.Equal("24003", receivable.InvoiceNumber);
-                Assert.Equal(242m, receivable.InvoiceOpenAmount);
+                Assert.Equal(142m, receivable.InvoiceOpenAmount);
+                Assert.Equal("Invoice 24003 5", receivable.Description + " " + receivable.UserID);
                 Assert.Equal(new DateTime(2024, 4, 4), receivable.InvoiceDueDate);
                 AccountPayable payable = reader.ReadAccountsPayable().Single();
                 Assert.Equal("200", payable.CreditorID);
                 Assert.Equal(60.5m, payable.InvoiceAmount);
 
-                Assert.Equal(new[] { CreditorDebtorEntryType.Payment, CreditorDebtorEntryType.Invoice }, reader.ReadDebtorEntries().Select(e => e.Type).ToArray());
+                Assert.Equal(new[] { CreditorDebtorEntryType.Payment, CreditorDebtorEntryType.Invoice, CreditorDebtorEntryType.Payment }, reader.ReadDebtorEntries().Select(e => e.Type).ToArray());
                 Assert.Equal(-60.5m, reader.ReadCreditorEntries().Single().TotalAmount);
                 Assert.Equal(new[] { "ADM", "VRK" }, reader.ReadJournalEntryDimensions().Where(d => d.Dimension == 1).Select(d => d.ID).OrderBy(id => id).ToArray());
             }
@@ -215,7 +220,7 @@ UPDATE gbkmut SET bdr_val = bedrag, valcode = 'EUR', sysmodifier = 5, sysmodifie
             Assert.Equal(1, revenue.FinancialPeriod);
             // Only the capital is an opening balance when the invoice is reported in 2024.
             Assert.Equal(new[] { "0500", "1000" }, byReportingDate.Where(e => e.JournalID == "TALDAVIA").Select(e => e.LedgerAccountID).ToArray());
-            Assert.Equal(new[] { "24001", "24001", "24003" }, debtorEntries.Select(e => e.InvoiceNumber).ToArray());
+            Assert.Equal(new[] { "24001", "24001", "24003", "24003" }, debtorEntries.Select(e => e.InvoiceNumber).ToArray());
         }
 
         [Fact]
