@@ -34,7 +34,7 @@ CREATE TABLE tblRelatie (fldRelatieID INT, fldRelatiecode INT, fldNaam NVARCHAR(
 INSERT INTO tblRelatie VALUES (1, 0, 'Alpha Handel BV');");
             Create("Other", "CREATE TABLE tblKlant (fldNaam NVARCHAR(50)); INSERT INTO tblKlant VALUES ('Not an administration');");
             // Beta: a capital deposit in 2023; in 2024 sales invoice F24001 (paid in February),
-            // purchase invoice L-77 and sales invoice F24002.
+            // purchase invoice L-77 and sales invoice F24002 (paid in part by another user).
             Create("Beta", @"
 CREATE TABLE tblRelatie (fldRelatieID INT, fldRelatiecode INT, fldNaam NVARCHAR(50), fldAdres NVARCHAR(50), fldPostcode NVARCHAR(10),
   fldPlaats NVARCHAR(30), fldLand NVARCHAR(30), fldPostadres NVARCHAR(50), fldPostPostcode NVARCHAR(10), fldPostPlaats NVARCHAR(30),
@@ -57,7 +57,7 @@ INSERT INTO tblKostenplaats VALUES (1, 10, 'Verkoop'), (2, 20, 'Kantoor');
 CREATE TABLE tblGebruikersgroep (fldGebruikersgroepID INT, fldNaam NVARCHAR(50));
 INSERT INTO tblGebruikersgroep VALUES (1, 'Beheerders'), (2, 'Boekhouders');
 CREATE TABLE tblGebruiker (fldGebruikerID INT, fldNaam NVARCHAR(20), fldVolledigeNaam NVARCHAR(50), fldGebruikersgroepID INT);
-INSERT INTO tblGebruiker VALUES (1, 'ANN', 'Ann Admin', 1), (2, 'BOB', 'Bob Boekhouder', 2);
+INSERT INTO tblGebruiker VALUES (1, 'ANN', 'Ann Admin', 1), (2, 'BOB', 'Bob Boekhouder', 2), (3, 'CAR', 'Carla Kas', 2);
 CREATE TABLE tblBoeking (fldBoekingID INT, fldDagboekID INT, fldBoekstuk NVARCHAR(10), fldDatum DATETIME, fldGrootboekID INT,
   fldOmschrijving NVARCHAR(50), fldDebet DECIMAL(18,2), fldCredit DECIMAL(18,2), fldBtwTariefID INT, fldBtwBedrag DECIMAL(18,2),
   fldRelatieID INT, fldFactuurnummer NVARCHAR(20), fldVervaldatum DATETIME, fldKostenplaatsID INT, fldGebruikerID INT, fldInvoerdatum DATETIME);
@@ -74,7 +74,9 @@ INSERT INTO tblBoeking VALUES
   (10, 2, 'I24-1', '2024-03-01 00:00:00', 4, 'Btw', 10.50, 0, NULL, 0, 3, 'L-77', NULL, NULL, 2, '2024-03-02 00:00:00'),
   (11, 3, 'V24-2', '2024-04-15 00:00:00', 3, 'Factuur F24002', 242, 0, NULL, 0, 2, 'F24002', '2024-05-15 00:00:00', NULL, 2, '2024-04-15 00:00:00'),
   (12, 3, 'V24-2', '2024-04-15 00:00:00', 7, 'Stenen', 0, 200, 1, 42, 2, 'F24002', NULL, 1, 2, '2024-04-15 00:00:00'),
-  (13, 3, 'V24-2', '2024-04-15 00:00:00', 4, 'Btw', 0, 42, NULL, 0, 2, 'F24002', NULL, NULL, 2, '2024-04-15 00:00:00');");
+  (13, 3, 'V24-2', '2024-04-15 00:00:00', 4, 'Btw', 0, 42, NULL, 0, 2, 'F24002', NULL, NULL, 2, '2024-04-15 00:00:00'),
+  (14, 1, 'B24-2', '2024-04-25 00:00:00', 2, 'Deelbetaling F24002', 100, 0, NULL, 0, NULL, NULL, NULL, NULL, 3, '2024-04-25 00:00:00'),
+  (15, 1, 'B24-2', '2024-04-25 00:00:00', 3, 'Deelbetaling F24002', 0, 100, NULL, 0, 2, 'F24002', NULL, NULL, 3, '2024-04-25 00:00:00');");
             SQLiteConnection.ClearAllPools();
             Server.Start(0, Folder);
         }
@@ -173,14 +175,14 @@ INSERT INTO tblBoeking VALUES
 
                 List<JournalEntry> entries = reader.ReadJournalEntries().ToList();
                 Assert.Equal(new[] { "100 0 500", "1000 500 0" }, entries.Where(e => e.FinancialPeriod == 0).Select(e => e.LedgerAccountID + " " + e.DebitAmount + " " + e.CreditAmount).ToArray());
-                Assert.Equal(13, entries.Count);
+                Assert.Equal(15, entries.Count);
                 Assert.Equal(entries.Sum(e => e.DebitAmount), entries.Sum(e => e.CreditAmount));
                 JournalEntry cost = entries.Single(e => e.LedgerAccountID == "4000");
                 Assert.Equal("2001 3 H 10.50 20", cost.CreditorID + " " + cost.FinancialPeriod + " " + cost.VATCode + " " + cost.VATAmount + " " + cost.Dimensions.Single().Value);
 
                 List<DebtorEntry> debtorEntries = reader.ReadDebtorEntries().ToList();
-                Assert.Equal(new[] { CreditorDebtorEntryType.Invoice, CreditorDebtorEntryType.Payment, CreditorDebtorEntryType.Invoice }, debtorEntries.Select(e => e.Type).ToArray());
-                Assert.Equal(new[] { 121m, 21m, -121m, 0m, 242m, 42m }, debtorEntries.SelectMany(e => new[] { e.TotalAmount, e.VatAmount }).ToArray());
+                Assert.Equal(new[] { CreditorDebtorEntryType.Invoice, CreditorDebtorEntryType.Payment, CreditorDebtorEntryType.Invoice, CreditorDebtorEntryType.Payment }, debtorEntries.Select(e => e.Type).ToArray());
+                Assert.Equal(new[] { 121m, 21m, -121m, 0m, 242m, 42m, -100m, 0m }, debtorEntries.SelectMany(e => new[] { e.TotalAmount, e.VatAmount }).ToArray());
                 CreditorEntry purchase = reader.ReadCreditorEntries().Single();
                 Assert.Equal(CreditorDebtorEntryType.Invoice, purchase.Type);
                 Assert.Equal(new[] { -60.5m, -10.5m, -50m }, new[] { purchase.TotalAmount, purchase.VatAmount, purchase.NettAmount });
@@ -236,13 +238,14 @@ INSERT INTO tblBoeking VALUES
 
                 page = WizardTests.Shown();
                 Assert.IsType<FormImport>(page);
-                Assert.Contains("+ : 13 records processed (in balance)", WizardTests.Find<ListBox>(page, "_messages").Items.Cast<object>().Select(item => item.ToString()));
+                Assert.Contains("+ : 15 records processed (in balance)", WizardTests.Find<ListBox>(page, "_messages").Items.Cast<object>().Select(item => item.ToString()));
             });
             Assert.Empty(boxes);
 
             using (ZipArchive zip = ZipFile.OpenRead(Path.Combine(folder, "export.zip")))
             {
-                Assert.Contains(WizardTests.Lines(zip, "export_ar.txt"), line => line.Contains("|1001|F24002|2024-04-15|2024-05-15|242.00|242.00|Factuur F24002|BOB|2024004|"));
+                // F24002, paid in part before the reference date, keeps its own text and user.
+                Assert.Contains(WizardTests.Lines(zip, "export_ar.txt"), line => line.Contains("|1001|F24002|2024-04-15|2024-05-15|242.00|142.00|Factuur F24002|BOB|2024004|"));
                 Assert.Contains(WizardTests.Lines(zip, "export_debitors.txt"), line => line.Contains("|1001|Klant Een|Markt 1|8011 AA|Zwolle|NL|038-1234567||info@klant.example|NL91ABNA0417164300||30|NL001234567B01"));
                 Assert.Contains(WizardTests.Lines(zip, "export_journalentries.txt"), line => line.Contains("|8000|VRK|2024004|V24-2|2024-04-15|2024-04-15|Stenen|0.00|200.00|42.00|H|21.00|1001||BOB|0|F24002|2024-04-15|10|"));
             }

@@ -1,5 +1,6 @@
 SELECT r.fldRelatiecode AS Relatiecode, b.fldFactuurnummer AS Factuurnummer, MIN(b.fldDatum) AS Factuurdatum,
-       MAX(b.fldVervaldatum) AS Vervaldatum, MIN(b.fldOmschrijving) AS Omschrijving, MAX(u.fldNaam) AS Gebruiker,
+       MAX(b.fldVervaldatum) AS Vervaldatum, MIN(IIF(d.fldSoort = 4, b.fldOmschrijving, NULL)) AS Omschrijving,
+       MIN(IIF(d.fldSoort = 4, u.fldNaam, NULL)) AS Gebruiker,
        SUM(IIF(d.fldSoort = 4, b.fldDebet - b.fldCredit, 0)) AS Factuurbedrag,
        SUM(b.fldDebet - b.fldCredit) AS Openstaand
   FROM (((tblBoeking AS b

@@ -1,8 +1,9 @@
 -- The invoices on the collective account of the creditors (fldFunctie 2) not settled on {0}: the
--- invoice amount is what the purchase journal (fldSoort 3) booked, the open amount what all lines up to {0}
--- leave.
+-- invoice amount, text and user are what the purchase journal (fldSoort 3) booked, the open amount
+-- what all lines up to {0} leave.
 SELECT r.fldRelatiecode AS Relatiecode, b.fldFactuurnummer AS Factuurnummer, MIN(b.fldDatum) AS Factuurdatum,
-       MAX(b.fldVervaldatum) AS Vervaldatum, MIN(b.fldOmschrijving) AS Omschrijving, MAX(u.fldNaam) AS Gebruiker,
+       MAX(b.fldVervaldatum) AS Vervaldatum, MIN(CASE WHEN d.fldSoort = 3 THEN b.fldOmschrijving END) AS Omschrijving,
+       MIN(CASE WHEN d.fldSoort = 3 THEN u.fldNaam END) AS Gebruiker,
        SUM(CASE WHEN d.fldSoort = 3 THEN b.fldCredit - b.fldDebet ELSE 0 END) AS Factuurbedrag,
        SUM(b.fldCredit - b.fldDebet) AS Openstaand
   FROM tblBoeking b

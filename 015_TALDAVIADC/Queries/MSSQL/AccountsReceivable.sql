@@ -1,8 +1,9 @@
 -- The invoices on the collective account of the debtors (fldFunctie 1) not settled on {0}: the
--- invoice amount is what the sales journal (fldSoort 4) booked, the open amount what all lines up to {0}
--- leave.
+-- invoice amount, text and user are what the sales journal (fldSoort 4) booked, the open amount
+-- what all lines up to {0} leave.
 SELECT r.fldRelatiecode AS Relatiecode, b.fldFactuurnummer AS Factuurnummer, MIN(b.fldDatum) AS Factuurdatum,
-       MAX(b.fldVervaldatum) AS Vervaldatum, MIN(b.fldOmschrijving) AS Omschrijving, MAX(u.fldNaam) AS Gebruiker,
+       MAX(b.fldVervaldatum) AS Vervaldatum, MIN(CASE WHEN d.fldSoort = 4 THEN b.fldOmschrijving END) AS Omschrijving,
+       MIN(CASE WHEN d.fldSoort = 4 THEN u.fldNaam END) AS Gebruiker,
        SUM(CASE WHEN d.fldSoort = 4 THEN b.fldDebet - b.fldCredit ELSE 0 END) AS Factuurbedrag,
        SUM(b.fldDebet - b.fldCredit) AS Openstaand
   FROM tblBoeking b
