@@ -728,13 +728,16 @@ namespace TALDAVIA.DC.FDB
 
                     // Dimension values fill DimensionCode1, DimensionCode2 and so on in the order
                     // of the entry's dimension list. The JournalEntry table needs a column for
-                    // each position used. Positions the entry does not fill keep the value set for
-                    // the previous row.
+                    // each position used. Positions the entry does not fill stay empty.
                     int c = 1;
                     foreach (JournalEntryDimension jed in journalEntry.Dimensions)
                     {
                         commSqlite.Parameters["DimensionCode" + c.ToString()].Value = jed.Value;
                         c++;
+                    }
+                    for (; c <= 10; c++)
+                    {
+                        commSqlite.Parameters["DimensionCode" + c.ToString()].Value = null;
                     }
 
                     commSqlite.ExecuteNonQuery();

@@ -54,6 +54,15 @@ namespace RENVAFEN.Tests.FDB
                         new Parameter { Name = "clientnumber", Value = "42" },
                     });
                     Assert.True(importer.Import(selection, null));
+
+                    // Each Auditfile line has the same dimensions, so two more entries follow as
+                    // the Importer hands them over: one with a dimension, then one without.
+                    var withDimension = new JournalEntry { ID = "X1", LedgerAccountID = "4000" };
+                    withDimension.Dimensions.Add(new JournalEntryDimension { Value = "P1" });
+                    writer.Write(JournalEntry.Empty, DataWriter.State.Open);
+                    writer.Write(withDimension, DataWriter.State.Write);
+                    writer.Write(new JournalEntry { ID = "X2", LedgerAccountID = "4000" }, DataWriter.State.Write);
+                    writer.Write(JournalEntry.Empty, DataWriter.State.Close);
                 }
 
                 string output = Path.Combine(folder, "EXPORT.CZR");
@@ -91,11 +100,13 @@ namespace RENVAFEN.Tests.FDB
                     Assert.Equal(1, count("DebtorEntry"));
                     Assert.Equal(7, count("LedgerAccount"));
                     Assert.Equal(3, count("Journal"));
-                    Assert.Equal(9, count("JournalEntry"));
+                    Assert.Equal(11, count("JournalEntry"));
                     Assert.Equal(2, count("VATCode"));
                     Assert.Equal(2, count("FinancialPeriod"));
                     using (var cmd = new SQLiteCommand("SELECT DimensionCode1 || ' ' || CreditAmount FROM JournalEntry WHERE LedgerAccountCode = '8000'", conn))
                     { Assert.Equal("K10 100", cmd.ExecuteScalar()); }
+                    using (var cmd = new SQLiteCommand("SELECT group_concat(JournalEntryNumber || '=' || IFNULL(DimensionCode1, ''), ' ') FROM JournalEntry WHERE JournalEntryNumber LIKE 'X%'", conn))
+                    { Assert.Equal("X1=P1 X2=", cmd.ExecuteScalar()); }
                     Assert.Equal(1, count("GeneralData"));
                 }
 
