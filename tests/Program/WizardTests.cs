@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Data.SQLite;
 using System.IO;
 using System.IO.Compression;
 using System.Linq;
@@ -143,6 +144,15 @@ namespace RENVAFEN.Tests.Wizard
                 page = Shown();
                 Assert.IsType<FormImport>(page);
                 Assert.Contains("Company: Handmade Trading BV, Utrecht", Find<ListBox>(page, "_messages").Items.Cast<object>().Select(item => item.ToString()));
+
+                // Back to the destination: the FDB writer, the name typed with the extension of
+                // its database.
+                page.OnPreviousClick(page, EventArgs.Empty);
+                page = Shown();
+                writer.SelectedIndex = writer.Items.IndexOf("GALRENIA.FDB");
+                Find<Control>(page, "filename").Text = "export.fdb";
+                Find<Control>(page, "password").Text = "geheim";
+                page.OnNextClick(page, EventArgs.Empty);
             });
             Assert.Empty(boxes);
 
@@ -154,6 +164,20 @@ namespace RENVAFEN.Tests.Wizard
                 Assert.Contains(Lines(zip, "export_debitors.txt"), line => line.Contains("|0|D100|First Customer|Market Square 3|"));
                 Assert.Contains(Lines(zip, "export_journalentries.txt"), line => line.Contains("|8000|V|2023001|2023-001|2023-01-10|2023-01-10|Goods|0.00|100.00|"));
             }
+            // The file takes the writer's extension; its database is a readable entry.
+            Assert.False(File.Exists(Path.Combine(folder, "export.fdb")));
+            using (ZipArchive zip = ZipFile.OpenRead(Path.Combine(folder, "export.CZR")))
+            {
+                zip.GetEntry("export.fdb").ExtractToFile(Path.Combine(folder, "copy.fdb"));
+            }
+            using (SQLiteConnection connection = new SQLiteConnection("Data Source=" + Path.Combine(folder, "copy.fdb")))
+            using (SQLiteCommand command = new SQLiteCommand("SELECT COUNT(*) FROM LedgerAccount", connection))
+            {
+                connection.SetPassword("geheim");
+                connection.Open();
+                Assert.Equal(7L, command.ExecuteScalar());
+            }
+            SQLiteConnection.ClearAllPools();
             Directory.Delete(folder, true);
         }
 
