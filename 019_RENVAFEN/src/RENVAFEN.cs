@@ -154,6 +154,15 @@ namespace RENVAFEN
     {
       try
       {
+        // A selection hooks only parameters without an update hook, so the hooks of an earlier
+        // selection go first and later edits reach the new one.
+        foreach (IParameter parameter in this.Parameters)
+        {
+          if (parameter.Scope == ParameterScope.Selection)
+          {
+            parameter.OnUpdate = null;
+          }
+        }
         ISelection selection = this.Connector.Select(this.Parameters);
         if (selection == null || selection.IsEmpty || selection.Company == null)
         {

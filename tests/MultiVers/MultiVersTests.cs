@@ -82,7 +82,8 @@ namespace RENVAFEN.Tests.MultiVers
 
         /// <summary>
         /// From the program's start: the connector chosen, its database page filled in, the
-        /// second administration taken from the list, year 2023, the export written to a CSV zip.
+        /// second administration taken from the list (twice, going back to its page), a year above
+        /// the range typed and clamped, then year 2023, the export written to a CSV zip.
         /// </summary>
         [Theory]
         [InlineData("Multivers")]
@@ -115,9 +116,16 @@ namespace RENVAFEN.Tests.MultiVers
                 ((ColumnView)grid.MainView).FocusedRowHandle = 1;
                 page.OnNextClick(page, EventArgs.Empty);
                 Assert.Equal("7", main.Company.ID);
+                page = WizardTests.Shown();
+                page.OnPreviousClick(page, EventArgs.Empty);
+                page = WizardTests.Shown();
+                page.OnNextClick(page, EventArgs.Empty);
 
                 page = WizardTests.Shown();
-                WizardTests.Find<Control>(page, "yearfirst").Text = "2023";
+                Control year = WizardTests.Find<Control>(page, "yearfirst");
+                year.Text = "2099";
+                Assert.Equal(year.Text, main.Selection.General.YearPeriodFirst.Year.ToString());
+                year.Text = "2023";
                 WizardTests.Find<DevExpress.XtraEditors.DateEdit>(page, "dateapar").DateTime = new DateTime(2023, 12, 31);
                 page.OnNextClick(page, EventArgs.Empty);
 
@@ -128,7 +136,7 @@ namespace RENVAFEN.Tests.MultiVers
                 WizardTests.Find<Control>(page, "pathname").Text = _folder;
                 page.OnNextClick(page, EventArgs.Empty);
             });
-            Assert.Empty(boxes);
+            Assert.Contains("The value 2099 is not allowed for Financial year", Assert.Single(boxes));
 
             using (ZipArchive zip = ZipFile.OpenRead(Path.Combine(_folder, "export.zip")))
             {
