@@ -723,10 +723,10 @@ namespace RENVAFEN
                 if (parameter.ValueString != value.ToString() && value.ToString().Length >= 4) // value is refreshed while typing...          
                 {
                   yearSelected = true;
-                  // The raw spin edit value is stored, not the clamped one, so an out-of-range
-                  // entry is written to the selection before the control is refreshed.
-                  this._main.Selection.General.YearPeriodFirst.Year = (int)spinEdit.Value;
-                  this._main.Selection.General.YearPeriodLast.Year = (int)spinEdit.Value;
+                  // The clamped value is stored, so an out-of-range entry never reaches the
+                  // selection.
+                  this._main.Selection.General.YearPeriodFirst.Year = (int)value;
+                  this._main.Selection.General.YearPeriodLast.Year = (int)value;
                 }
                 if (value != spinEdit.Value)
                 {
