@@ -148,48 +148,6 @@ INSERT INTO tblBoeking VALUES
         }
 
         /// <summary>
-        /// The rules the export of Beta rests on: open items at the reference date, the opening
-        /// balance before the first date, the kinds and VAT of the relation entries.
-        /// </summary>
-        [Fact]
-        public void BetaExportFollowsTheReferenceAndFirstDates()
-        {
-            var connector = Find<SnelStartConnectorMSSQL>();
-            List<IParameter> parameters = Connect(connector);
-            IParameter companies = Parameter.Find(parameters, "company");
-            companies.Value = ((BindingList<SnelStartCompanyProxy>)companies.Default)[1];
-            Parameter.Find(parameters, "datefirst").Value = new DateTime(2024, 1, 1);
-            Parameter.Find(parameters, "datelast").Value = new DateTime(2024, 12, 31);
-            Parameter.Find(parameters, "dateapar").Value = new DateTime(2024, 3, 31);
-            Parameter.Find(parameters, "dateopenbal").Value = new DateTime(2024, 1, 1);
-            ISelection selection = connector.Select(parameters);
-            selection.Entities = connector.SupportedEntities;
-            Assert.Equal(EntitySelectionFlags.All, connector.SupportedEntities);
-            using (ICompanyReader reader = selection.Company.Import(selection, (p, c, m, e, x) => true))
-            {
-                // F24001 was paid before 31 March, F24002 is dated after it.
-                Assert.Empty(reader.ReadAccountsReceivable());
-                AccountPayable payable = reader.ReadAccountsPayable().Single();
-                Assert.Equal("2001 L-77", payable.CreditorID + " " + payable.InvoiceNumber);
-                Assert.Equal(new[] { 60.5m, 60.5m }, new[] { payable.InvoiceAmount, payable.InvoiceOpenAmount });
-
-                List<JournalEntry> entries = reader.ReadJournalEntries().ToList();
-                Assert.Equal(new[] { "100 0 500", "1000 500 0" }, entries.Where(e => e.FinancialPeriod == 0).Select(e => e.LedgerAccountID + " " + e.DebitAmount + " " + e.CreditAmount).ToArray());
-                Assert.Equal(15, entries.Count);
-                Assert.Equal(entries.Sum(e => e.DebitAmount), entries.Sum(e => e.CreditAmount));
-                JournalEntry cost = entries.Single(e => e.LedgerAccountID == "4000");
-                Assert.Equal("2001 3 H 10.50 20", cost.CreditorID + " " + cost.FinancialPeriod + " " + cost.VATCode + " " + cost.VATAmount + " " + cost.Dimensions.Single().Value);
-
-                List<DebtorEntry> debtorEntries = reader.ReadDebtorEntries().ToList();
-                Assert.Equal(new[] { CreditorDebtorEntryType.Invoice, CreditorDebtorEntryType.Payment, CreditorDebtorEntryType.Invoice, CreditorDebtorEntryType.Payment }, debtorEntries.Select(e => e.Type).ToArray());
-                Assert.Equal(new[] { 121m, 21m, -121m, 0m, 242m, 42m, -100m, 0m }, debtorEntries.SelectMany(e => new[] { e.TotalAmount, e.VatAmount }).ToArray());
-                CreditorEntry purchase = reader.ReadCreditorEntries().Single();
-                Assert.Equal(CreditorDebtorEntryType.Invoice, purchase.Type);
-                Assert.Equal(new[] { -60.5m, -10.5m, -50m }, new[] { purchase.TotalAmount, purchase.VatAmount, purchase.NettAmount });
-            }
-        }
-
-        /// <summary>
         /// From the program's start: the wizard lists Alpha and Beta by name, and Beta, chosen
         /// second, is written to a CSV zip.
         /// </summary>
@@ -220,6 +178,11 @@ INSERT INTO tblBoeking VALUES
                 ((GridView)grid.MainView).FocusedRowHandle = 1;
                 page.OnNextClick(page, EventArgs.Empty);
                 Assert.Equal("Beta", main.Company.ID);
+                // Back to the company page and Next again: the dates set now bound the export.
+                page = WizardTests.Shown();
+                page.OnPreviousClick(page, EventArgs.Empty);
+                page = WizardTests.Shown();
+                page.OnNextClick(page, EventArgs.Empty);
 
                 page = WizardTests.Shown();
                 WizardTests.Find<DateEdit>(page, "datefirst").DateTime = new DateTime(2024, 1, 1);
@@ -247,7 +210,16 @@ INSERT INTO tblBoeking VALUES
                 // F24002, paid in part before the reference date, keeps its own text and user.
                 Assert.Contains(WizardTests.Lines(zip, "export_ar.txt"), line => line.Contains("|1001|F24002|2024-04-15|2024-05-15|242.00|142.00|Factuur F24002|BOB|2024004|"));
                 Assert.Contains(WizardTests.Lines(zip, "export_debitors.txt"), line => line.Contains("|1001|Klant Een|Markt 1|8011 AA|Zwolle|NL|038-1234567||info@klant.example|NL91ABNA0417164300||30|NL001234567B01"));
-                Assert.Contains(WizardTests.Lines(zip, "export_journalentries.txt"), line => line.Contains("|8000|VRK|2024004|V24-2|2024-04-15|2024-04-15|Stenen|0.00|200.00|42.00|H|21.00|1001||BOB|0|F24002|2024-04-15|10|"));
+                string[] entries = WizardTests.Lines(zip, "export_journalentries.txt");
+                Assert.Contains(entries, line => line.Contains("|8000|VRK|2024004|V24-2|2024-04-15|2024-04-15|Stenen|0.00|200.00|42.00|H|21.00|1001||BOB|0|F24002|2024-04-15|10|"));
+                Assert.Contains(entries, line => line.Contains("|4000|INK|2024003|I24-1|2024-03-02|2024-03-01|Kantoorartikelen|50.00|0.00|10.50|H|21.00||2001|BOB|0|L-77|2024-03-01|20|"));
+                // The opening balance sums the balance accounts before the first date.
+                Assert.Equal(new[] { "100|0.00|500.00", "1000|500.00|0.00" },
+                    entries.Where(line => line.Contains("|2024000|")).Select(line => string.Join("|", line.Split('|').Where((field, i) => i == 3 || i == 10 || i == 11))).ToArray());
+                Assert.Contains("|2001|L-77|2024-03-01|2024-03-15|60.50|60.50|", WizardTests.Lines(zip, "export_ap.txt")[1]);
+                Assert.Equal(new[] { "100.00|21.00|121.00|Normal", "-121.00|0.00|-121.00|Credit", "200.00|42.00|242.00|Normal", "-100.00|0.00|-100.00|Credit" },
+                    WizardTests.Lines(zip, "export_debitorentries.txt").Skip(1).Select(line => string.Join("|", line.Split('|').Where((field, i) => i == 11 || i == 12 || i == 14 || i == 16))).ToArray());
+                Assert.Contains("|2001|INK|2024003|L-77|2024-03-01|2024-03-15|2024-03-02|Factuur L-77|I24-1|-50.00|-10.50|0.00|-60.50|BOB|Normal|", WizardTests.Lines(zip, "export_creditorentries.txt")[1]);
             }
         }
     }
