@@ -38,41 +38,9 @@ namespace RENVAFEN.Tests.AFAS
             Directory.Delete(_folder, true);
         }
 
-        /// <summary>
-        /// Creates table <paramref name="name"/> with the columns "Name[:type]" (type i int, n
-        /// decimal, d datetime, else text) and one row per "|"-separated line; an empty value is NULL.
-        /// </summary>
         private static void Table(SQLiteConnection db, string name, string columns, params string[] rows)
         {
-            string[] cols = columns.Split('|');
-            string[] names = cols.Select(c => c.Split(':')[0]).ToArray();
-            string[] types = cols.Select(c => c.Contains(':') ? c.Split(':')[1] : "").ToArray();
-            Func<string, string> sqlType = t => t == "i" ? "int" : t == "n" ? "decimal(18,2)" : t == "d" ? "datetime" : "nvarchar(50)";
-            using (SQLiteCommand cmd = db.CreateCommand())
-            {
-                cmd.CommandText = "CREATE TABLE " + name + " (" + string.Join(", ", names.Select((n, i) => n + " " + sqlType(types[i]))) + ")";
-                cmd.ExecuteNonQuery();
-                cmd.CommandText = "INSERT INTO " + name + " VALUES (" + string.Join(", ", names.Select((n, i) => "@p" + i)) + ")";
-                foreach (string row in rows)
-                {
-                    string[] values = row.Split('|');
-                    cmd.Parameters.Clear();
-                    for (int i = 0; i < names.Length; i++)
-                    {
-                        object value = values[i];
-                        if (values[i] == "")
-                            value = DBNull.Value;
-                        else if (types[i] == "i")
-                            value = long.Parse(values[i], CultureInfo.InvariantCulture);
-                        else if (types[i] == "n")
-                            value = double.Parse(values[i], CultureInfo.InvariantCulture);
-                        else if (types[i] == "d")
-                            value = values[i] + " 00:00:00";
-                        cmd.Parameters.AddWithValue("@p" + i, value);
-                    }
-                    cmd.ExecuteNonQuery();
-                }
-            }
+            SQLiteTables.Table(db, "decimal(18,2)", false, name, columns, rows);
         }
 
         /// <summary>
@@ -129,84 +97,6 @@ namespace RENVAFEN.Tests.AFAS
             }
         }
 
-        private static bool Progress(int progress, int count, string message, Exception exception, bool cancel)
-        {
-            return true;
-        }
-
-        /// <summary>
-        /// The connector as the program finds it, connected to the stand-in's database, its company
-        /// list refreshed.
-        /// </summary>
-        private List<IParameter> Connect(out Afas2008Connector connector, string database)
-        {
-            connector = Connector.EnumerateConnectors(Path.GetDirectoryName(typeof(AfasTests).Assembly.Location)).OfType<Afas2008Connector>().Single();
-            List<IParameter> parameters = connector.Parameters.ToList();
-            Parameter.Find(parameters, "server").Value = "127.0.0.1," + _server.Port;
-            Parameter.Find(parameters, "database").Value = database;
-            Parameter.Find(parameters, "integratedsecurity").Value = false;
-            Parameter.Find(parameters, "username").Value = "sa";
-            Parameter.Find(parameters, "password").Value = "secret";
-            Parameter.Find(parameters, "company").Refresh(connector.Connect(parameters));
-            return parameters;
-        }
-
-        [Fact]
-        public void UnitExportHoldsItsEntriesOpenItemsAndOpeningBalance()
-        {
-            CreateProfitDatabase();
-            Afas2008Connector connector;
-            List<IParameter> parameters = Connect(out connector, "PROFIT");
-            var units = (BindingList<Afas2008CompanyProxy>)Parameter.Find(parameters, "company").Default;
-            Assert.Equal(new[] { "1 Handmade BV PROFIT", "2 Second BV PROFIT" }, units.Select(u => u.ID + " " + u.Description + " " + u.Location).ToArray());
-            Assert.Equal(new[] { "KPL", "PRJ" }, units[0].ToCompany().DimensionNames.ToArray());
-
-            Parameter.Find(parameters, "company").Value = units[0];
-            Parameter.Find(parameters, "yearfirst").Value = 2023;
-            Parameter.Find(parameters, "periodfirst").Value = 0;
-            Parameter.Find(parameters, "periodlast").Value = 2;
-            Parameter.Find(parameters, "dateapar").Value = new DateTime(2023, 2, 28);
-            Parameter.Find(parameters, "dateopenbal").Value = new DateTime(2023, 1, 1);
-            ISelection selection = connector.Select(parameters);
-            selection.Entities = connector.SupportedEntities;
-            using (ICompanyReader reader = selection.Company.Import(selection, Progress))
-            {
-                Assert.Equal("2016.2", selection.Company.Connection.Version);
-                Assert.Equal(new[] { "January", "February" }, reader.ReadPeriods().Select(p => p.Description).ToArray());
-
-                // The 2022 balance on 1 January, then the lines of periods 1 and 2 of unit 1 only.
-                List<JournalEntry> entries = reader.ReadJournalEntries().ToList();
-                Assert.Equal(new[] { "TALDAVIA 0500 0 1000", "TALDAVIA 1000 1000 0" },
-                    entries.Take(2).Select(e => e.JournalID + " " + e.LedgerAccountID + " " + e.DebitAmount + " " + e.CreditAmount).ToArray());
-                Assert.Equal(new DateTime(2023, 1, 1), entries[0].EffectiveDate);
-                // Unit 2's entry 10 and its axis allocation stay with unit 2.
-                Assert.Equal(new[] { "10", "10", "10", "11", "11", "11", "13", "13" }, entries.Skip(2).Select(e => e.ID).ToArray());
-                Assert.Equal(entries.Sum(e => e.DebitAmount), entries.Sum(e => e.CreditAmount));
-                JournalEntry revenue = entries.Single(e => e.LedgerAccountID == "8000");
-                Assert.Equal("H 21.00 21.00 D1 1", revenue.VATCode + " " + revenue.VATPercentage + " " + revenue.VATAmount + " " + revenue.DebtorID + " " + revenue.FinancialPeriod);
-                Assert.Equal(new[] { "KPL K1", "PRJ P1", "DimensionsName3 " }, revenue.Dimensions.Take(3).Select(d => d.Description + " " + d.Value).ToArray());
-
-                List<JournalEntryDimension> dimensions = reader.ReadJournalEntryDimensions().ToList();
-                Assert.Equal(new[] { "1 K1 Sales", "1 K2 Purchasing", "2 P1 Project one" }, dimensions.Select(d => d.Dimension + " " + d.ID + " " + d.Description).ToArray());
-
-                // At 28 February the sales invoice (paid in part, in full in March) and the purchase
-                // invoice are open; the sales invoice keeps its own text and user.
-                AccountReceivable receivable = reader.ReadAccountsReceivable().Single();
-                Assert.Equal("D1 23001 121 100 2023 1", receivable.DebtorID + " " + receivable.InvoiceNumber + " " + receivable.InvoiceAmount + " " + receivable.InvoiceOpenAmount + " " + receivable.FinancialYear + " " + receivable.FinancialPeriod);
-                Assert.Equal("Invoice 23001 BOB", receivable.Description + " " + receivable.UserID);
-                AccountPayable payable = reader.ReadAccountsPayable().Single();
-                Assert.Equal("C1 INK-77 60.5 2023-03-07", payable.CreditorID + " " + payable.InvoiceNumber + " " + payable.InvoiceOpenAmount + " " + payable.InvoiceDueDate.ToString("yyyy-MM-dd"));
-
-                Assert.Equal(new[] { "TALDAVIA", "BNK", "INK", "MEM", "VK" }, reader.ReadJournals().Select(j => j.ID).ToArray());
-                Assert.Equal(JournalType.Bank, reader.ReadJournals().Single(j => j.ID == "BNK").Type);
-                Assert.Equal(LedgerAccountType.ProfitAndLoss, reader.ReadLedgerAccounts().Single(a => a.ID == "8000").Type);
-                Assert.Equal("1500", reader.ReadTaxCodes().Single().LedgerAccountPayable);
-                Debtor debtor = reader.ReadDebtors().Single();
-                Assert.Equal("D1 Amsterdam NL01BANK0123456789", debtor.ID + " " + debtor.StreetAddress.City + " " + debtor.BankAccount.Single());
-                Assert.Equal("C1", reader.ReadCreditors().Single().ID);
-            }
-        }
-
         /// <summary>
         /// From the program's start: AFAS chosen, the stand-in's database given, the grid lists both
         /// units, the first is written to a CSV zip.
@@ -248,11 +138,23 @@ namespace RENVAFEN.Tests.AFAS
 
             using (ZipArchive zip = ZipFile.OpenRead(Path.Combine(_folder, "export.zip")))
             {
-                Assert.Equal(2 + 10, WizardTests.Lines(zip, "export_journalentries.txt").Length - 1);
-                Assert.Contains(WizardTests.Lines(zip, "export_journalentries.txt"), line => line.Contains("|8000|VK|2023001|10|2023-01-10|2023-01-10|Invoice 23001|0.00|100.00|21.00|H|21.00|D1||BOB|"));
+                string[] entries = WizardTests.Lines(zip, "export_journalentries.txt");
+                // The 2022 balance on 1 January, then the lines of unit 1 only (unit 2's entry 10 and
+                // its axis allocation stay with unit 2).
+                Assert.Equal(new[] { "0500|TALDAVIA|2023-01-01|0.00|1000.00", "1000|TALDAVIA|2023-01-01|1000.00|0.00" },
+                    entries.Skip(1).Take(2).Select(line => string.Join("|", line.Split('|').Where((field, i) => i == 3 || i == 4 || i == 8 || i == 10 || i == 11))).ToArray());
+                Assert.Equal(new[] { "10", "10", "10", "11", "11", "11", "13", "13", "12", "12" }, entries.Skip(3).Select(line => line.Split('|')[6]).ToArray());
+                Assert.Contains(entries, line => line.Contains("|8000|VK|2023001|10|2023-01-10|2023-01-10|Invoice 23001|0.00|100.00|21.00|H|21.00|D1||BOB|0|23001|2023-01-09|K1|P1||"));
+                Assert.Equal(new[] { "K1|Sales", "K2|Purchasing", "P1|Project one" }, new[] { 1, 2 }.SelectMany(dimension => WizardTests.Lines(zip, "export_journalentrydimensions" + dimension + ".txt").Skip(1)).Select(line => string.Join("|", line.Split('|').Skip(2))).ToArray());
+                // At 28 February the sales invoice (paid in part, in full in March) and the purchase
+                // invoice are open; the sales invoice keeps its own text and user.
                 Assert.Contains(WizardTests.Lines(zip, "export_ar.txt"), line => line.Contains("|D1|23001|2023-01-10|2023-02-09|121.00|100.00|Invoice 23001|BOB|"));
-                Assert.Contains(WizardTests.Lines(zip, "export_ap.txt"), line => line.Contains("|INK-77|"));
-                Assert.Contains(WizardTests.Lines(zip, "export_debitors.txt"), line => line.Contains("|D1|Customer One|"));
+                Assert.Contains(WizardTests.Lines(zip, "export_ap.txt"), line => line.Contains("|C1|INK-77|2023-02-05|2023-03-07|60.50|60.50|"));
+                Assert.Equal(new[] { "TALDAVIA", "BNK", "INK", "MEM", "VK" }, WizardTests.Lines(zip, "export_journals.txt").Skip(1).Select(line => line.Split('|')[2]).ToArray());
+                Assert.Contains(WizardTests.Lines(zip, "export_journals.txt"), line => line.EndsWith("|0|BNK|Bank|Bank|1000"));
+                Assert.Contains("|0|H|High|21|1500|1500", WizardTests.Lines(zip, "export_taxcodes.txt")[1]);
+                Assert.Contains(WizardTests.Lines(zip, "export_debitors.txt"), line => line.Contains("|D1|Customer One|Dam 1|1012 JS|Amsterdam|NL|020-1234567||info@d1.example|NL01BANK0123456789|"));
+                Assert.Contains(WizardTests.Lines(zip, "export_creditors.txt"), line => line.Contains("|C1|Supplier One|"));
             }
         }
 

@@ -19,13 +19,6 @@ namespace RENVAFEN.Tests.FDB
         }
 
         [Fact]
-        public void ProgramFindsTheWriterBesideIt()
-        {
-            string folder = Path.GetDirectoryName(typeof(FdbWriterTests).Assembly.Location);
-            Assert.Contains(typeof(TALDAVIA.DC.FDB.Writer), Connector.EnumerateDataWriters(folder));
-        }
-
-        [Fact]
         public void ExportGivesOutputFileWithEncryptedDatabaseAndInfo()
         {
             string root = Path.Combine(Path.GetTempPath(), "fdb-" + Guid.NewGuid().ToString("N"));

@@ -39,40 +39,9 @@ namespace RENVAFEN.Tests.Navision
             Directory.Delete(_folder, true);
         }
 
-        /// <summary>
-        /// Creates table <paramref name="name"/> with the columns "Name[:type]" of
-        /// <paramref name="columns"/> (type i int, n decimal, d datetime, else text) and one row per
-        /// "|"-separated line of values.
-        /// </summary>
         private static void Table(SQLiteConnection db, string name, string columns, params string[] rows)
         {
-            string[] cols = columns.Split('|');
-            string[] names = cols.Select(c => c.Split(':')[0]).ToArray();
-            string[] types = cols.Select(c => c.Contains(':') ? c.Split(':')[1] : "").ToArray();
-            Func<string, string> sqlType = t => t == "i" ? "int" : t == "n" ? "decimal(38,20)" : t == "d" ? "datetime" : "nvarchar(50)";
-            using (SQLiteCommand cmd = db.CreateCommand())
-            {
-                cmd.CommandText = "CREATE TABLE [" + name + "] (" + string.Join(", ", names.Select((n, i) => "[" + n + "] " + sqlType(types[i]))) + ")";
-                cmd.ExecuteNonQuery();
-                cmd.CommandText = "INSERT INTO [" + name + "] VALUES (" + string.Join(", ", names.Select((n, i) => "@p" + i)) + ")";
-                foreach (string row in rows)
-                {
-                    string[] values = row.Split('|');
-                    cmd.Parameters.Clear();
-                    for (int i = 0; i < names.Length; i++)
-                    {
-                        object value = values[i];
-                        if (types[i] == "i")
-                            value = long.Parse(values[i], CultureInfo.InvariantCulture);
-                        else if (types[i] == "n")
-                            value = double.Parse(values[i], CultureInfo.InvariantCulture);
-                        else if (types[i] == "d")
-                            value = values[i] + " 00:00:00";
-                        cmd.Parameters.AddWithValue("@p" + i, value);
-                    }
-                    cmd.ExecuteNonQuery();
-                }
-            }
+            SQLiteTables.Table(db, "decimal(38,20)", true, name, columns, rows);
         }
 
         /// <summary>

@@ -186,7 +186,7 @@ INSERT INTO gbkmut VALUES
             });
             // The parameters page opens with the connector's initial last period, 999, outside its
             // range of 0 to 14: the program warns once and puts it at 14.
-            Assert.All(boxes, box => Assert.Contains("The value 999 is not allowed for Last period", box));
+            Assert.Contains("The value 999 is not allowed for Last period", Assert.Single(boxes));
 
             using (ZipArchive zip = ZipFile.OpenRead(Path.Combine(_folder, "export.zip")))
             {
