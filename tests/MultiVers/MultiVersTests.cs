@@ -121,9 +121,10 @@ namespace RENVAFEN.Tests.MultiVers
                 page = WizardTests.Shown();
                 Control year = WizardTests.Find<Control>(page, "yearfirst");
                 year.Text = "2099";
+                // Clamped, as the selection takes it; the reference date typed after it stays.
                 Assert.Equal(year.Text, main.Selection.General.YearPeriodFirst.Year.ToString());
                 year.Text = "2023";
-                WizardTests.Find<DevExpress.XtraEditors.DateEdit>(page, "dateapar").DateTime = new DateTime(2023, 12, 31);
+                WizardTests.Find<DevExpress.XtraEditors.DateEdit>(page, "dateapar").DateTime = new DateTime(2023, 3, 2);
                 page.OnNextClick(page, EventArgs.Empty);
 
                 page = WizardTests.Shown();
@@ -145,8 +146,10 @@ namespace RENVAFEN.Tests.MultiVers
                 Assert.Contains("|0|L001|Molen De Hoop|", WizardTests.Lines(zip, "export_creditors.txt")[1]);
                 Assert.Equal(new[] { "200.00|42.00|242.00|Normal", "100.00|21.00|121.00|Normal", "-242.00|0.00|-242.00|Credit" },
                     WizardTests.Lines(zip, "export_debitorentries.txt").Skip(1).Select(line => string.Join("|", line.Split('|').Where((field, i) => i == 11 || i == 12 || i == 14 || i == 16))).ToArray());
+                // On 2 March F23-001 is paid (1 March) and F23-002 open; the payment of I-7781
+                // comes later (5 March).
                 Assert.Equal(new[] { "F23-002" }, WizardTests.Lines(zip, "export_ar.txt").Skip(1).Select(line => line.Split('|')[3]).ToArray());
-                Assert.Contains(WizardTests.Lines(zip, "export_ap.txt"), line => line.Contains("|L001|I-7781|2023-02-15|2023-03-17|605.00|305.00|"));
+                Assert.Contains(WizardTests.Lines(zip, "export_ap.txt"), line => line.Contains("|L001|I-7781|2023-02-15|2023-03-17|605.00|605.00|"));
             }
         }
 
