@@ -355,13 +355,11 @@ namespace TALDAVIA.DC {
                             if (GetString(rdr["CustSupType"]).Trim() == "V") {
                                 creditorID = GetString(rdr["CustSupNumber"]).Trim();
                                 supplierTaxCode = "PT" + GetString(rdr["VATCode"]).Trim();
-                                if (!vatCodes.ContainsKey(supplierTaxCode))
-                                    vatCodes.Add(supplierTaxCode, string.Empty);
+                                vatCodes[supplierTaxCode] = string.Empty;
                             } else if (GetString(rdr["CustSupType"]).Trim() == "C") {
                                 debtorID = GetString(rdr["CustSupNumber"]).Trim();
                                 customerTaxCode = "RT" + GetString(rdr["VATCode"]).Trim();
-                                if (!vatCodes.ContainsKey(customerTaxCode))
-                                    vatCodes.Add(customerTaxCode, string.Empty);
+                                vatCodes[customerTaxCode] = string.Empty;
                             }
                         }
 
