@@ -142,7 +142,7 @@ namespace RENVAFEN.Tests.AFAS
                 // The 2022 balance on 1 January, then the lines of unit 1 only (unit 2's entry 10 and
                 // its axis allocation stay with unit 2).
                 Assert.Equal(new[] { "0500|TALDAVIA|2023-01-01|0.00|1000.00", "1000|TALDAVIA|2023-01-01|1000.00|0.00" },
-                    entries.Skip(1).Take(2).Select(line => string.Join("|", line.Split('|').Where((field, i) => i == 3 || i == 4 || i == 8 || i == 10 || i == 11))).ToArray());
+                    entries.Skip(1).Take(2).Select(line => WizardTests.Fields(line, 3, 4, 8, 10, 11)).ToArray());
                 Assert.Equal(new[] { "10", "10", "10", "11", "11", "11", "13", "13", "12", "12" }, entries.Skip(3).Select(line => line.Split('|')[6]).ToArray());
                 Assert.Contains(entries, line => line.Contains("|8000|VK|2023001|10|2023-01-10|2023-01-10|Invoice 23001|0.00|100.00|21.00|H|21.00|D1||BOB|0|23001|2023-01-09|K1|P1||"));
                 Assert.Equal(new[] { "K1|Sales", "K2|Purchasing", "P1|Project one" }, new[] { 1, 2 }.SelectMany(dimension => WizardTests.Lines(zip, "export_journalentrydimensions" + dimension + ".txt").Skip(1)).Select(line => string.Join("|", line.Split('|').Skip(2))).ToArray());

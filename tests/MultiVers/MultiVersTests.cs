@@ -145,7 +145,7 @@ namespace RENVAFEN.Tests.MultiVers
                 Assert.Contains("|0|K001|Hotel De Kroon|Markt 1|8011 AA|Zwolle|", WizardTests.Lines(zip, "export_debitors.txt")[1]);
                 Assert.Contains("|0|L001|Molen De Hoop|", WizardTests.Lines(zip, "export_creditors.txt")[1]);
                 Assert.Equal(new[] { "200.00|42.00|242.00|Normal", "100.00|21.00|121.00|Normal", "-242.00|0.00|-242.00|Credit" },
-                    WizardTests.Lines(zip, "export_debitorentries.txt").Skip(1).Select(line => string.Join("|", line.Split('|').Where((field, i) => i == 11 || i == 12 || i == 14 || i == 16))).ToArray());
+                    WizardTests.Lines(zip, "export_debitorentries.txt").Skip(1).Select(line => WizardTests.Fields(line, 11, 12, 14, 16)).ToArray());
                 // On 2 March F23-001 is paid (1 March) and F23-002 open; the payment of I-7781
                 // comes later (5 March).
                 Assert.Equal(new[] { "F23-002" }, WizardTests.Lines(zip, "export_ar.txt").Skip(1).Select(line => line.Split('|')[3]).ToArray());

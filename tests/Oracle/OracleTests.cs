@@ -255,7 +255,7 @@ namespace RENVAFEN.Tests.Oracle
                 string[] entries = WizardTests.Lines(zip, "export_journalentries.txt");
                 // The first period is 0, so the opening balance of period 1 leads the entries.
                 Assert.Equal(new[] { "0500|TALDAVIA|2023000|0.00|1000.00", "1100|TALDAVIA|2023000|1000.00|0.00" },
-                    entries.Skip(1).Take(2).Select(line => string.Join("|", line.Split('|').Where((field, i) => i == 3 || i == 4 || i == 5 || i == 10 || i == 11))).ToArray());
+                    entries.Skip(1).Take(2).Select(line => WizardTests.Fields(line, 3, 4, 5, 10, 11)).ToArray());
                 Assert.Contains("|0|4000|Manual|2023001|101|2023-01-20|2023-01-20|Office supplies|200.00|0.00|", entries[3]);
                 Assert.Contains("|0|S001|Payables|2023003|INV-100|2023-03-08|2023-04-07|2023-03-10|Office chairs|INV-100|100.00|21.00|0.00|121.00|MSMITH|", WizardTests.Lines(zip, "export_creditorentries.txt")[1]);
                 Assert.Contains("|0|C001|Receivables|2023002|AR-200|2023-02-05|2023-02-19|2023-02-05|Shop fittings|AR-200|200.00|42.00|0.00|242.00|MSMITH|", WizardTests.Lines(zip, "export_debitorentries.txt")[1]);
@@ -271,7 +271,7 @@ namespace RENVAFEN.Tests.Oracle
         [Fact]
         public void WizardWritesTheOracle11SetOfBooksToACsvZip()
         {
-            Func<string, string> periodInvoiceTotalAndType = line => string.Join("|", line.Split('|').Where((field, i) => i == 4 || i == 5 || i == 14 || i == 16));
+            Func<string, string> periodInvoiceTotalAndType = line => WizardTests.Fields(line, 4, 5, 14, 16);
             using (ZipArchive zip = ExportThroughTheWizard<Oracle11Connector>("FIN11", "+ : 6 records processed (in balance)"))
             {
                 Assert.Contains("|0|S001|INV-100|2023-03-08|2023-04-07|121.00|71.00|Office chairs|MSMITH|2023003|", WizardTests.Lines(zip, "export_ap.txt")[1]);

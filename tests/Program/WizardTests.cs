@@ -181,6 +181,12 @@ namespace RENVAFEN.Tests.Wizard
             Directory.Delete(folder, true);
         }
 
+        /// <summary>The fields of a written line at the given positions, joined by "|".</summary>
+        internal static string Fields(string line, params int[] positions)
+        {
+            return string.Join("|", line.Split('|').Where((field, i) => positions.Contains(i)));
+        }
+
         internal static string[] Lines(ZipArchive zip, string name)
         {
             using (StreamReader reader = new StreamReader(zip.GetEntry(name).Open()))

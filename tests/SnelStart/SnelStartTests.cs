@@ -215,10 +215,10 @@ INSERT INTO tblBoeking VALUES
                 Assert.Contains(entries, line => line.Contains("|4000|INK|2024003|I24-1|2024-03-02|2024-03-01|Kantoorartikelen|50.00|0.00|10.50|H|21.00||2001|BOB|0|L-77|2024-03-01|20|"));
                 // The opening balance sums the balance accounts before the first date.
                 Assert.Equal(new[] { "100|0.00|500.00", "1000|500.00|0.00" },
-                    entries.Where(line => line.Contains("|2024000|")).Select(line => string.Join("|", line.Split('|').Where((field, i) => i == 3 || i == 10 || i == 11))).ToArray());
+                    entries.Where(line => line.Contains("|2024000|")).Select(line => WizardTests.Fields(line, 3, 10, 11)).ToArray());
                 Assert.Contains("|2001|L-77|2024-03-01|2024-03-15|60.50|60.50|", WizardTests.Lines(zip, "export_ap.txt")[1]);
                 Assert.Equal(new[] { "100.00|21.00|121.00|Normal", "-121.00|0.00|-121.00|Credit", "200.00|42.00|242.00|Normal", "-100.00|0.00|-100.00|Credit" },
-                    WizardTests.Lines(zip, "export_debitorentries.txt").Skip(1).Select(line => string.Join("|", line.Split('|').Where((field, i) => i == 11 || i == 12 || i == 14 || i == 16))).ToArray());
+                    WizardTests.Lines(zip, "export_debitorentries.txt").Skip(1).Select(line => WizardTests.Fields(line, 11, 12, 14, 16)).ToArray());
                 Assert.Contains("|2001|INK|2024003|L-77|2024-03-01|2024-03-15|2024-03-02|Factuur L-77|I24-1|-50.00|-10.50|0.00|-60.50|BOB|Normal|", WizardTests.Lines(zip, "export_creditorentries.txt")[1]);
             }
         }
