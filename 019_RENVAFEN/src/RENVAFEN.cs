@@ -191,14 +191,15 @@ namespace RENVAFEN
 
     /// <summary>
     /// Write the selection through a new writer of the given type, to a file of the writer's
-    /// extension.
+    /// extension, which replaces only an extension of the writers' own files.
     /// </summary>
     /// <returns>True when every selected entity was written.</returns>
     public bool Export(Type writerType, IList<IParameter> parameters, ImportProgressCallback progressCallback)
     {
       DataWriter writer = (DataWriter)Activator.CreateInstance(writerType);
       IParameter fileName = Parameter.Find(parameters, "filename");
-      fileName.Value = Path.ChangeExtension(fileName.ValueString, writer.FileExtension);
+      string name = fileName.ValueString, extension = Path.GetExtension(name).ToLowerInvariant();
+      fileName.Value = (extension == ".zip" || extension == ".czr" || extension == ".fdb" ? Path.ChangeExtension(name, null) : name) + writer.FileExtension;
       writer.Selection = this.Selection;
       this.Selection.Entities = this.Entities;
       using (Importer importer = new Importer(writer))

@@ -27,7 +27,7 @@ namespace TALDAVIA.DC.CSV
         /// </summary>
         private StreamWriter _csvStreamWriter;
 
-        private List<string> _DimensionNames = new List<string>();
+        private SortedDictionary<int, string> _DimensionNames = new SortedDictionary<int, string>();
         /// <summary>
         /// Prefilled with ten empty slots, but WriteJournalEntry clears it before every row, so the
         /// prefill never reaches the output.
@@ -201,48 +201,47 @@ namespace TALDAVIA.DC.CSV
                         _useCount = Convert.ToInt32(parameter.Value);
                         break;
                     case "DimName1":
-                        // Empty dimension names are skipped, so _DimensionNames.Count counts only
-                        // the names that were filled in. That count sets how many dimension files
-                        // are written, and DimName1 and DimName3 alone still give two files. The
-                        // names themselves are never written to the output.
+                        // Empty dimension names are skipped, so a dimension file is written only
+                        // for each number whose name was filled in: DimName1 and DimName3 alone
+                        // give files 1 and 3. The names themselves are never written to the output.
                         if ((!String.IsNullOrEmpty(parameter.ValueString)))
-                            _DimensionNames.Add(parameter.ValueString);
+                            _DimensionNames[1] = parameter.ValueString;
                         break;
                     case "DimName2":
                         if ((!String.IsNullOrEmpty(parameter.ValueString)))
-                            _DimensionNames.Add(parameter.ValueString);
+                            _DimensionNames[2] = parameter.ValueString;
                         break;
                     case "DimName3":
                         if ((!String.IsNullOrEmpty(parameter.ValueString)))
-                            _DimensionNames.Add(parameter.ValueString);
+                            _DimensionNames[3] = parameter.ValueString;
                         break;
                     case "DimName4":
                         if ((!String.IsNullOrEmpty(parameter.ValueString)))
-                            _DimensionNames.Add(parameter.ValueString);
+                            _DimensionNames[4] = parameter.ValueString;
                         break;
                     case "DimName5":
                         if ((!String.IsNullOrEmpty(parameter.ValueString)))
-                            _DimensionNames.Add(parameter.ValueString);
+                            _DimensionNames[5] = parameter.ValueString;
                         break;
                     case "DimName6":
                         if ((!String.IsNullOrEmpty(parameter.ValueString)))
-                            _DimensionNames.Add(parameter.ValueString);
+                            _DimensionNames[6] = parameter.ValueString;
                         break;
                     case "DimName7":
                         if ((!String.IsNullOrEmpty(parameter.ValueString)))
-                            _DimensionNames.Add(parameter.ValueString);
+                            _DimensionNames[7] = parameter.ValueString;
                         break;
                     case "DimName8":
                         if ((!String.IsNullOrEmpty(parameter.ValueString)))
-                            _DimensionNames.Add(parameter.ValueString);
+                            _DimensionNames[8] = parameter.ValueString;
                         break;
                     case "DimName9":
                         if ((!String.IsNullOrEmpty(parameter.ValueString)))
-                            _DimensionNames.Add(parameter.ValueString);
+                            _DimensionNames[9] = parameter.ValueString;
                         break;
                     case "DimName10":
                         if ((!String.IsNullOrEmpty(parameter.ValueString)))
-                            _DimensionNames.Add(parameter.ValueString);
+                            _DimensionNames[10] = parameter.ValueString;
                         break;
                 }
             }
@@ -877,8 +876,8 @@ namespace TALDAVIA.DC.CSV
 
         /// <summary>
         /// Writes the buffered dimensions at dispose time: one archive entry per configured
-        /// dimension name, each holding the items whose Dimension number equals that index. Items
-        /// with a number above the name count are not written.
+        /// dimension name, each holding the items whose Dimension number equals that name's number.
+        /// Items of a number without a name are not written.
         /// </summary>
         private void WriteJournalEntryDimensions()
         {
@@ -892,7 +891,7 @@ namespace TALDAVIA.DC.CSV
                 });
 
                 string Template = csvTemplateString(4, "|");
-                for (int dim = _DimensionNames.Count, i = 1; i <= dim; i++)
+                foreach (int i in _DimensionNames.Keys)
                 {
                     CreateJournalEntryDimensionsFile(i.ToString());
                     _csvStreamWriter.WriteLine(Template

@@ -89,7 +89,7 @@ namespace TALDAVIA.DC.FDB
         private string _file = "DBNEW.FDB";
         private string ClientName = string.Empty;
         private string ClientNumber = string.Empty;
-        private List<string> _DimensionNames = new List<string>();
+        private SortedDictionary<int, string> _DimensionNames = new SortedDictionary<int, string>();
         public long LineCountLimit { get; set; }
 
         public long LineCountAP { get; set; }
@@ -144,48 +144,47 @@ namespace TALDAVIA.DC.FDB
                     case "clientnumber":
                         ClientNumber = aParameter.ValueString;
                         break;
-                    // Dimension names are appended in the order the parameters arrive and empty
-                    // ones are skipped. The count of this list therefore decides how many
-                    // Dimension tables are filled, not the highest DimName number given.
+                    // Dimension names are kept by their number and empty ones are skipped, so
+                    // only the Dimension tables whose DimName number was given are filled.
                     case "DimName1":
                         if (!string.IsNullOrEmpty(aParameter.ValueString))
-                        { _DimensionNames.Add(aParameter.ValueString); }
+                        { _DimensionNames[1] = aParameter.ValueString; }
                         break;
                     case "DimName2":
                         if (!string.IsNullOrEmpty(aParameter.ValueString))
-                        { _DimensionNames.Add(aParameter.ValueString); }
+                        { _DimensionNames[2] = aParameter.ValueString; }
                         break;
                     case "DimName3":
                         if (!string.IsNullOrEmpty(aParameter.ValueString))
-                        { _DimensionNames.Add(aParameter.ValueString); }
+                        { _DimensionNames[3] = aParameter.ValueString; }
                         break;
                     case "DimName4":
                         if (!string.IsNullOrEmpty(aParameter.ValueString))
-                        { _DimensionNames.Add(aParameter.ValueString); }
+                        { _DimensionNames[4] = aParameter.ValueString; }
                         break;
                     case "DimName5":
                         if (!string.IsNullOrEmpty(aParameter.ValueString))
-                        { _DimensionNames.Add(aParameter.ValueString); }
+                        { _DimensionNames[5] = aParameter.ValueString; }
                         break;
                     case "DimName6":
                         if (!string.IsNullOrEmpty(aParameter.ValueString))
-                        { _DimensionNames.Add(aParameter.ValueString); }
+                        { _DimensionNames[6] = aParameter.ValueString; }
                         break;
                     case "DimName7":
                         if (!string.IsNullOrEmpty(aParameter.ValueString))
-                        { _DimensionNames.Add(aParameter.ValueString); }
+                        { _DimensionNames[7] = aParameter.ValueString; }
                         break;
                     case "DimName8":
                         if (!string.IsNullOrEmpty(aParameter.ValueString))
-                        { _DimensionNames.Add(aParameter.ValueString); }
+                        { _DimensionNames[8] = aParameter.ValueString; }
                         break;
                     case "DimName9":
                         if (!string.IsNullOrEmpty(aParameter.ValueString))
-                        { _DimensionNames.Add(aParameter.ValueString); }
+                        { _DimensionNames[9] = aParameter.ValueString; }
                         break;
                     case "DimName10":
                         if (!string.IsNullOrEmpty(aParameter.ValueString))
-                        { _DimensionNames.Add(aParameter.ValueString); }
+                        { _DimensionNames[10] = aParameter.ValueString; }
                         break;
 
                 } // end of the switch
@@ -993,9 +992,8 @@ namespace TALDAVIA.DC.FDB
         }
 
         /// <summary>
-        /// Writes the buffered dimension values into tables Dimension1 to DimensionN, where N is
-        /// the number of named dimensions. Values whose dimension number is 0 or above N are not
-        /// written.
+        /// Writes the buffered dimension values into the tables DimensionN of each named dimension
+        /// number N. Values of a number without a name are not written.
         /// </summary>
         internal void WriteJournalEntryDimensions()
         {
@@ -1010,9 +1008,7 @@ namespace TALDAVIA.DC.FDB
             // the values arrived in.
             _journal_entry_dimension.Sort((JournalEntryDimension aP, JournalEntryDimension aQ) => { return aP.ID.CompareTo(aQ.ID); });
 
-            int aNrDimension = _DimensionNames.Count;
-
-            for (int c = 1; c <= aNrDimension; c++)
+            foreach (int c in _DimensionNames.Keys)
             {
                 // A table is prepared and a transaction opened only when the first value of that
                 // dimension number turns up. A dimension with no values leaves its table untouched

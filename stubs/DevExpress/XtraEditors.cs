@@ -105,7 +105,8 @@ namespace DevExpress.XtraEditors
 	/// <summary>
 	/// Date editor on a text box. An empty box holds DateTime.MinValue; any date can be held, also
 	/// before 1753. Setting DateTime raises EditValueChanged at once; typed text raises it only when
-	/// it is accepted, on Enter or on leaving the field, not on every keystroke.
+	/// it is accepted, on Enter or on leaving the field, not on every keystroke. Typed text that is
+	/// not empty and not a date puts back the last accepted date and raises nothing.
 	/// </summary>
 	public class DateEdit : TextEdit
 	{
@@ -150,7 +151,16 @@ namespace DevExpress.XtraEditors
 
 		private void AcceptText()
 		{
-			if (Text != _acceptedText)
+			DateTime value;
+			if (Text.Length > 0 && !System.DateTime.TryParse(Text, CultureInfo.CurrentCulture, DateTimeStyles.None, out value))
+			{
+				// While _acceptedText is null the text differs from it, so putting it back raises nothing.
+				string accepted = _acceptedText;
+				_acceptedText = null;
+				Text = accepted;
+				_acceptedText = accepted;
+			}
+			else if (Text != _acceptedText)
 			{
 				_acceptedText = Text;
 				base.OnEditValueChanged(EventArgs.Empty);

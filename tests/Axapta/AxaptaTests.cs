@@ -98,6 +98,10 @@ namespace RENVAFEN.Tests.Axapta
                     dateapar.Text = typed.Substring(0, length);
                 }
                 WizardTests.Find<SpinEdit>(page, "yearfirst").Focus();
+                // Then text that is no date in any order (a 13th month): leaving puts back 30 November.
+                dateapar.Focus();
+                dateapar.Text = "31/13/2025";
+                WizardTests.Find<SpinEdit>(page, "yearfirst").Focus();
                 page.OnNextClick(page, EventArgs.Empty);
                 Assert.Equal(new DateTime(2023, 11, 30), ((IParameter)dateapar.Tag).Value);
 
@@ -184,38 +188,40 @@ namespace RENVAFEN.Tests.Axapta
             using (ZipArchive zip = Export(c => c is Axapta2012Connector, "AX2012", 1, companies, page =>
             {
                 // Each dimension lists "<not selected>", the two fixed ones and the system dimension
-                // of the database, by name. Four are mapped, six left untouched.
+                // of the database, by name. Five are mapped, five left untouched, 5 between 4 and 6.
                 GridControl first = WizardTests.Find<GridControl>(page, "Dimension1");
                 dimensions.AddRange(first.Controls.OfType<DataGridView>().Single().Rows.Cast<DataGridViewRow>().Select(r => string.Join("|", r.Cells.Cast<DataGridViewCell>().Select(c => c.FormattedValue))));
                 ((ColumnView)first.MainView).FocusedRowHandle = 3;
                 ((ColumnView)WizardTests.Find<GridControl>(page, "Dimension2").MainView).FocusedRowHandle = 2;
                 ((ColumnView)WizardTests.Find<GridControl>(page, "Dimension3").MainView).FocusedRowHandle = 1;
                 ((ColumnView)WizardTests.Find<GridControl>(page, "Dimension4").MainView).FocusedRowHandle = 3;
+                ((ColumnView)WizardTests.Find<GridControl>(page, "Dimension6").MainView).FocusedRowHandle = 2;
             }))
             {
                 Assert.Equal(new[] { "dat", "usmf" }, companies);
                 Assert.Equal(new[] { "<not selected>", "JournalCategory", "PostingType", "Department" }, dimensions);
-                // Dimensions 1 and 4 the department of the ledger dimension, 2 the posting type, 3
-                // the journal category; the six untouched ones stay empty. The entry on another
+                // Dimensions 1 and 4 the department of the ledger dimension, 2 and 6 the posting type,
+                // 3 the journal category; the five untouched ones stay empty. The entry on another
                 // posting layer and company dat's are left out.
                 Assert.Equal(new[]
                 {
-                    "0|110100|TALDAVIA|2023000|OB-1|2023-01-01|2023-01-01|Opening|1000.00|0.00|0.00||||||0||2023-01-01||19|0|||||||",
-                    "0|300000|TALDAVIA|2023000|OB-1|2023-01-01|2023-01-01|Opening|0.00|1000.00|0.00||||||0||2023-01-01||19|0|||||||",
-                    "0|130100|TALDAVIA_CAT_2|2023001|SI-1|2023-01-10|2023-01-10|Invoice INV-1|121.00|0.00|0.00|||C10||jdoe|0|INV-1|2023-01-09||31|2|||||||",
-                    "0|401100|TALDAVIA_CAT_2|2023001|SI-1|2023-01-10|2023-01-10|Invoice INV-1|0.00|100.00|0.00|||C10||jdoe|0|INV-1|2023-01-09|SALES|51|2|SALES||||||",
-                    "0|222200|TALDAVIA_CAT_2|2023001|SI-1|2023-01-10|2023-01-10|Invoice INV-1|0.00|21.00|0.00|||C10||jdoe|0|INV-1|2023-01-09||4|2|||||||",
-                    "0|601100|TALDAVIA_CAT_3|2023002|PI-1|2023-02-05|2023-02-05|Invoice VINV-77|50.00|0.00|0.00||||V20|jdoe|0|VINV-77|2023-02-03|ADMIN|71|3|ADMIN||||||",
-                    "0|222300|TALDAVIA_CAT_3|2023002|PI-1|2023-02-05|2023-02-05|Invoice VINV-77|10.50|0.00|0.00||||V20|jdoe|0|VINV-77|2023-02-03||4|3|||||||",
-                    "0|200100|TALDAVIA_CAT_3|2023002|PI-1|2023-02-05|2023-02-05|Invoice VINV-77|0.00|60.50|0.00||||V20|jdoe|0|VINV-77|2023-02-03||41|3|||||||",
-                    "0|110100|Bank|2023002|PAY-1|2023-02-20|2023-02-20|Payment INV-1|100.00|0.00|0.00|||C10||jdoe|0||2023-02-20||14|15|||||||",
-                    "0|130100|Bank|2023002|PAY-1|2023-02-20|2023-02-20|Payment INV-1|0.00|100.00|0.00|||C10||jdoe|0||2023-02-20||31|15|||||||",
+                    "0|110100|TALDAVIA|2023000|OB-1|2023-01-01|2023-01-01|Opening|1000.00|0.00|0.00||||||0||2023-01-01||19|0|||19||||",
+                    "0|300000|TALDAVIA|2023000|OB-1|2023-01-01|2023-01-01|Opening|0.00|1000.00|0.00||||||0||2023-01-01||19|0|||19||||",
+                    "0|130100|TALDAVIA_CAT_2|2023001|SI-1|2023-01-10|2023-01-10|Invoice INV-1|121.00|0.00|0.00|||C10||jdoe|0|INV-1|2023-01-09||31|2|||31||||",
+                    "0|401100|TALDAVIA_CAT_2|2023001|SI-1|2023-01-10|2023-01-10|Invoice INV-1|0.00|100.00|0.00|||C10||jdoe|0|INV-1|2023-01-09|SALES|51|2|SALES||51||||",
+                    "0|222200|TALDAVIA_CAT_2|2023001|SI-1|2023-01-10|2023-01-10|Invoice INV-1|0.00|21.00|0.00|||C10||jdoe|0|INV-1|2023-01-09||4|2|||4||||",
+                    "0|601100|TALDAVIA_CAT_3|2023002|PI-1|2023-02-05|2023-02-05|Invoice VINV-77|50.00|0.00|0.00||||V20|jdoe|0|VINV-77|2023-02-03|ADMIN|71|3|ADMIN||71||||",
+                    "0|222300|TALDAVIA_CAT_3|2023002|PI-1|2023-02-05|2023-02-05|Invoice VINV-77|10.50|0.00|0.00||||V20|jdoe|0|VINV-77|2023-02-03||4|3|||4||||",
+                    "0|200100|TALDAVIA_CAT_3|2023002|PI-1|2023-02-05|2023-02-05|Invoice VINV-77|0.00|60.50|0.00||||V20|jdoe|0|VINV-77|2023-02-03||41|3|||41||||",
+                    "0|110100|Bank|2023002|PAY-1|2023-02-20|2023-02-20|Payment INV-1|100.00|0.00|0.00|||C10||jdoe|0||2023-02-20||14|15|||14||||",
+                    "0|130100|Bank|2023002|PAY-1|2023-02-20|2023-02-20|Payment INV-1|0.00|100.00|0.00|||C10||jdoe|0||2023-02-20||31|15|||31||||",
                 }, Lines(zip, "export_journalentries.txt"));
-                Assert.Equal(new[] { "export_journalentrydimensions1.txt", "export_journalentrydimensions2.txt", "export_journalentrydimensions3.txt", "export_journalentrydimensions4.txt" },
+                Assert.Equal(new[] { "export_journalentrydimensions1.txt", "export_journalentrydimensions2.txt", "export_journalentrydimensions3.txt", "export_journalentrydimensions4.txt", "export_journalentrydimensions6.txt" },
                     zip.Entries.Select(entry => entry.Name).Where(name => name.StartsWith("export_journalentrydimensions")).OrderBy(name => name));
                 Assert.Equal(Lines(zip, "export_journalentrydimensions1.txt"), Lines(zip, "export_journalentrydimensions4.txt"));
                 Assert.Equal(new[] { "ADMIN|Administration", "SALES|Sales department" }, Lines(zip, "export_journalentrydimensions1.txt"));
                 Assert.Contains("51|Sales order revenue", Lines(zip, "export_journalentrydimensions2.txt"));
+                Assert.Equal(Lines(zip, "export_journalentrydimensions2.txt"), Lines(zip, "export_journalentrydimensions6.txt"));
                 Assert.Equal(new[] { "TALDAVIA|Opening balance|Miscellaneous|", "Bank|Bank journal|Bank|110100", "GenJrn|General journal|Miscellaneous|" },
                     Lines(zip, "export_journals.txt").Where(line => !line.StartsWith("TALDAVIA_CAT_")));
                 Assert.Equal(new[] { "HIGH|Sales tax high|21|222200|222300" }, Lines(zip, "export_taxcodes.txt"));

@@ -45,6 +45,7 @@ namespace RENVAFEN.Tests.FDB
                         new Parameter { Name = "pathname", Value = folder },
                         new Parameter { Name = "password", Value = "geheim" },
                         new Parameter { Name = "clientnumber", Value = "42" },
+                        new Parameter { Name = "DimName2", Value = "Projects" },
                     });
                     Assert.True(importer.Import(selection, null));
 
@@ -56,6 +57,8 @@ namespace RENVAFEN.Tests.FDB
                     writer.Write(withDimension, DataWriter.State.Write);
                     writer.Write(new JournalEntry { ID = "X2", LedgerAccountID = "4000" }, DataWriter.State.Write);
                     writer.Write(JournalEntry.Empty, DataWriter.State.Close);
+                    // Only dimension 2 is named, so only its values fill a table: Dimension2.
+                    writer.Write(new JournalEntryDimension { Dimension = 2, ID = "P1", Description = "Project one" }, DataWriter.State.Entity);
                 }
 
                 string output = Path.Combine(folder, "EXPORT.CZR");
@@ -101,6 +104,8 @@ namespace RENVAFEN.Tests.FDB
                     using (var cmd = new SQLiteCommand("SELECT group_concat(JournalEntryNumber || '=' || IFNULL(DimensionCode1, ''), ' ') FROM JournalEntry WHERE JournalEntryNumber LIKE 'X%'", conn))
                     { Assert.Equal("X1=P1 X2=", cmd.ExecuteScalar()); }
                     Assert.Equal(1, count("GeneralData"));
+                    Assert.Equal(0, count("Dimension1"));
+                    Assert.Equal(1, count("Dimension2"));
                 }
 
                 // Without the password the file is no readable database.

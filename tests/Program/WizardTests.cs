@@ -137,7 +137,7 @@ namespace RENVAFEN.Tests.Wizard
                 Assert.IsType<FormDestination>(page);
                 ComboBox writer = Find<ComboBox>(page, "writer");
                 writer.SelectedIndex = writer.Items.IndexOf("GALRENIA.CSV");
-                Find<Control>(page, "filename").Text = "export.zip";
+                Find<Control>(page, "filename").Text = "export.q1";
                 Find<Control>(page, "pathname").Text = folder;
                 page.OnNextClick(page, EventArgs.Empty);
 
@@ -156,13 +156,14 @@ namespace RENVAFEN.Tests.Wizard
             });
             Assert.Empty(boxes);
 
-            using (ZipArchive zip = ZipFile.OpenRead(Path.Combine(folder, "export.zip")))
+            // A name with a dot of its own is kept whole.
+            using (ZipArchive zip = ZipFile.OpenRead(Path.Combine(folder, "export.q1.zip")))
             {
-                string[] ledger = Lines(zip, "export_ledgeraccounts.txt");
+                string[] ledger = Lines(zip, "export.q1_ledgeraccounts.txt");
                 Assert.Equal(8, ledger.Length);
                 Assert.Contains(ledger, line => line.Contains("|0|8000|Revenue|"));
-                Assert.Contains(Lines(zip, "export_debitors.txt"), line => line.Contains("|0|D100|First Customer|Market Square 3|"));
-                Assert.Contains(Lines(zip, "export_journalentries.txt"), line => line.Contains("|8000|V|2023001|2023-001|2023-01-10|2023-01-10|Goods|0.00|100.00|"));
+                Assert.Contains(Lines(zip, "export.q1_debitors.txt"), line => line.Contains("|0|D100|First Customer|Market Square 3|"));
+                Assert.Contains(Lines(zip, "export.q1_journalentries.txt"), line => line.Contains("|8000|V|2023001|2023-001|2023-01-10|2023-01-10|Goods|0.00|100.00|"));
             }
             // The file takes the writer's extension; its database is a readable entry.
             Assert.False(File.Exists(Path.Combine(folder, "export.fdb")));
