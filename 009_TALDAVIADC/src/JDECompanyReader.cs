@@ -461,6 +461,8 @@ namespace TALDAVIA.DC {
                 throw new JDEdwardsException(Properties.Resources.MSG_ERROR_CASTING_CONNECTION, Properties.Resources.EXCEPTION_ID_COMPANY_READER, c.Description);
             }
 
+            var accountStructure = Parameter.Find(cnn.Parameters, "accountStructure").Value.ToString();
+
             using (var con = DatabaseReader.ConnectionFactory(cnn.Connector, cnn.ConnectionString)) {
                 try {
                     con.Open();
@@ -498,14 +500,17 @@ namespace TALDAVIA.DC {
                                 taxCode.Description = GetString(rdr["Name1"]).Trim();
                                 taxCode.Percentage = GetDouble(rdr["Percentage"]);
 
+                                // The AAI's account is built as the ledger accounts are; without an AAI it stays empty.
+                                var obj = GetString(rdr["AccountNumber"]).Trim();
+                                var account = obj.Length == 0 ? obj : AccountID(accountStructure, GetString(rdr["KGMCU"]).Trim(), obj, GetString(rdr["KGSUB"]).Trim());
                                 string err = item.Key.Substring(0, 2);
                                 switch (err) {
                                     case "PT":
-                                        taxCode.LedgerAccountReceivable = GetString(rdr["AccountNumber"]);
+                                        taxCode.LedgerAccountReceivable = account;
                                         break;
 
                                     default:
-                                        taxCode.LedgerAccountPayable = GetString(rdr["AccountNumber"]);
+                                        taxCode.LedgerAccountPayable = account;
                                         break;
                                 }
                             } catch (JDEdwardsException) {
@@ -621,6 +626,9 @@ namespace TALDAVIA.DC {
                 }
 
                 List<JDEAccount> acc = GetAccountClassList(con, cnn.TablePrefix, Selection);
+                // Under structures 0, 2 and 3 rows of other business units or subsidiaries can give
+                // the same code; only the first row of each code is yielded.
+                var numbers = new HashSet<string>();
 
                 DbCommand cmd;
                 try {
@@ -663,6 +671,8 @@ namespace TALDAVIA.DC {
                         var sub = GetString(rdr["GMSUB"]).Trim();
 
                         number = AccountID(accountStructure, mcu, obj, sub);
+                        if (!numbers.Add(number))
+                            continue;
 
                         JDEAccount ac = acc.Find(
                                 a2 => a2.Number.Equals(number, StringComparison.OrdinalIgnoreCase)

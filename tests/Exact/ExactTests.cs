@@ -54,9 +54,9 @@ INSERT INTO gbkmut (ID, dagbknr, bkstnr, datum, ReportingDate, reknr, oms25, bed
   (5, '70', '24001', '2023-12-28 00:00:00', '2024-01-02 00:00:00', '1500', 'VAT', -21, '100', NULL, '24001', NULL, '2', 0, NULL),
   (6, '10', '24002', '2024-02-10 00:00:00', '2024-02-10 00:00:00', '1000', 'Payment 24001', 121, NULL, NULL, NULL, NULL, NULL, 0, NULL),
   (7, '10', '24002', '2024-02-10 00:00:00', '2024-02-10 00:00:00', '1300', 'Payment 24001', -121, '100', NULL, '24001', NULL, NULL, 0, NULL),
-  (8, '70', '24003', '2024-03-05 00:00:00', '2024-03-05 00:00:00', '1300', 'Invoice 24003', 242, '100', NULL, '24003', '2024-04-04 00:00:00', NULL, 0, NULL),
-  (9, '70', '24003', '2024-03-05 00:00:00', '2024-03-05 00:00:00', '8000', 'Goods', -200, '100', NULL, '24003', NULL, '2', -42, 'VRK'),
-  (10, '70', '24003', '2024-03-05 00:00:00', '2024-03-05 00:00:00', '1500', 'VAT', -42, '100', NULL, '24003', NULL, '2', 0, NULL),
+  (8, '70', '24003', '2024-03-05 00:00:00', '2024-03-07 00:00:00', '1300', 'Invoice 24003', 242, '100', NULL, '24003', '2024-04-04 00:00:00', NULL, 0, NULL),
+  (9, '70', '24003', '2024-03-05 00:00:00', '2024-03-07 00:00:00', '8000', 'Goods', -200, '100', NULL, '24003', NULL, '2', -42, 'VRK'),
+  (10, '70', '24003', '2024-03-05 00:00:00', '2024-03-07 00:00:00', '1500', 'VAT', -42, '100', NULL, '24003', NULL, '2', 0, NULL),
   (11, '60', '24004', '2024-04-01 00:00:00', '2024-04-01 00:00:00', '1600', 'Invoice P-17', -60.50, NULL, '200', 'P-17', '2024-05-01 00:00:00', NULL, 0, NULL),
   (12, '60', '24004', '2024-04-01 00:00:00', '2024-04-01 00:00:00', '4000', 'Office supplies', 50, NULL, '200', 'P-17', NULL, '2', 10.50, 'ADM'),
   (13, '60', '24004', '2024-04-01 00:00:00', '2024-04-01 00:00:00', '1500', 'VAT', 10.50, NULL, '200', 'P-17', NULL, '2', 0, NULL),
@@ -200,6 +200,7 @@ UPDATE gbkmut SET bdr_val = bedrag, valcode = 'EUR', sysmodifier = CASE WHEN bks
             ISelection selection;
             List<JournalEntry> byDate, byReportingDate;
             List<DebtorEntry> debtorEntries;
+            AccountReceivable receivable;
             using (ICompanyReader reader = Import<Compact2003Connector>(new DateTime(2024, 1, 1), new DateTime(2024, 12, 31), 0, true, out selection))
             {
                 byDate = reader.ReadJournalEntries().ToList();
@@ -208,6 +209,7 @@ UPDATE gbkmut SET bdr_val = bedrag, valcode = 'EUR', sysmodifier = CASE WHEN bks
             {
                 byReportingDate = reader.ReadJournalEntries().ToList();
                 debtorEntries = reader.ReadDebtorEntries().ToList();
+                receivable = reader.ReadAccountsReceivable().Single();
             }
 
             // The December invoice is reported in January, the year-end accrual in the next year.
@@ -221,6 +223,8 @@ UPDATE gbkmut SET bdr_val = bedrag, valcode = 'EUR', sysmodifier = CASE WHEN bks
             // Only the capital is an opening balance when the invoice is reported in 2024.
             Assert.Equal(new[] { "0500", "1000" }, byReportingDate.Where(e => e.JournalID == "TALDAVIA").Select(e => e.LedgerAccountID).ToArray());
             Assert.Equal(new[] { "24001", "24001", "24003", "24003" }, debtorEntries.Select(e => e.InvoiceNumber).ToArray());
+            // The open invoice, reported on 7 March, is dated by its booking date.
+            Assert.Equal(new DateTime(2024, 3, 5), receivable.InvoiceDate);
         }
 
         [Fact]

@@ -105,7 +105,8 @@ namespace RENVAFEN.Tests.JDE
             "Debtor|3001|Beta Retail NV|Veldstraat 10, Unit 2|9000|Gent|BE|09-2233445|info@beta.example|BE0123456789|N30",
             "DE 3001 Invoice 2001 2023-02-07 2023-02-09 2023-03-11 2023 2 RI 1210 1000 210 SO-55 Invoice February MSMITH",
             "DE 3001 CreditNote 2002 2023-03-21 2023-03-21 2023-03-21 2023 3 RM -100 -100 0 SO-55 Credit March MSMITH",
-            // Numbered as the entries are, by the default account structure GLOBJ+GLSUB.
+            // Numbered as the entries are, by the default account structure GLOBJ+GLSUB; 5010 of
+            // business unit 300 gives a code that business unit 100 already gave.
             "GL 1000 Balance Assets",
             "GL 1110 Balance Bank",
             "GL 1210 Balance Accounts receivable",
@@ -211,6 +212,7 @@ namespace RENVAFEN.Tests.JDE
                 WizardTests.Find<SpinEdit>(page, "yearfirst").Value = 2023;
                 WizardTests.Find<DateEdit>(page, "dateopenbal").DateTime = new DateTime(2023, 1, 1);
                 WizardTests.Find<DateEdit>(page, "dateapar").DateTime = new DateTime(2023, 12, 31);
+                WizardTests.Find<ComboBoxEdit>(page, "accountStructure").SelectedIndex = 1;
                 page.OnNextClick(page, EventArgs.Empty);
 
                 page = WizardTests.Shown();
@@ -229,14 +231,15 @@ namespace RENVAFEN.Tests.JDE
 
             using (ZipArchive zip = ZipFile.OpenRead(Path.Combine(_folder, "export.zip")))
             {
-                // The default account structure GLOBJ+GLSUB numbers the ledger accounts as the entries.
+                // The account structure GLMCU+GLOBJ+GLSUB numbers the ledger accounts, the entries
+                // and the tax codes' accounts alike.
                 string[] accounts = WizardTests.Lines(zip, "export_ledgeraccounts.txt");
                 string[] entries = WizardTests.Lines(zip, "export_journalentries.txt");
-                Assert.Contains("|0|6010.01|Office paper|ProfitAndLoss", accounts[6]);
-                Assert.Contains("|0|6010.01|PV|2023003|3001|2023-03-03|2023-03-03|Office paper|242.00|0.00|", entries[8]);
+                Assert.Contains("|0|100.6010.01|Office paper|ProfitAndLoss", accounts[6]);
+                Assert.Contains("|0|100.6010.01|PV|2023003|3001|2023-03-03|2023-03-03|Office paper|242.00|0.00|", entries[8]);
                 Assert.Empty(entries.Skip(1).Select(line => line.Split('|')[3]).Except(accounts.Skip(1).Select(line => line.Split('|')[2])));
                 Assert.Contains("|0|3001|RI|2023002|2001|2023-02-07|2023-03-11|2023-02-09|Invoice February|SO-55|1000.00|210.00|0.00|1210.00|MSMITH|", WizardTests.Lines(zip, "export_debitorentries.txt")[1]);
-                Assert.Equal(new[] { "NL21|VAT high 21%|21|4210|", "NL21|VAT high 21%|21||1510" }, WizardTests.Lines(zip, "export_taxcodes.txt").Skip(1).Select(line => line.Split(new[] { '|' }, 3)[2]));
+                Assert.Equal(new[] { "NL21|VAT high 21%|21|100.4210|", "NL21|VAT high 21%|21||100.1510" }, WizardTests.Lines(zip, "export_taxcodes.txt").Skip(1).Select(line => line.Split(new[] { '|' }, 3)[2]));
             }
         }
 

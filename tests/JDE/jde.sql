@@ -8,15 +8,15 @@ INSERT INTO F0010 VALUES ('00000', 'Default company', 0), ('00001', 'Taldavia De
 CREATE TABLE F0005 (DRSY CHAR(4), DRRT CHAR(2), DRKY CHAR(10), DRDL01 CHAR(30));
 INSERT INTO F0005 VALUES ('00', 'DT', 'JE', 'Journal entry'), ('00', 'DT', 'PV', 'Voucher'), ('00', 'DT', 'RI', 'Invoice'),
   ('00', 'DT', 'RM', 'Credit memo'), ('09', 'LT', 'AA', 'Actual amounts'), ('09', 'LT', 'BA', 'Budget amounts');
-CREATE TABLE F0012 (KGITEM CHAR(6), KGCO CHAR(5), KGOBJ CHAR(6));
-INSERT INTO F0012 VALUES ('GLG4', '00000', '5000'), ('PTNL21', '00001', '1510'), ('RTNL21', '00001', '4210');
+CREATE TABLE F0012 (KGITEM CHAR(6), KGCO CHAR(5), KGMCU CHAR(12), KGOBJ CHAR(6), KGSUB CHAR(8));
+INSERT INTO F0012 VALUES ('GLG4', '00000', '', '5000', ''), ('PTNL21', '00001', '100', '1510', ''), ('RTNL21', '00001', '100', '4210', '');
 CREATE TABLE F4008 (TATXA1 CHAR(10), TADS CHAR(30), TATXR1 FLOAT);
 INSERT INTO F4008 VALUES ('NL21', 'VAT high 21%', 21000), ('NL9', 'VAT low 9%', 9000);
 CREATE TABLE F0901 (GMCO CHAR(5), GMAID CHAR(8), GMMCU CHAR(12), GMOBJ CHAR(6), GMSUB CHAR(8), GMDL01 CHAR(30), GMLDA CHAR(1), GMPEC CHAR(1));
 INSERT INTO F0901 VALUES ('00001', '00000001', '100', '1000', '', 'Assets', '3', 'N'), ('00001', '00000002', '100', '1110', '', 'Bank', '5', ''),
   ('00001', '00000003', '100', '1210', '', 'Accounts receivable', '5', ''), ('00001', '00000004', '100', '4110', '', 'Accounts payable', '5', ''),
   ('00001', '00000005', '100', '5010', '', 'Sales', '5', ''), ('00001', '00000006', '100', '6010', '01', 'Office paper', '5', ''),
-  ('00002', '00000007', '200', '1110', '', 'Bank', '5', '');
+  ('00002', '00000007', '200', '1110', '', 'Bank', '5', ''), ('00001', '00000008', '300', '5010', '', 'Sales workshop 2', '5', '');
 CREATE TABLE F0902 (GBAID CHAR(8), GBCO CHAR(5), GBOBJ CHAR(6), GBLT CHAR(2), GBCTRY INTEGER, GBFY INTEGER, GBAPYC FLOAT);
 INSERT INTO F0902 VALUES ('00000002', '00001', '1110', 'AA', 20, 23, 500000), ('00000003', '00001', '1210', 'AA', 20, 23, 100000),
   ('00000004', '00001', '4110', 'AA', 20, 23, -600000), ('00000002', '00001', '1110', 'AA', 20, 22, 400000), ('00000002', '00001', '1110', 'BA', 20, 23, 999900);
