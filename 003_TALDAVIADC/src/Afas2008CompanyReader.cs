@@ -325,12 +325,13 @@ namespace TALDAVIA.DC
     /// <summary>
     /// {0} the relation column of the entry lines (AfasFiDebtorId, AfasFiCreditorId); @collective
     /// the kind of the relation's collective accounts. An invoice is what its lines in sales and
-    /// purchase journals add up to, with their description and user; what all its lines up to
-    /// dateapar leave is open.
+    /// purchase journals add up to, with their date, period, description and user (an item with no
+    /// such line takes its earliest line's date and period); what all its lines up to dateapar leave is open.
     /// </summary>
     private const string OpenItemsQuery =
-      @"SELECT m.{0} AS RelationId, m.AfasFiInvoiceId AS InvoiceNumber, MIN(m.AfasFiEntryDate) AS InvoiceDate,
-               MAX(m.AfasFiDueDate) AS InvoiceDueDate, MIN(m.AfasFiYear * 1000 + m.AfasFiPeriod) AS YearPeriod,
+      @"SELECT m.{0} AS RelationId, m.AfasFiInvoiceId AS InvoiceNumber, COALESCE(MIN(CASE WHEN j.AfasFiJournalType IN (1, 2) THEN m.AfasFiEntryDate END), MIN(m.AfasFiEntryDate)) AS InvoiceDate,
+               MAX(m.AfasFiDueDate) AS InvoiceDueDate,
+               COALESCE(MIN(CASE WHEN j.AfasFiJournalType IN (1, 2) THEN m.AfasFiYear * 1000 + m.AfasFiPeriod END), MIN(m.AfasFiYear * 1000 + m.AfasFiPeriod)) AS YearPeriod,
                MIN(CASE WHEN j.AfasFiJournalType IN (1, 2) THEN m.AfasFiDescription END) AS Descr, MAX(m.AfasFiCurrencyId) AS CurrencyCode,
                MIN(CASE WHEN j.AfasFiJournalType IN (1, 2) THEN m.AfasKnUserId END) AS UserID,
                SUM(CASE WHEN j.AfasFiJournalType IN (1, 2) THEN m.AfasFiAmtDebit - m.AfasFiAmtCredit ELSE 0 END) AS InvoiceAmount,

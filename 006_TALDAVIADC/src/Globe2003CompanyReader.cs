@@ -370,12 +370,13 @@ namespace TALDAVIA.DC
 
         /// <summary>
         /// {0} the relation column (debnr, crdnr), {1} the date column that picks what is open at
-        /// dateapar; @debcrd is the debcrd of the relation's collective accounts. The invoice date is
-        /// the booking date. An invoice is the sum of its sales and purchase journal
-        /// lines, with their description and user; what is left of all its lines up to dateapar is open.
+        /// dateapar; @debcrd is the debcrd of the relation's collective accounts. An invoice is the sum of
+        /// its sales and purchase journal lines, with their booking date, description and user (an item
+        /// with no such line takes its earliest line's date); what is left of all its lines up to dateapar is open.
         /// </summary>
         private const string OpenItemsQuery =
-            @"SELECT m.{0} AS RelationId, m.faktuurnr AS InvoiceNumber, MIN(m.datum) AS InvoiceDate, MAX(m.vervdatfak) AS InvoiceDueDate,
+            @"SELECT m.{0} AS RelationId, m.faktuurnr AS InvoiceNumber, COALESCE(MIN(CASE WHEN d.type_dgbk IN ('V', 'I') THEN m.datum END), MIN(m.datum)) AS InvoiceDate,
+                     MAX(m.vervdatfak) AS InvoiceDueDate,
                      MIN(CASE WHEN d.type_dgbk IN ('V', 'I') THEN m.oms25 END) AS Descr, MAX(m.valcode) AS CurrencyCode,
                      MIN(CASE WHEN d.type_dgbk IN ('V', 'I') THEN m.sysmodifier END) AS UserID,
                      SUM(CASE WHEN d.type_dgbk IN ('V', 'I') THEN m.bedrag ELSE 0 END) AS InvoiceAmount,

@@ -45,7 +45,7 @@ namespace RENVAFEN.Tests.AFAS
 
         /// <summary>
         /// Units 1 (a year of monthly periods, 2023) and 2; entries of 2022 (the opening balance),
-        /// 2023 (a sales invoice paid in part by another user) and 2024; unit 2 has an entry with the
+        /// 2023 (a purchase invoice paid in part in advance by another user) and 2024; unit 2 has an entry with the
         /// same number as one of unit 1.
         /// </summary>
         private void CreateProfitDatabase()
@@ -79,8 +79,8 @@ namespace RENVAFEN.Tests.AFAS
                     "1|11|3|INK|1600|2023|2|2023-02-05|2023-02-03|Invoice INK-77|INK-77|0|60.5||0||C1|2023-03-07|EUR|BOB",
                     "1|12|1|BNK|1000|2023|3|2023-03-01|2023-03-01|Payment 23001|23001|100|0||0|D1|||EUR|BOB",
                     "1|12|2|BNK|1300|2023|3|2023-03-01|2023-03-01|Payment 23001|23001|0|100||0|D1|||EUR|BOB",
-                    "1|13|1|BNK|1000|2023|2|2023-02-15|2023-02-15|Deelbetaling 23001|23001|21|0||0|D1|||EUR|CAR",
-                    "1|13|2|BNK|1300|2023|2|2023-02-15|2023-02-15|Deelbetaling 23001|23001|0|21||0|D1|||EUR|CAR",
+                    "1|13|1|BNK|1000|2023|1|2023-01-05|2023-01-05|Voorschot INK-77|INK-77|0|21||0||C1||EUR|CAR",
+                    "1|13|2|BNK|1600|2023|1|2023-01-05|2023-01-05|Voorschot INK-77|INK-77|21|0||0||C1||EUR|CAR",
                     "1|20|1|MEM|1000|2024|1|2024-01-05|2024-01-05|Next year||10|0||0||||EUR|BOB",
                     "1|20|2|MEM|8000|2024|1|2024-01-05|2024-01-05|Next year||0|10||0||||EUR|BOB",
                     "2|10|1|MEM|1000|2023|1|2023-01-02|2023-01-02|Other unit||7|0||0||||EUR|ANN",
@@ -143,13 +143,13 @@ namespace RENVAFEN.Tests.AFAS
                 // its axis allocation stay with unit 2).
                 Assert.Equal(new[] { "0500|TALDAVIA|2023-01-01|0.00|1000.00", "1000|TALDAVIA|2023-01-01|1000.00|0.00" },
                     entries.Skip(1).Take(2).Select(line => WizardTests.Fields(line, 3, 4, 8, 10, 11)).ToArray());
-                Assert.Equal(new[] { "10", "10", "10", "11", "11", "11", "13", "13", "12", "12" }, entries.Skip(3).Select(line => line.Split('|')[6]).ToArray());
+                Assert.Equal(new[] { "10", "10", "10", "13", "13", "11", "11", "11", "12", "12" }, entries.Skip(3).Select(line => line.Split('|')[6]).ToArray());
                 Assert.Contains(entries, line => line.Contains("|8000|VK|2023001|10|2023-01-10|2023-01-10|Invoice 23001|0.00|100.00|21.00|H|21.00|D1||BOB|0|23001|2023-01-09|K1|P1||"));
                 Assert.Equal(new[] { "K1|Sales", "K2|Purchasing", "P1|Project one" }, new[] { 1, 2 }.SelectMany(dimension => WizardTests.Lines(zip, "export_journalentrydimensions" + dimension + ".txt").Skip(1)).Select(line => string.Join("|", line.Split('|').Skip(2))).ToArray());
-                // At 28 February the sales invoice (paid in part, in full in March) and the purchase
-                // invoice are open; the sales invoice keeps its own text and user.
-                Assert.Contains(WizardTests.Lines(zip, "export_ar.txt"), line => line.Contains("|D1|23001|2023-01-10|2023-02-09|121.00|100.00|Invoice 23001|BOB|"));
-                Assert.Contains(WizardTests.Lines(zip, "export_ap.txt"), line => line.Contains("|C1|INK-77|2023-02-05|2023-03-07|60.50|60.50|"));
+                // At 28 February the sales invoice (paid in March) and the purchase invoice (paid in
+                // part before it was booked) are open; the latter keeps its own date, text, user and period.
+                Assert.Contains(WizardTests.Lines(zip, "export_ar.txt"), line => line.Contains("|D1|23001|2023-01-10|2023-02-09|121.00|121.00|Invoice 23001|BOB|"));
+                Assert.Contains(WizardTests.Lines(zip, "export_ap.txt"), line => line.Contains("|C1|INK-77|2023-02-05|2023-03-07|60.50|39.50|Invoice INK-77|BOB|2023002|"));
                 Assert.Equal(new[] { "TALDAVIA", "BNK", "INK", "MEM", "VK" }, WizardTests.Lines(zip, "export_journals.txt").Skip(1).Select(line => line.Split('|')[2]).ToArray());
                 Assert.Contains(WizardTests.Lines(zip, "export_journals.txt"), line => line.EndsWith("|0|BNK|Bank|Bank|1000"));
                 Assert.Contains("|0|H|High|21|1500|1500", WizardTests.Lines(zip, "export_taxcodes.txt")[1]);

@@ -63,9 +63,9 @@ INSERT INTO gbkmut (ID, dagbknr, bkstnr, datum, ReportingDate, reknr, oms25, bed
   -- Dated on the last day of the year, reported in the next.
   (14, '90', '24005', '2024-12-31 00:00:00', '2025-01-02 00:00:00', '4000', 'Accrual', 30, NULL, NULL, NULL, NULL, NULL, 0, 'ADM'),
   (15, '90', '24005', '2024-12-31 00:00:00', '2025-01-02 00:00:00', '1000', 'Accrual', -30, NULL, NULL, NULL, NULL, NULL, 0, NULL),
-  -- A part payment of invoice 24003, by another user.
-  (16, '10', '24006', '2024-05-10 00:00:00', '2024-05-10 00:00:00', '1000', 'Deelbetaling 24003', 100, NULL, NULL, NULL, NULL, NULL, 0, NULL),
-  (17, '10', '24006', '2024-05-10 00:00:00', '2024-05-10 00:00:00', '1300', 'Deelbetaling 24003', -100, '100', NULL, '24003', NULL, NULL, 0, NULL);
+  -- A part payment of invoice 24003 in advance, by another user.
+  (16, '10', '24006', '2024-03-01 00:00:00', '2024-03-01 00:00:00', '1000', 'Deelbetaling 24003', 100, NULL, NULL, NULL, NULL, NULL, 0, NULL),
+  (17, '10', '24006', '2024-03-01 00:00:00', '2024-03-01 00:00:00', '1300', 'Deelbetaling 24003', -100, '100', NULL, '24003', NULL, NULL, 0, NULL);
 UPDATE gbkmut SET bdr_val = bedrag, valcode = 'EUR', sysmodifier = CASE WHEN bkstnr = '24006' THEN 6 ELSE 5 END, sysmodified = '2024-06-30 10:00:00';";
                 for (int year = 2023; year <= 2024; year++)
                 {
