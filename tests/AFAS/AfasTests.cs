@@ -120,19 +120,7 @@ namespace RENVAFEN.Tests.AFAS
                 page.OnNextClick(page, EventArgs.Empty);
 
                 // With no entity parameter the program shows no entity page: it exports what the connector supports.
-
-                page = WizardTests.Shown();
-                Assert.IsType<FormDestination>(page);
-                ComboBox writer = WizardTests.Find<ComboBox>(page, "writer");
-                writer.SelectedIndex = writer.Items.IndexOf("GALRENIA.CSV");
-                WizardTests.Find<Control>(page, "filename").Text = "export.zip";
-                WizardTests.Find<Control>(page, "pathname").Text = _folder;
-                page.OnNextClick(page, EventArgs.Empty);
-
-                page = WizardTests.Shown();
-                Assert.IsType<FormImport>(page);
-                string[] messages = WizardTests.Find<ListBox>(page, "_messages").Items.Cast<object>().Select(item => item.ToString()).ToArray();
-                Assert.Contains("Company: Handmade BV, PROFIT", messages);
+                Assert.Contains("Company: Handmade BV, PROFIT", WizardTests.ExportCsv("export.zip", _folder));
             });
             Assert.Empty(boxes);
 
@@ -164,13 +152,7 @@ namespace RENVAFEN.Tests.AFAS
         private FormWizardBase StartAfas(string database)
         {
             var main = new global::RENVAFEN.RENVAFEN(Path.GetDirectoryName(typeof(global::RENVAFEN.RENVAFEN).Assembly.Location));
-            FormWizardBase page = main.Start();
-            page.Show();
-            ListBox connectors = WizardTests.Find<ListBox>(page, "_connectors");
-            connectors.SelectedItem = connectors.Items.Cast<IConnector>().Single(c => c.Package == "AFAS");
-            page.OnNextClick(page, EventArgs.Empty);
-
-            page = WizardTests.Shown();
+            FormWizardBase page = WizardTests.Start(main, c => c.Package == "AFAS");
             WizardTests.Find<Control>(page, "server").Text = "127.0.0.1," + _server.Port;
             WizardTests.Find<Control>(page, "database").Text = database;
             WizardTests.Find<CheckEdit>(page, "integratedsecurity").Checked = false;

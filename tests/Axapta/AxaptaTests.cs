@@ -66,13 +66,7 @@ namespace RENVAFEN.Tests.Axapta
             List<string> boxes = WizardTests.Run(() =>
             {
                 var main = new global::RENVAFEN.RENVAFEN(Path.GetDirectoryName(typeof(global::RENVAFEN.RENVAFEN).Assembly.Location));
-                FormWizardBase page = main.Start();
-                page.Show();
-                ListBox list = WizardTests.Find<ListBox>(page, "_connectors");
-                list.SelectedItem = list.Items.Cast<IConnector>().Single(connector);
-                page.OnNextClick(page, EventArgs.Empty);
-
-                page = WizardTests.Shown();
+                FormWizardBase page = WizardTests.Start(main, connector);
                 WizardTests.Find<Control>(page, "server").Text = "127.0.0.1," + _server.Port;
                 WizardTests.Find<Control>(page, "database").Text = database;
                 WizardTests.Find<CheckEdit>(page, "integratedsecurity").Checked = false;
@@ -112,16 +106,7 @@ namespace RENVAFEN.Tests.Axapta
                     page.OnNextClick(page, EventArgs.Empty);
                     page = WizardTests.Shown();
                 }
-                Assert.IsType<FormDestination>(page);
-                ComboBox writer = WizardTests.Find<ComboBox>(page, "writer");
-                writer.SelectedIndex = writer.Items.IndexOf("GALRENIA.CSV");
-                WizardTests.Find<Control>(page, "filename").Text = "export.zip";
-                WizardTests.Find<Control>(page, "pathname").Text = _folder;
-                page.OnNextClick(page, EventArgs.Empty);
-
-                page = WizardTests.Shown();
-                Assert.IsType<FormImport>(page);
-                Assert.Contains("+ : 10 records processed (in balance)", WizardTests.Find<ListBox>(page, "_messages").Items.Cast<object>().Select(item => item.ToString()));
+                Assert.Contains("+ : 10 records processed (in balance)", WizardTests.ExportCsv("export.zip", _folder));
             });
             Assert.Empty(boxes);
             return ZipFile.OpenRead(Path.Combine(_folder, "export.zip"));

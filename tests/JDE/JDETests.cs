@@ -185,13 +185,7 @@ namespace RENVAFEN.Tests.JDE
             List<string> boxes = WizardTests.Run(() =>
             {
                 var main = new global::RENVAFEN.RENVAFEN(Path.GetDirectoryName(typeof(global::RENVAFEN.RENVAFEN).Assembly.Location));
-                FormWizardBase page = main.Start();
-                page.Show();
-                ListBox connectors = WizardTests.Find<ListBox>(page, "_connectors");
-                connectors.SelectedItem = connectors.Items.Cast<IConnector>().Single(c => c is JDEConnectorDB2);
-                page.OnNextClick(page, EventArgs.Empty);
-
-                page = WizardTests.Shown();
+                FormWizardBase page = WizardTests.Start(main, c => c is JDEConnectorDB2);
                 WizardTests.Find<Control>(page, "username").Text = "jde";
                 WizardTests.Find<Control>(page, "tableprefix").Text = "main.";
                 page.OnNextClick(page, EventArgs.Empty);
@@ -215,17 +209,7 @@ namespace RENVAFEN.Tests.JDE
                 WizardTests.Find<ComboBoxEdit>(page, "accountStructure").SelectedIndex = 1;
                 page.OnNextClick(page, EventArgs.Empty);
 
-                page = WizardTests.Shown();
-                Assert.IsType<FormDestination>(page);
-                ComboBox writer = WizardTests.Find<ComboBox>(page, "writer");
-                writer.SelectedIndex = writer.Items.IndexOf("GALRENIA.CSV");
-                WizardTests.Find<Control>(page, "filename").Text = "export.zip";
-                WizardTests.Find<Control>(page, "pathname").Text = _folder;
-                page.OnNextClick(page, EventArgs.Empty);
-
-                page = WizardTests.Shown();
-                Assert.IsType<FormImport>(page);
-                Assert.Contains("+ : 9 records processed (in balance)", WizardTests.Find<ListBox>(page, "_messages").Items.Cast<object>().Select(item => item.ToString()));
+                Assert.Contains("+ : 9 records processed (in balance)", WizardTests.ExportCsv("export.zip", _folder));
             });
             Assert.Empty(boxes);
 

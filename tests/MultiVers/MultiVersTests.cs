@@ -90,13 +90,7 @@ namespace RENVAFEN.Tests.MultiVers
             List<string> boxes = WizardTests.Run(() =>
             {
                 var main = new global::RENVAFEN.RENVAFEN(Path.GetDirectoryName(typeof(global::RENVAFEN.RENVAFEN).Assembly.Location));
-                FormWizardBase page = main.Start();
-                page.Show();
-                ListBox connectors = WizardTests.Find<ListBox>(page, "_connectors");
-                connectors.SelectedItem = connectors.Items.Cast<IConnector>().Single(c => c.Package == package);
-                page.OnNextClick(page, EventArgs.Empty);
-
-                page = WizardTests.Shown();
+                FormWizardBase page = WizardTests.Start(main, c => c.Package == package);
                 Assert.Equal("Database", ((FormDataSourceParameters)page).GetParameterGroupName());
                 if (package == "Multivers Online")
                 {
@@ -127,12 +121,7 @@ namespace RENVAFEN.Tests.MultiVers
                 WizardTests.Find<DevExpress.XtraEditors.DateEdit>(page, "dateapar").DateTime = new DateTime(2023, 3, 2);
                 page.OnNextClick(page, EventArgs.Empty);
 
-                page = WizardTests.Shown();
-                ComboBox writer = WizardTests.Find<ComboBox>(page, "writer");
-                writer.SelectedIndex = writer.Items.IndexOf("GALRENIA.CSV");
-                WizardTests.Find<Control>(page, "filename").Text = "export.zip";
-                WizardTests.Find<Control>(page, "pathname").Text = _folder;
-                page.OnNextClick(page, EventArgs.Empty);
+                WizardTests.ExportCsv("export.zip", _folder);
             });
             Assert.Contains("The value 2099 is not allowed for Financial year", Assert.Single(boxes));
 

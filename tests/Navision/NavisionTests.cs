@@ -278,20 +278,14 @@ namespace RENVAFEN.Tests.Navision
             List<string> boxes = WizardTests.Run(() =>
             {
                 var main = new global::RENVAFEN.RENVAFEN(Path.GetDirectoryName(typeof(global::RENVAFEN.RENVAFEN).Assembly.Location));
-                FormWizardBase page = main.Start();
-                page.Show();
-                ListBox connectors = WizardTests.Find<ListBox>(page, "_connectors");
-                connectors.SelectedItem = connectors.Items.Cast<IConnector>().Single(c => c is NavisionConnector);
-                page.OnNextClick(page, EventArgs.Empty);
-
-                FormWizardBase database = WizardTests.Shown();
+                FormWizardBase database = WizardTests.Start(main, c => c is NavisionConnector);
                 WizardTests.Find<Control>(database, "server").Text = "127.0.0.1," + _server.Port;
                 WizardTests.Find<Control>(database, "database").Text = "NAV2008";
                 WizardTests.Find<CheckEdit>(database, "integratedsecurity").Checked = false;
                 WizardTests.Find<Control>(database, "username").Text = "sa";
                 WizardTests.Find<Control>(database, "password").Text = "secret";
                 database.OnNextClick(database, EventArgs.Empty);
-                page = WizardTests.Shown();
+                FormWizardBase page = WizardTests.Shown();
                 page.OnPreviousClick(page, EventArgs.Empty);
 
                 Assert.Same(database, WizardTests.Shown());
@@ -309,16 +303,7 @@ namespace RENVAFEN.Tests.Navision
                 WizardTests.Find<DateEdit>(page, "dateopenbal").DateTime = new DateTime(2023, 1, 1);
                 page.OnNextClick(page, EventArgs.Empty);
 
-                page = WizardTests.Shown();
-                Assert.IsType<FormDestination>(page);
-                ComboBox writer = WizardTests.Find<ComboBox>(page, "writer");
-                writer.SelectedIndex = writer.Items.IndexOf("GALRENIA.CSV");
-                WizardTests.Find<Control>(page, "filename").Text = "export.zip";
-                WizardTests.Find<Control>(page, "pathname").Text = _folder;
-                page.OnNextClick(page, EventArgs.Empty);
-
-                page = WizardTests.Shown();
-                Assert.IsType<FormImport>(page);
+                WizardTests.ExportCsv("export.zip", _folder);
             });
             // The stand-in refuses the login to a database it does not hold.
             Assert.Contains("Failed to connect SQL connection. SQL: Data Source=127.0.0.1," + _server.Port + ";Initial Catalog=NAV2008;", boxes[0]);

@@ -199,13 +199,7 @@ namespace RENVAFEN.Tests.Oracle
             List<string> boxes = WizardTests.Run(() =>
             {
                 var main = new global::RENVAFEN.RENVAFEN(Path.GetDirectoryName(typeof(global::RENVAFEN.RENVAFEN).Assembly.Location));
-                FormWizardBase page = main.Start();
-                page.Show();
-                ListBox connectors = WizardTests.Find<ListBox>(page, "_connectors");
-                connectors.SelectedItem = connectors.Items.Cast<IConnector>().Single(c => c is T);
-                page.OnNextClick(page, EventArgs.Empty);
-
-                page = WizardTests.Shown();
+                FormWizardBase page = WizardTests.Start(main, c => c is T);
                 WizardTests.Find<Control>(page, "server").Text = "127.0.0.1";
                 WizardTests.Find<SpinEdit>(page, "port").Value = 1521;
                 WizardTests.Find<Control>(page, "servicename").Text = service;
@@ -230,17 +224,7 @@ namespace RENVAFEN.Tests.Oracle
                 WizardTests.Find<DateEdit>(page, "dateapar").DateTime = new DateTime(2023, 12, 31);
                 page.OnNextClick(page, EventArgs.Empty);
 
-                page = WizardTests.Shown();
-                Assert.IsType<FormDestination>(page);
-                ComboBox writer = WizardTests.Find<ComboBox>(page, "writer");
-                writer.SelectedIndex = writer.Items.IndexOf("GALRENIA.CSV");
-                WizardTests.Find<Control>(page, "filename").Text = "export.zip";
-                WizardTests.Find<Control>(page, "pathname").Text = _folder;
-                page.OnNextClick(page, EventArgs.Empty);
-
-                page = WizardTests.Shown();
-                Assert.IsType<FormImport>(page);
-                Assert.Contains(processed, WizardTests.Find<ListBox>(page, "_messages").Items.Cast<object>().Select(item => item.ToString()));
+                Assert.Contains(processed, WizardTests.ExportCsv("export.zip", _folder));
             });
             Assert.Empty(boxes);
             return ZipFile.OpenRead(Path.Combine(_folder, "export.zip"));

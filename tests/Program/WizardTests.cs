@@ -97,17 +97,46 @@ namespace RENVAFEN.Tests.Wizard
         }
 
         /// <summary>
+        /// On the destination page shown: the CSV writer, the file name and the folder, then Next;
+        /// returns the messages of the import page that follows.
+        /// </summary>
+        internal static string[] ExportCsv(string fileName, string folder)
+        {
+            FormWizardBase page = Shown();
+            Assert.IsType<FormDestination>(page);
+            ComboBox writer = Find<ComboBox>(page, "writer");
+            writer.SelectedIndex = writer.Items.IndexOf("GALRENIA.CSV");
+            Find<Control>(page, "filename").Text = fileName;
+            Find<Control>(page, "pathname").Text = folder;
+            page.OnNextClick(page, EventArgs.Empty);
+
+            page = Shown();
+            Assert.IsType<FormImport>(page);
+            return Find<ListBox>(page, "_messages").Items.Cast<object>().Select(item => item.ToString()).ToArray();
+        }
+
+        /// <summary>
         /// The first page with the Auditfile connector chosen; Next makes the connector's pages.
         /// </summary>
         private static RENVAFEN StartAuditfile()
         {
             RENVAFEN main = new RENVAFEN(Path.GetDirectoryName(typeof(RENVAFEN).Assembly.Location));
+            Start(main, c => c.Package == "Auditfile");
+            return main;
+        }
+
+        /// <summary>
+        /// The program's first page shown with the matching connector chosen, then Next; returns the
+        /// page that follows.
+        /// </summary>
+        internal static FormWizardBase Start(RENVAFEN main, Func<IConnector, bool> connector)
+        {
             FormWizardBase first = main.Start();
             first.Show();
             ListBox connectors = Find<ListBox>(first, "_connectors");
-            connectors.SelectedItem = connectors.Items.Cast<IConnector>().Single(c => c.Package == "Auditfile");
+            connectors.SelectedItem = connectors.Items.Cast<IConnector>().Single(connector);
             first.OnNextClick(first, EventArgs.Empty);
-            return main;
+            return Shown();
         }
 
         [Fact]
@@ -133,22 +162,14 @@ namespace RENVAFEN.Tests.Wizard
                 Assert.IsType<FormEntity>(page);
                 page.OnNextClick(page, EventArgs.Empty);
 
-                page = Shown();
-                Assert.IsType<FormDestination>(page);
-                ComboBox writer = Find<ComboBox>(page, "writer");
-                writer.SelectedIndex = writer.Items.IndexOf("GALRENIA.CSV");
-                Find<Control>(page, "filename").Text = "export.q1";
-                Find<Control>(page, "pathname").Text = folder;
-                page.OnNextClick(page, EventArgs.Empty);
-
-                page = Shown();
-                Assert.IsType<FormImport>(page);
-                Assert.Contains("Company: Handmade Trading BV, Utrecht", Find<ListBox>(page, "_messages").Items.Cast<object>().Select(item => item.ToString()));
+                Assert.Contains("Company: Handmade Trading BV, Utrecht", ExportCsv("export.q1", folder));
 
                 // Back to the destination: the FDB writer, the name typed with the extension of
                 // its database.
+                page = Shown();
                 page.OnPreviousClick(page, EventArgs.Empty);
                 page = Shown();
+                ComboBox writer = Find<ComboBox>(page, "writer");
                 writer.SelectedIndex = writer.Items.IndexOf("GALRENIA.FDB");
                 Find<Control>(page, "filename").Text = "export.fdb";
                 Find<Control>(page, "password").Text = "geheim";

@@ -65,13 +65,7 @@ namespace RENVAFEN.Tests.SOLROREL
             return WizardTests.Run(() =>
             {
                 var main = new global::RENVAFEN.RENVAFEN(Path.GetDirectoryName(typeof(global::RENVAFEN.RENVAFEN).Assembly.Location));
-                FormWizardBase page = main.Start();
-                page.Show();
-                ListBox connectors = WizardTests.Find<ListBox>(page, "_connectors");
-                connectors.SelectedItem = connectors.Items.Cast<IConnector>().Single(connector);
-                page.OnNextClick(page, EventArgs.Empty);
-
-                page = WizardTests.Shown();
+                FormWizardBase page = WizardTests.Start(main, connector);
                 connection(page);
                 page.OnNextClick(page, EventArgs.Empty);
 
@@ -103,16 +97,7 @@ namespace RENVAFEN.Tests.SOLROREL
                     page = WizardTests.Shown();
                 }
 
-                Assert.IsType<FormDestination>(page);
-                ComboBox writer = WizardTests.Find<ComboBox>(page, "writer");
-                writer.SelectedIndex = writer.Items.IndexOf("GALRENIA.CSV");
-                WizardTests.Find<Control>(page, "filename").Text = "export.zip";
-                WizardTests.Find<Control>(page, "pathname").Text = _folder;
-                page.OnNextClick(page, EventArgs.Empty);
-
-                page = WizardTests.Shown();
-                Assert.IsType<FormImport>(page);
-                messages.AddRange(WizardTests.Find<ListBox>(page, "_messages").Items.Cast<object>().Select(item => item.ToString()));
+                messages.AddRange(WizardTests.ExportCsv("export.zip", _folder));
             });
         }
 

@@ -159,13 +159,7 @@ INSERT INTO tblBoeking VALUES
             List<string> boxes = WizardTests.Run(() =>
             {
                 var main = new global::RENVAFEN.RENVAFEN(Path.GetDirectoryName(typeof(global::RENVAFEN.RENVAFEN).Assembly.Location));
-                FormWizardBase page = main.Start();
-                page.Show();
-                ListBox connectors = WizardTests.Find<ListBox>(page, "_connectors");
-                connectors.SelectedItem = connectors.Items.Cast<IConnector>().Single(c => c is SnelStartConnectorMSSQL);
-                page.OnNextClick(page, EventArgs.Empty);
-
-                page = WizardTests.Shown();
+                FormWizardBase page = WizardTests.Start(main, c => c is SnelStartConnectorMSSQL);
                 WizardTests.Find<Control>(page, "server").Text = "127.0.0.1," + _databases.Server.Port;
                 WizardTests.Find<CheckEdit>(page, "integratedsecurity").Checked = false;
                 WizardTests.Find<Control>(page, "username").Text = "sa";
@@ -191,17 +185,7 @@ INSERT INTO tblBoeking VALUES
                 WizardTests.Find<DateEdit>(page, "dateopenbal").DateTime = new DateTime(2024, 1, 1);
                 page.OnNextClick(page, EventArgs.Empty);
 
-                page = WizardTests.Shown();
-                Assert.IsType<FormDestination>(page);
-                ComboBox writer = WizardTests.Find<ComboBox>(page, "writer");
-                writer.SelectedIndex = writer.Items.IndexOf("GALRENIA.CSV");
-                WizardTests.Find<Control>(page, "filename").Text = "export.zip";
-                WizardTests.Find<Control>(page, "pathname").Text = folder;
-                page.OnNextClick(page, EventArgs.Empty);
-
-                page = WizardTests.Shown();
-                Assert.IsType<FormImport>(page);
-                Assert.Contains("+ : 15 records processed (in balance)", WizardTests.Find<ListBox>(page, "_messages").Items.Cast<object>().Select(item => item.ToString()));
+                Assert.Contains("+ : 15 records processed (in balance)", WizardTests.ExportCsv("export.zip", folder));
             });
             Assert.Empty(boxes);
 

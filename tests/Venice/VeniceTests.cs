@@ -138,13 +138,7 @@ namespace RENVAFEN.Tests.Venice
             List<string> boxes = WizardTests.Run(() =>
             {
                 var main = new global::RENVAFEN.RENVAFEN(Path.GetDirectoryName(typeof(global::RENVAFEN.RENVAFEN).Assembly.Location));
-                FormWizardBase page = main.Start();
-                page.Show();
-                ListBox connectors = WizardTests.Find<ListBox>(page, "_connectors");
-                connectors.SelectedItem = connectors.Items.Cast<IConnector>().Single(c => c.Package == "Venice");
-                page.OnNextClick(page, EventArgs.Empty);
-
-                page = WizardTests.Shown();
+                FormWizardBase page = WizardTests.Start(main, c => c.Package == "Venice");
                 WizardTests.Find<Control>(page, "filecabinet").Text = _cabinet;
                 page.OnNextClick(page, EventArgs.Empty);
                 page = WizardTests.Shown();
@@ -159,12 +153,7 @@ namespace RENVAFEN.Tests.Venice
                 page = WizardTests.Shown();
                 page.OnNextClick(page, EventArgs.Empty);
 
-                page = WizardTests.Shown();
-                ComboBox writer = WizardTests.Find<ComboBox>(page, "writer");
-                writer.SelectedIndex = writer.Items.IndexOf("GALRENIA.CSV");
-                WizardTests.Find<Control>(page, "filename").Text = "export.zip";
-                WizardTests.Find<Control>(page, "pathname").Text = _cabinet;
-                page.OnNextClick(page, EventArgs.Empty);
+                WizardTests.ExportCsv("export.zip", _cabinet);
             });
             // The clock's year, the default, lies outside the dossier's one year.
             Assert.Contains("is not allowed for Financial year; it must lie between 2024 and 2024.", Assert.Single(boxes));

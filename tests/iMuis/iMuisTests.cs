@@ -146,13 +146,7 @@ INSERT INTO gbkmut VALUES
             List<string> boxes = WizardTests.Run(() =>
             {
                 var main = new global::RENVAFEN.RENVAFEN(Path.GetDirectoryName(typeof(global::RENVAFEN.RENVAFEN).Assembly.Location));
-                FormWizardBase page = main.Start();
-                page.Show();
-                ListBox connectors = WizardTests.Find<ListBox>(page, "_connectors");
-                connectors.SelectedItem = connectors.Items.Cast<IConnector>().Single(c => c is iMuisConnectorMSSQL);
-                page.OnNextClick(page, EventArgs.Empty);
-
-                page = WizardTests.Shown();
+                FormWizardBase page = WizardTests.Start(main, c => c is iMuisConnectorMSSQL);
                 WizardTests.Find<Control>(page, "server").Text = "127.0.0.1," + _server.Port;
                 WizardTests.Find<CheckEdit>(page, "integratedsecurity").Checked = false;
                 WizardTests.Find<Control>(page, "username").Text = "sa";
@@ -173,16 +167,7 @@ INSERT INTO gbkmut VALUES
                 WizardTests.Find<DateEdit>(page, "dateopenbal").DateTime = new DateTime(2024, 1, 1);
                 page.OnNextClick(page, EventArgs.Empty);
 
-                page = WizardTests.Shown();
-                Assert.IsType<FormDestination>(page);
-                ComboBox writer = WizardTests.Find<ComboBox>(page, "writer");
-                writer.SelectedIndex = writer.Items.IndexOf("GALRENIA.CSV");
-                WizardTests.Find<Control>(page, "filename").Text = "export.zip";
-                WizardTests.Find<Control>(page, "pathname").Text = _folder;
-                page.OnNextClick(page, EventArgs.Empty);
-
-                page = WizardTests.Shown();
-                Assert.IsType<FormImport>(page);
+                WizardTests.ExportCsv("export.zip", _folder);
             });
             // The parameters page opens with the connector's initial last period, 999, outside its
             // range of 0 to 14: the program warns once and puts it at 14.
