@@ -63,8 +63,8 @@ namespace TALDAVIA.DC
         protected DateTime _expiresOn = DateTime.MaxValue;
 
         /// <summary>
-        /// CheckPackageVersion reads the first three characters of this, so a subclass must set a
-        /// version of at least that length.
+        /// CheckPackageVersion compares the major.minor part of this with the assembly version, so a
+        /// subclass must set a version that starts with major.minor.
         /// </summary>
         protected string _version = "0.0.0.0";
         protected IEnumerable<IParameter> _parameters;
@@ -249,7 +249,8 @@ namespace TALDAVIA.DC
 
         public bool CheckPackageVersion()
         {
-            if (Version.Substring(0,3) == Assembly.GetExecutingAssembly().GetName().Version.ToString(2))
+            string baseVersion = Assembly.GetExecutingAssembly().GetName().Version.ToString(2);
+            if (Version == baseVersion || Version.StartsWith(baseVersion + ".", StringComparison.Ordinal))
                 return true;
             else
                 return false;
