@@ -103,7 +103,7 @@ namespace TALDAVIA.DC
 
                     if ((selection.Entities & EntitySelectionFlags.AccountsPayable) == EntitySelectionFlags.AccountsPayable)
                     {
-                        if (conn.ImportCancelled != true)
+                        if (conn == null || conn.ImportCancelled != true)
                         {
                             progressCallback(pStep, 0, "Processing accounts payable", null, false);
 
@@ -155,7 +155,7 @@ namespace TALDAVIA.DC
 
                     if ((selection.Entities & EntitySelectionFlags.AccountsReceivable) == EntitySelectionFlags.AccountsReceivable)
                     {
-                        if (conn.ImportCancelled != true)
+                        if (conn == null || conn.ImportCancelled != true)
                         {
                             progressCallback(pStep, 0, "Processing accounts receivable", null, false);
 
@@ -207,7 +207,7 @@ namespace TALDAVIA.DC
 
                     if ((selection.Entities & EntitySelectionFlags.Creditors) == EntitySelectionFlags.Creditors)
                     {
-                        if (conn.ImportCancelled != true)
+                        if (conn == null || conn.ImportCancelled != true)
                         {
                             progressCallback(pStep, 0, "Processing creditors", null, false);
 
@@ -259,7 +259,7 @@ namespace TALDAVIA.DC
 
                     if ((selection.Entities & EntitySelectionFlags.CreditorEntries) == EntitySelectionFlags.CreditorEntries)
                     {
-                        if (conn.ImportCancelled != true)
+                        if (conn == null || conn.ImportCancelled != true)
                         {
                             progressCallback(pStep, 0, "Processing creditor entries", null, false);
 
@@ -311,7 +311,7 @@ namespace TALDAVIA.DC
 
                     if ((selection.Entities & EntitySelectionFlags.Debtors) == EntitySelectionFlags.Debtors)
                     {
-                        if (conn.ImportCancelled != true)
+                        if (conn == null || conn.ImportCancelled != true)
                         {
                             progressCallback(pStep, 0, "Processing debtors", null, false);
 
@@ -363,7 +363,7 @@ namespace TALDAVIA.DC
 
                     if ((selection.Entities & EntitySelectionFlags.DebtorEntries) == EntitySelectionFlags.DebtorEntries)
                     {
-                        if (conn.ImportCancelled != true)
+                        if (conn == null || conn.ImportCancelled != true)
                         {
                             progressCallback(pStep, 0, "Processing debtor entries", null, false);
 
@@ -415,7 +415,7 @@ namespace TALDAVIA.DC
 
                     if ((selection.Entities & EntitySelectionFlags.LedgerAccounts) == EntitySelectionFlags.LedgerAccounts)
                     {
-                        if (conn.ImportCancelled != true)
+                        if (conn == null || conn.ImportCancelled != true)
                         {
                             progressCallback(pStep, 0, "Processing ledger accounts", null, false);
 
@@ -467,7 +467,7 @@ namespace TALDAVIA.DC
 
                     if ((selection.Entities & EntitySelectionFlags.JournalEntries) == EntitySelectionFlags.JournalEntries)
                     {
-                        if (conn.ImportCancelled != true)
+                        if (conn == null || conn.ImportCancelled != true)
                         {
                             decimal dSum = 0;
                             decimal cSum = 0;
@@ -528,7 +528,7 @@ namespace TALDAVIA.DC
 
                     if ((selection.Entities & EntitySelectionFlags.Journals) == EntitySelectionFlags.Journals)
                     {
-                        if (conn.ImportCancelled != true)
+                        if (conn == null || conn.ImportCancelled != true)
                         {
                             progressCallback(pStep, 0, "Processing journals", null, false);
 
@@ -580,7 +580,7 @@ namespace TALDAVIA.DC
 
                     if ((selection.Entities & EntitySelectionFlags.JournalEntryDimensions) == EntitySelectionFlags.JournalEntryDimensions)
                     {
-                        if (conn.ImportCancelled != true)
+                        if (conn == null || conn.ImportCancelled != true)
                         {
                             progressCallback(pStep, 0, "Processing dimensions", null, false);
 
@@ -645,7 +645,7 @@ namespace TALDAVIA.DC
 
                     if ((selection.Entities & EntitySelectionFlags.TaxCodes) == EntitySelectionFlags.TaxCodes)
                     {
-                        if (conn.ImportCancelled != true)
+                        if (conn == null || conn.ImportCancelled != true)
                         {
                             progressCallback(pStep, 0, "Processing tax codes", null, false);
 
@@ -697,7 +697,7 @@ namespace TALDAVIA.DC
 
                     if ((selection.Entities & EntitySelectionFlags.UserNames) == EntitySelectionFlags.UserNames)
                     {
-                        if (conn.ImportCancelled != true)
+                        if (conn == null || conn.ImportCancelled != true)
                         {
                             progressCallback(pStep, 0, "Processing users", null, false);
 
@@ -749,7 +749,7 @@ namespace TALDAVIA.DC
 
                     if ((selection.Entities & EntitySelectionFlags.Periods) == EntitySelectionFlags.Periods)
                     {
-                        if (conn.ImportCancelled != true)
+                        if (conn == null || conn.ImportCancelled != true)
                         {
                             progressCallback(pStep, 0, "Processing periods", null, false);
 
@@ -804,7 +804,7 @@ namespace TALDAVIA.DC
                     {
                         progressCallback(0, 0, "ERROR: Not all selected entities were successfully extracted", null, false);
                     }
-                    if(conn.ImportCancelled == true)
+                    if(conn != null && conn.ImportCancelled == true)
                     {
                         if (_notExtracted.Trim().Length > 0)
                         {
@@ -813,7 +813,7 @@ namespace TALDAVIA.DC
                         }
                     }
 
-                    return (success == true) && (!(conn.ImportCancelled == true) || !(_notExtracted.Trim().Length > 0));
+                    return (success == true) && (!(conn != null && conn.ImportCancelled == true) || !(_notExtracted.Trim().Length > 0));
                 }
             }
             catch (Exception exc)
