@@ -232,15 +232,13 @@ namespace TALDAVIA.DC
                             General.SetParameter(parameter);
                             break;
 
-                        // The check uses ActualFinancialYear but the replacement is the start
-                        // date's calendar year. Example: a year starting 2023-07-01 with
-                        // ActualFinancialYear 2024 and input 2024 matches, so 2024 is kept; input
-                        // 2023 does not match and is replaced by 2023.
+                        // The replacement is the calendar year of the financial-year start.
+                        // Example: a start of 2023-07-01 turns any input other than 2023 into 2023.
                         case "yearfirst":
                             if (this.Company != null)
                             {
                                 if (this.Company.FinancialYearStartDate != DateTime.MinValue)
-                                    if (this.Company.ActualFinancialYear != Convert.ToInt32(parameter.Value))
+                                    if (this.Company.FinancialYearStartDate.Year != Convert.ToInt32(parameter.Value))
                                         parameter.Value = this.Company.FinancialYearStartDate.Year;
                             }
                             General.SetParameter(parameter);
