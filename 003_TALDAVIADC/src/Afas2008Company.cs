@@ -95,26 +95,25 @@ namespace TALDAVIA.DC
           int lowfinyear = Int32.MaxValue;
           int highfinyear = -1;
           int highfinperiod = -1;
-          // firstlow is the calendar year in which the first returned row begins; row order comes
-          // from the database.
-          int firstlow = Periods[0].DateBegin.Year;
           DateOpenBalance = Periods[0].DateBegin;
           for (int i = 0; i < Periods.Count; i++)
           {
             if (Periods[i].FinancialYear < lowfinyear)
               lowfinyear = Periods[i].FinancialYear;
             if (Periods[i].FinancialYear > highfinyear)
+            {
               highfinyear = Periods[i].FinancialYear;
-            // The current period only moves while the highest financial year seen so far equals
-            // firstlow. Example: if rows start in 2020 and years 2020 and 2021 follow, periods
-            // from 2021 onwards stop updating DateAPAR.
-            if ((firstlow == highfinyear) && (Periods[i].FinancialPeriod > highfinperiod))
+              highfinperiod = -1;
+            }
+            // The current period is the highest period within the highest financial year seen
+            // so far; a higher year restarts the search.
+            if ((Periods[i].FinancialYear == highfinyear) && (Periods[i].FinancialPeriod > highfinperiod))
             {
               DateAPAR = Periods[i].DateEnd;
               highfinperiod = Periods[i].FinancialPeriod;
             }
           }
-          // When no row matched firstlow, the period stays at -1.
+          // The period is the highest period of the highest financial year.
           ActualFinancialPeriod = highfinperiod;
           ActualFinancialYear = highfinyear;
           HighFinancialYear = highfinyear;
