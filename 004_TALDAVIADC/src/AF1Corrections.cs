@@ -67,8 +67,11 @@ namespace TALDAVIA.DC
             string softwareVersion = version.ToLowerInvariant();
 
             // This is a substring match rather than a prefix match, and it runs before every other
-            // check, so any description containing "multivers" anywhere returns Multivers.
-            if (softwareDescription.IndexOf("multivers") != -1)
+            // check, so any description containing "multivers" anywhere returns Multivers, except
+            // the Multivers CB and Multivers Extended descriptions handled further down.
+            if (softwareDescription.IndexOf("multivers") != -1
+                && !softwareDescription.StartsWith("unit 4 / multivers cb")
+                && !softwareDescription.StartsWith("unit 4 multivers extended"))
             {
                 return enmSoftwareType.Multivers;
             }
@@ -140,11 +143,11 @@ namespace TALDAVIA.DC
             if (softwareDescription.StartsWith("snelstart!boek"))
             {
                 // The "boek" check also matches longer descriptions; the version is read from
-                // characters 16 to 21, so such a description must be at least 22 characters long
-                // or Substring throws.
+                // characters 16 to 21, so a description shorter than 22 characters is treated
+                // as 653.
                 enmSoftwareType snelstart = enmSoftwareType.SnelStart653;
                 // Check version 744 or 653
-                if (String.Compare(softwareDescription.Substring(16, 6), "v7.44.") == 0)
+                if (softwareDescription.Length >= 22 && String.Compare(softwareDescription.Substring(16, 6), "v7.44.") == 0)
                 {
                     snelstart = enmSoftwareType.SnelStart744;
                 }
@@ -328,7 +331,7 @@ namespace TALDAVIA.DC
                     }
                     if (cstp_Orig == "cred")
                     {
-                        result = "d";
+                        result = "c";
                     }
                     break;
                 case enmSoftwareType.INTRAMED445:
@@ -554,7 +557,7 @@ namespace TALDAVIA.DC
                 case enmSoftwareType.Cash:
                     {
                         string transDT_STRLength = transDT_STR.Trim();
-                        // Eight characters are read as ddMMyyyy and any other length as yyMMdd.
+                        // Eight characters are read as ddMMyyyy and any other length as ddMMyy.
                         // For example, "310108" becomes 31 January 2008, with the century chosen
                         // by the culture's two-digit-year rule.
                         if (transDT_STRLength.Length == 8)
@@ -563,7 +566,7 @@ namespace TALDAVIA.DC
                         }
                         else
                         {
-                            transDT = DateTime.ParseExact(transDT_STRLength, "yyMMdd", n);
+                            transDT = DateTime.ParseExact(transDT_STRLength, "ddMMyy", n);
                         }
                         string effDT_STRLength = effDT_STR.Trim();
                         if (effDT_STRLength.Length == 8)
@@ -572,7 +575,7 @@ namespace TALDAVIA.DC
                         }
                         else
                         {
-                            effDT = DateTime.ParseExact(effDT_STRLength, "yyMMdd", n);
+                            effDT = DateTime.ParseExact(effDT_STRLength, "ddMMyy", n);
                         }
                     }
                     break;
