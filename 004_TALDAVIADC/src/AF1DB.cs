@@ -535,7 +535,9 @@ namespace TALDAVIA.DC
 			AF1DB db = new AF1DB();
 
 			if (headerLine.Length < 280)
-				headerLine.PadRight(280, ' ');
+				headerLine = headerLine.PadRight(280, ' ');
+
+			db.LoadHeader(headerLine);
 
 			return db;
 		}
