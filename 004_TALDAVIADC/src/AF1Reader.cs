@@ -27,7 +27,7 @@ namespace TALDAVIA.DC {
         // Encoding.Default is the system ANSI code page, so the header is read as single-byte
         // text, not UTF-8.
         StreamReader sr = new System.IO.StreamReader(fileName, Encoding.Default);
-        s = sr.ReadLine();
+        s = sr.ReadLine() ?? String.Empty;
         sr.Close();
       } catch (Exception) {
         h = new AF1_Header();
