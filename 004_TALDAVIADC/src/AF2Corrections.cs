@@ -586,6 +586,7 @@ namespace TALDAVIA.DC
                         break;
                     }
                 case enmSoftwareType.AGP108:
+                case enmSoftwareType.AGP109:
                     {
                         switch (l_jrnType)
                         {
