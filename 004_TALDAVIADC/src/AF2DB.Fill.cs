@@ -2757,7 +2757,10 @@ namespace TALDAVIA.DC
 		/// <returns></returns>
 		public static AF2DB Readheader(string aFileName)
 		{
-			return Load(XmlReader.Create(aFileName, new XmlReaderSettings { CloseInput = true }));
+			using (var reader = XmlReader.Create(aFileName, new XmlReaderSettings { CloseInput = true }))
+			{
+				return ReadHeader(reader);
+			}
 		}
 
 		/// <summary>
