@@ -557,12 +557,13 @@ namespace TALDAVIA.DC
         }
 
         /// <summary>
-        /// Only the first generalLedger after the current position is read; ledgerAccount elements
+        /// Only the first generalLedger at or after the current position is read; ledgerAccount elements
         /// outside it are not returned.
         /// </summary>
         public static IEnumerable<AF2_LedgerAccount> ReadLedgerAccounts(XmlReader aReader)
         {
-            if (aReader.ReadToFollowing("generalLedger"))
+            if ((aReader.NodeType == XmlNodeType.Element && aReader.Name == "generalLedger")
+                || aReader.ReadToFollowing("generalLedger"))
             {
                 using (XmlReader subtree = aReader.ReadSubtree())
                 {
