@@ -494,6 +494,7 @@ namespace TALDAVIA.DC
               while ((instring[len - 5] == '&') || (instring[len - 4] == '&') || (instring[len - 3] == '&') || (instring[len - 2] == '&') || (instring[len - 1] == '&'))
               {
                 n = instream.Read(instring, len, 5);
+                if (n <= 0) break;
                 len += n;
               }
             }
