@@ -455,6 +455,7 @@ namespace TALDAVIA.DC
                         case "cstp":
                             {
                                 csTp = AF3Corrections.GetDebtorCreditorType(_auditfileIdent, customerSupplierID, csTp);
+                                aReader.Skip();
                                 break;
                             }
                         case "custsuptp":
@@ -586,7 +587,7 @@ namespace TALDAVIA.DC
                 }
                 catch (Exception)
                 {
-                    _relation.Add("?" + customerSupplierID, csTp);
+                    _relation["?" + customerSupplierID] = csTp;
                 }
 
                 Identifier idCsTp = new Identifier("csTp");
@@ -2769,7 +2770,8 @@ namespace TALDAVIA.DC
                     // WHERE 1 = 0 returns no rows but still exposes every column name of the
                     // table.
                     cmd.CommandText = string.Format("SELECT * FROM {0} WHERE 1 = 0", isb.Into);
-                    DbDataReader r = cmd.ExecuteReader();
+                    using (DbDataReader r = cmd.ExecuteReader())
+                    {
                     _currentFields = null;
                     // A fresh array is allocated on every table change. A builder that already
                     // received the previous array keeps its columns when a nested loader switches
@@ -2778,6 +2780,7 @@ namespace TALDAVIA.DC
                     for (int i = 0; i < r.FieldCount; ++i)
                     {
                         _currentFields[i] = r.GetName(i);
+                    }
                     }
                 }
             }
