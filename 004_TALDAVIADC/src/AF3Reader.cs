@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Xml;
 
@@ -977,9 +978,9 @@ namespace TALDAVIA.DC
                         break;
 
                     // An empty amnt here makes Decimal.Parse throw FormatException; it is not
-                    // mapped to zero as on a line. The current culture sets the decimal separator.
+                    // mapped to zero as on a line. The invariant culture sets the decimal separator.
                     case "amnt":
-                        aTransaction.Amount = Decimal.Parse(aReader.ReadElementContentAsString());
+                        aTransaction.Amount = Decimal.Parse(aReader.ReadElementContentAsString(), CultureInfo.InvariantCulture);
                         break;
 
                     case "amnttp":
@@ -1045,11 +1046,11 @@ namespace TALDAVIA.DC
                     case "amnt":
                         var amount = aReader.ReadElementContentAsString();
                         // An empty amnt becomes zero instead of throwing. Other values use
-                        // decimal.Parse with the current culture, so "12.50" reads as 12.5 only
-                        // where the period is the decimal separator.
+                        // decimal.Parse with the invariant culture, so "12.50" reads as 12.5 on
+                        // every machine.
                         if (amount != "")
                         {
-                            aTransactionLine.Amount = decimal.Parse(amount);
+                            aTransactionLine.Amount = decimal.Parse(amount, CultureInfo.InvariantCulture);
                         }
                         else
                         {
