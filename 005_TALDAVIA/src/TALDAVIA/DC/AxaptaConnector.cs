@@ -118,7 +118,7 @@ namespace TALDAVIA.DC
                     Value = 54,
                     Scope = ParameterScope.Entity,
                     Type = ParameterType.Int32,
-                    Default = new ParameterNumberDefault(0, 0, 54),
+                    Default = new ParameterNumberDefault(54, 0, 54),
                     Optional = false,
                     DisplayName = "Last period",
                     Group = "Parameters"
