@@ -11,8 +11,8 @@ namespace TALDAVIA.DC
         /// </summary>
         public static string CorrectDateFormat(IConnector connector, DateTime date)
         {
-            // For any other connector the format pattern itself is returned, not the date.
-            string dActual = "yyyyMMdd";
+            // For any other connector the date is returned without apostrophes.
+            string dActual = date.ToString("yyyyMMdd");
 
             switch (connector.GetType().ToString())
             {
