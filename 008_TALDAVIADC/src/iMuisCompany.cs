@@ -106,16 +106,12 @@ namespace TALDAVIA.DC
                     int lowFinancialYear = 9999;
                     int highFinancialYear = -1;
                     int highFinancialPeriod = -1;
-                    // Taken from the calendar year of the first period's begin date, not from its
-                    // financial year code.
-                    var actualFinancialYear = Periods[0].DateBegin.Year;
 
                     //The onpening balance mutation
                     DateOpenBalance = Periods[0].DateBegin;
 
-                    // Dates are set only while the highest year seen so far equals that calendar
-                    // year, so DateAPAR ends as the end date of the highest period read under that
-                    // condition.
+                    // Dates are set from the highest period of the highest financial year, so
+                    // DateAPAR ends as the end date of that period.
                     for (int i = 0; i < Periods.Count; i++)
                     {
                         //Zoek low financial year
@@ -128,18 +124,17 @@ namespace TALDAVIA.DC
                         if (Periods[i].FinancialYear > highFinancialYear)
                         {
                             highFinancialYear = Periods[i].FinancialYear;
+                            highFinancialPeriod = -1;
                         }
 
                         //Zoek high financial period in actual finanial year
-                        if ((actualFinancialYear == highFinancialYear) && Periods[i].FinancialPeriod > highFinancialPeriod)
+                        if ((Periods[i].FinancialYear == highFinancialYear) && Periods[i].FinancialPeriod > highFinancialPeriod)
                         {
                             DateAPAR = Periods[i].DateEnd;
                             highFinancialPeriod = Periods[i].FinancialPeriod;
                         }
                     }
 
-                    // If no row met the condition, the period stays -1 and DateAPAR keeps its
-                    // earlier value.
                     ActualFinancialPeriod = highFinancialPeriod;
                     ActualFinancialYear = highFinancialYear;
 
