@@ -94,9 +94,9 @@ namespace TALDAVIA.DC
                 // parse file
                 while (s != null)
                 {
-                    // Versions are compared as text, so the five characters after "VERSION=" are
+                    // Versions are compared as text, so the up to five characters after "VERSION=" are
                     // ordered character by character, not numerically.
-                    if (s.ToUpper().StartsWith("VERSION=") && s.Substring(8, 5).Trim().CompareTo("2.1.4") > 0)
+                    if (s.ToUpper().StartsWith("VERSION=") && s.Substring(8, Math.Min(5, s.Length - 8)).Trim().CompareTo("2.1.4") > 0)
                     {
                         // Only ever sets the extension and never resets it, so the value stays for
                         // the rest of the process.
