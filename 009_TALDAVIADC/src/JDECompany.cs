@@ -14,7 +14,7 @@ namespace TALDAVIA.DC
 		/// </summary>
 		public const int DimensionMinValue = 0;
 
-		public const int DimensionMaxValue = 7;
+		public const int DimensionMaxValue = 8;
 
 		/// <summary>
 		/// Index 0 is a placeholder, so real field names start at index 1. Example: index 1 gives
