@@ -374,6 +374,6 @@ namespace TALDAVIA.DC
         /// <summary>
         /// Maximum dimension value
         /// </summary>
-        MaximumValue = SubsidiaryAccount
+        MaximumValue = SupplierInvoiceNumber
     };
 }
