@@ -373,7 +373,7 @@ namespace TALDAVIA.DC
                                 je.ID = entryNumber;
                                 je.LedgerAccountID = ledgerAccountDebit;
                                 je.Description = description;
-                                je.FinancialYear = fYear;
+                                je.FinancialYear = fiscalYear;
                                 je.FinancialPeriod = fiscalPeriod;
                                 je.DebitAmount = debitAmount;
                                 je.CreditAmount = 0.0M;
