@@ -248,7 +248,7 @@ namespace RENVAFEN.Tests.Oracle
                 Assert.Equal(new[] { 2, 6, 2 }, new[] { 1, 2, 3 }.Select(dimension => WizardTests.Lines(zip, "export_journalentrydimensions" + dimension + ".txt").Length - 1).ToArray());
                 Assert.Equal(new[] { "0|0|JDOE|John Doe", "1|0|MSMITH|Mary Smith" }, WizardTests.Lines(zip, "export_users.txt").Skip(1).ToArray());
                 // Manual follows Receivables and has a type of its own.
-                Assert.EndsWith("|0|Manual|Manual|-1|", WizardTests.Lines(zip, "export_journals.txt")[4]);
+                Assert.EndsWith("|0|Manual|Manual|Unknown|", WizardTests.Lines(zip, "export_journals.txt")[4]);
             }
         }
 

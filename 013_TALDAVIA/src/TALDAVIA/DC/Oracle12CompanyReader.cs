@@ -647,6 +647,7 @@ namespace TALDAVIA.DC {
                     case "Cash Management"   : lType = JournalType.Bank;               break;
                     case "Payables"          : lType = JournalType.Accountspayable;    break;
                     case "Miscellaneous"     : lType = JournalType.Other;              break;
+                    default                  : lType = JournalType.Unknown;            break;
                 }
                 yield return new Journal() {ID = lKeyValue.Value,
                                             Type = lType,
