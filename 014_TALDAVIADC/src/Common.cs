@@ -95,7 +95,7 @@ namespace TALDAVIA.DC
             // The range here is 0..54; the connector check on the gl. and inv.stock. period names
             // uses 1..16 instead.
             yield return new Parameter { Name = "periodfirst", Value = 0, Scope = ParameterScope.Selection, Type = ParameterType.Number, Default = new ParameterNumberDefault(0, 0, 54), Optional = false, DisplayName = "First period", Group = "Date selection" };
-            yield return new Parameter { Name = "periodlast", Value = 54, Scope = ParameterScope.Selection, Type = ParameterType.Number, Default = new ParameterNumberDefault(0, 0, 54), Optional = false, DisplayName = "Last period", Group = "Date selection" };
+            yield return new Parameter { Name = "periodlast", Value = 54, Scope = ParameterScope.Selection, Type = ParameterType.Number, Default = new ParameterNumberDefault(54, 0, 54), Optional = false, DisplayName = "Last period", Group = "Date selection" };
 
             yearDate = new global::System.DateTime(year, 12, global::System.DateTime.DaysInMonth(year, 12));
             yield return new Parameter { Name = "dateapar", Value = yearDate, Scope = ParameterScope.Selection, Type = ParameterType.Date, Default = yearDate, Optional = false, DisplayName = "Reference date AP/AR", Description = "Reference date for Accounts Payable and Accounts Receivable", Group = "Date selection" };
