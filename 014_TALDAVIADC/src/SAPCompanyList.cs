@@ -40,9 +40,9 @@ namespace TALDAVIA.DC
                 if((_companies == null) || (connection.Client != saveMandant))
                 {
                     _companies = new List<SAPCompany>();
-                    // The cache key is stored before loading, so if loading fails the next call
-                    // with the same client returns no companies instead of retrying.
-                    saveMandant = connection.Client;
+                    // The cache key is cleared before loading and stored only after loading
+                    // succeeds, so a failed load is retried on the next call.
+                    saveMandant = null;
 
                     try
                     {
@@ -135,6 +135,8 @@ namespace TALDAVIA.DC
                     {
                         throw new ConnectorException(ex.Message, ex, null, null);
                     }
+
+                    saveMandant = connection.Client;
 
                     _list.Clear();
 
