@@ -354,6 +354,8 @@ namespace TALDAVIA.DC
 									// this package.
 									duplicatesCount++;
 								}
+								else
+									throw;
 							}
 						}
 					}
