@@ -734,9 +734,10 @@ namespace TALDAVIA.DC
 					Properties.Resources.MSG_ID_SKIP_ENTITY);
 			}
 
-			// Only the year of the first period is used. The range runs from the first period's
-			// month to the last period's month within that year.
+			// The range runs from the first year and period to the last year and period, so it
+			// may span financial years.
 			int year = _selection.General.YearPeriodFirst.Year;
+			int yearTo = _selection.General.YearPeriodLast.Year;
 			int periodFrom = _selection.General.YearPeriodFirst.Period;
 			int periodTo = _selection.General.YearPeriodLast.Period;
 
@@ -745,7 +746,7 @@ namespace TALDAVIA.DC
 			{
 				cmd = LocalDB.CreateCommand();
 				cmd.CommandTimeout = 1200;
-				// The three values are ints, so they go into the text as plain numbers. TYPE marks
+				// The four values are ints, so they go into the text as plain numbers. TYPE marks
 				// any line item other than '001' as 'P', and an empty BUZEI counts as 'I'.
 				// SecondType is 'P' when a document clears itself (AUGBL = BELNR), and ThirdType
 				// is 'P' when REBZG holds anything other than a single space.
@@ -787,9 +788,8 @@ namespace TALDAVIA.DC
                                               FROM 
                                                     BSIK 
                                               WHERE 
-                                                    GJAHR  = {0}        AND 
-                                                    MONAT >= {1}        AND 
-                                                    MONAT <= {2}
+                                                    (GJAHR * 100 + MONAT) >= ({0} * 100 + {1})        AND 
+                                                    (GJAHR * 100 + MONAT) <= ({3} * 100 + {2})
                         UNION ALL 
                                               SELECT LIFNR,MONAT,BLART,WAERS,BUDAT,BLDAT,CPUDT,XBLNR,
                                                      GJAHR,BELNR,HKONT,SGTXT,
@@ -801,15 +801,14 @@ namespace TALDAVIA.DC
                                                 FROM 
                                                     BSAK
                                                 WHERE 
-                                                    GJAHR  = {0}        AND 
-                                                    MONAT >= {1}        AND 
-                                                    MONAT <= {2}
+                                                    (GJAHR * 100 + MONAT) >= ({0} * 100 + {1})        AND 
+                                                    (GJAHR * 100 + MONAT) <= ({3} * 100 + {2})
                                             ) AS BSXK 
                                     LEFT JOIN BKPF ON BKPF.GJAHR = BSXK.GJAHR AND BKPF.BELNR = BSXK.BELNR
                                    )
                         ORDER BY 
                             InvoiceNumber",
-					year, periodFrom, periodTo
+					year, periodFrom, periodTo, yearTo
 				);
 			}
 			catch (Exception ex)
