@@ -189,7 +189,7 @@ namespace TALDAVIA.DC
                                     LEFT OUTER JOIN 
                                         BSEG  ON  (BKPF.BELNR = BSEG.BELNR  AND  BKPF.GJAHR = BSEG.GJAHR AND LENGTH(BSEG.HKONT) > 0 {2})
                                     LEFT OUTER JOIN 
-                                        BSEG_ADD ON (BKPF.BELNR = BSEG_ADD.BELNR  AND  BKPF.GJAHR = BSEG_ADD.GJAHR)
+                                        BSEG_ADD ON (BKPF.BELNR = BSEG_ADD.BELNR  AND  BKPF.GJAHR = BSEG_ADD.GJAHR AND (BSEG.BUZEI IS NULL OR BSEG.BUZEI = BSEG_ADD.BUZEI))
                                     {3} 
                                     ORDER BY 
                                         LedgerAccountId",
