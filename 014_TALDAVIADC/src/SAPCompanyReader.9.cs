@@ -266,9 +266,14 @@ namespace TALDAVIA.DC
                     }
                     catch (Exception ex)
                     {
-                        throw new SAPException(Properties.Resources.MSG_EXECUTE_READER_ERROR, ex, Properties.Resources.MSG_ID_EXECUTE_READER, command.CommandText);
+                        SAPException error = new SAPException(Properties.Resources.MSG_EXECUTE_READER_ERROR, ex, Properties.Resources.MSG_ID_EXECUTE_READER, command.CommandText);
+                        command.Dispose();
+                        throw error;
                     }
 
+                    using (command)
+                    using (reader)
+                    {
 				    while (reader.Read())
 				    {
 				    	JournalEntryDimension result = new JournalEntryDimension();
@@ -292,6 +297,7 @@ namespace TALDAVIA.DC
 				    	// enumeration reaches it.
 				    	yield return result;
 				    }
+                    }
                 }
             }
         }
