@@ -95,7 +95,7 @@ namespace TALDAVIA.DC
                             PlantRetrieve.Run();
 
                             // One more table read for each T001K row, so the number of remote
-                            // calls grows with the row count.
+                            // calls grows with the row count; type "2" reads only once.
                             foreach (DataRow row in PlantRetrieve.Result.Rows)
                             {
                                 string valArea = SAPUtil.GetString(row["BWKEY"]);
@@ -129,6 +129,9 @@ namespace TALDAVIA.DC
                                     // duplicates.
                                     connection.Settings.Plant.Add(plant, plantDesc);
                                 }
+                                // Type "2" gives the same query for every row, so one read is enough.
+                                if (BWKRS_CUS == "2")
+                                    break;
                             }
 
                             #endregion //at plant level or valuation area level
