@@ -322,9 +322,10 @@ namespace TALDAVIA.DC
                     Properties.Resources.MSG_ID_SKIP_ENTITY, null);
             }
 
-            // Only the first selection's year is used. Both period bounds apply within that one
-            // year and are inclusive.
+            // The range runs from the first selected year-period to the last one, and both bounds
+            // are inclusive.
             var YearCur = _selection.General.YearPeriodFirst.Year;
+            var YearLast = _selection.General.YearPeriodLast.Year;
             var Y1 = _selection.General.YearPeriodFirst.Period;
             var Y2 = _selection.General.YearPeriodLast.Period;
 
@@ -378,9 +379,10 @@ namespace TALDAVIA.DC
                                             FROM 
                                                 BSID 
                                             WHERE 
-                                                GJAHR  = {0}            AND 
-                                                MONAT >= {1}            AND 
-                                                MONAT <= {2}
+                                                GJAHR >= {0}            AND 
+                                                GJAHR <= {3}            AND 
+                                                (GJAHR > {0} OR MONAT >= {1}) AND 
+                                                (GJAHR < {3} OR MONAT <= {2})
                                         UNION ALL 
                                             SELECT 
                                                 KUNNR,MONAT,BLART,WAERS,BUDAT,BLDAT,CPUDT,XBLNR,GJAHR,BELNR,HKONT,SGTXT,
@@ -392,14 +394,15 @@ namespace TALDAVIA.DC
                                             FROM 
                                                 BSAD
                                             WHERE 
-                                                GJAHR  = {0}            AND 
-                                                MONAT >= {1}            AND 
-                                                MONAT <= {2} 
+                                                GJAHR >= {0}            AND 
+                                                GJAHR <= {3}            AND 
+                                                (GJAHR > {0} OR MONAT >= {1}) AND 
+                                                (GJAHR < {3} OR MONAT <= {2}) 
                                         ) AS BSXD 
                                     LEFT JOIN BKPF ON BKPF.GJAHR = BSXD.GJAHR AND BKPF.BELNR = BSXD.BELNR
                                    )
                             ORDER BY InvoiceNumber"
-                    , YearCur, Y1, Y2);
+                    , YearCur, Y1, Y2, YearLast);
             }
             catch (Exception e)
             {
