@@ -70,7 +70,7 @@ namespace GALRENIA.Winbooks
             {
                 // Strips the folder path and separator, e.g. datamap "C:\data" and subdirectory
                 // "C:\data\ACME" give "ACME".
-                _companyid = subdirectory.Substring(datamap.Length + 1, subdirectory.Length - (datamap.Length + 1));
+                _companyid = Path.GetFileName(subdirectory);
                 var company = new WinBooksCompany(connection, subdirectory)
                 {
                     ID = _companyid,
