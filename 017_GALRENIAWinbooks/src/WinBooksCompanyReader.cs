@@ -535,6 +535,7 @@ namespace GALRENIA.Winbooks {
             using (var cmd = _connection.CreateCommand()) {
                 cmd.CommandTimeout = 1200;
                 _connection.Open();
+                try {
                 _connection2.Open();
                 // Takes unmatched creditor lines up to DateAPAR and up to the selected book year.
                 // The join with the selected year's journal table keeps period "00" lines only for
@@ -718,8 +719,10 @@ namespace GALRENIA.Winbooks {
                         }
                     }
                 }
-                _connection.Close();
-                _connection2.Close();
+                } finally {
+                    _connection.Close();
+                    _connection2.Close();
+                }
             }
         }
 
