@@ -866,9 +866,7 @@ namespace TALDAVIA.DC.CSV
                             (dimension.Count > 7) ? dimension[7] : string.Empty,                                                            //28
                             (dimension.Count > 8) ? dimension[8] : string.Empty,                                                            //29
                             (dimension.Count > 9) ? dimension[9] : string.Empty);                                                           //30
-                        // This counter is also raised by Write(JournalEntry) after this call, so
-                        // each appended entry adds two to LineCountJournalEntries.
-                        LineCountJournalEntries++;
+                        // LineCountJournalEntries is raised by Write(JournalEntry) after this call.
                         break;
                     }
             }
