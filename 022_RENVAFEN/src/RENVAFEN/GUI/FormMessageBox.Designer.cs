@@ -219,6 +219,9 @@ namespace RENVAFEN.GUI
 			case MessageBoxButtons.AbortRetryIgnore:
 				base.DialogResult = DialogResult.Retry;
 				break;
+			case MessageBoxButtons.RetryCancel:
+				base.DialogResult = DialogResult.Retry;
+				break;
 			case MessageBoxButtons.OKCancel:
 				base.DialogResult = DialogResult.OK;
 				break;
@@ -237,6 +240,9 @@ namespace RENVAFEN.GUI
 			{
 			case MessageBoxButtons.AbortRetryIgnore:
 				base.DialogResult = DialogResult.Ignore;
+				break;
+			case MessageBoxButtons.RetryCancel:
+				base.DialogResult = DialogResult.Cancel;
 				break;
 			case MessageBoxButtons.OK:
 				base.DialogResult = DialogResult.OK;
