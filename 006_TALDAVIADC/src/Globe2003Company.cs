@@ -87,9 +87,6 @@ namespace TALDAVIA.DC
                     // These are sentinels that any real financial year or period replaces on the
                     // first matching row.
                     Int32 LowYear = 9999, HighYear = -1, HighPeriod = -1;
-                    // This is the calendar year of the earliest row's begin date. Only the
-                    // financial year equal to it feeds DateAPAR and HighPeriod.
-                    Int32 StartYear = Periods[0].DateBegin.Year;
                     DateOpenBalance = Periods[0].DateBegin;
 
                     for (Int32 i = 0; i < Periods.Count; i++)
@@ -102,19 +99,17 @@ namespace TALDAVIA.DC
                         if (Periods[i].FinancialYear > HighYear)
                         {
                             HighYear = Periods[i].FinancialYear;
+                            HighPeriod = -1;
                         }
 
-                        // Rows are sorted by year, so HighYear here equals this row's year. This
-                        // keeps the end date of the highest period in the year matching StartYear.
-                        if ((StartYear == HighYear) && (Periods[i].FinancialPeriod > HighPeriod))
+                        // This keeps the end date of the highest period in the highest year.
+                        if ((Periods[i].FinancialYear == HighYear) && (Periods[i].FinancialPeriod > HighPeriod))
                         {
                             DateAPAR = Periods[i].DateEnd;
                             HighPeriod = Periods[i].FinancialPeriod;
                         }
                     }
 
-                    // This stays -1 and DateAPAR is left unchanged when no financial year equals
-                    // StartYear.
                     ActualFinancialPeriod = HighPeriod;
                     ActualFinancialYear = HighYear;
                     HighFinancialYear = HighYear;
