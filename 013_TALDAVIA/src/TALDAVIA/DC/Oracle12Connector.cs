@@ -47,7 +47,7 @@ namespace TALDAVIA.DC
                 yield return new Parameter { Name = "yearfirst", Value = year, Scope = ParameterScope.Entity, Type = ParameterType.Integer, Default = new ParameterNumberDefault(year, MinYear, MaxYear), DisplayName = "Financial year", Group = "Default date values" };
                 // Periods run from 0 to 54; the defaults 0 and 54 cover every period of the year.
                 yield return new Parameter { Name = "periodfirst", Value = 0, Scope = ParameterScope.Entity, Type = ParameterType.Integer, Default = new ParameterNumberDefault(0, 0, 54), Optional = false, DisplayName = "First period", Group = "Default date values" };
-                yield return new Parameter { Name = "periodlast", Value = 54, Scope = ParameterScope.Entity, Type = ParameterType.Integer, Default = new ParameterNumberDefault(0, 0, 54), Optional = false, DisplayName = "Last period", Group = "Default date values" };
+                yield return new Parameter { Name = "periodlast", Value = 54, Scope = ParameterScope.Entity, Type = ParameterType.Integer, Default = new ParameterNumberDefault(54, 0, 54), Optional = false, DisplayName = "Last period", Group = "Default date values" };
 
                 dt = new DateTime(year, 12, DateTime.DaysInMonth(year, 12));
                 // The Tag lists the parameters this date is tied to: year and first and last
