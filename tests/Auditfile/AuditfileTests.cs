@@ -191,6 +191,63 @@ namespace RENVAFEN.Tests.Auditfile
         }
 
         /// <summary>
+        /// The package named in the header brings its own rules: a SnelStart 7.44 "cred" relation
+        /// is a creditor, a Multivers Extended account of type "A" is a balance account, and a Cash
+        /// date of six digits is day, month and year.
+        /// </summary>
+        [Theory]
+        [InlineData("SnelStart!Boek  v7.44.01", "C200           C    ", "C200           cred ")]
+        [InlineData("Unit 4 Multivers Extended", "1300           B", "1300           A")]
+        [InlineData("Cash", "Sales                         3    ", "Sales                         0103 ", "10-03-2008", "100308    ", "Purchases                     4    ", "Purchases                     0204 ", "02-04-2008", "020408    ")]
+        public void Clair1FileOfANamedPackageFollowsItsRules(string package, params string[] changes)
+        {
+            string file = Path.Combine(Path.GetTempPath(), "renvafen-auditfile-" + Guid.NewGuid().ToString("N") + ".adf");
+            string text = File.ReadAllText(Data("handmade-1.0.adf")).Replace("Handmade Ledger".PadRight(50), package.PadRight(50));
+            for (int i = 0; i < changes.Length; i += 2)
+            {
+                text = text.Replace(changes[i], changes[i + 1]);
+            }
+            File.WriteAllText(file, text);
+            ISelection selection;
+            ICompanyReader reader = Import(file, out selection);
+            try
+            {
+                Assert.Equal("C200", reader.ReadCreditors().Single().ID);
+                Assert.Equal(LedgerAccountType.Balance, reader.ReadLedgerAccounts().Single(l => l.ID == "1300").Type);
+                Assert.Equal(new DateTime(2008, 3, 10), reader.ReadJournalEntries().Single(e => e.LedgerAccountID == "8000").EntryDate);
+            }
+            finally
+            {
+                ((IDisposable)reader).Dispose();
+                File.Delete(file);
+            }
+        }
+
+        /// <summary>
+        /// A supplier listed three times, its repeats with a csTp element, neither stops nor hangs
+        /// the import.
+        /// </summary>
+        [Fact]
+        public void Xaf32SupplierListedThreeTimesImports()
+        {
+            string repeat = "<customerSupplier><custSupID>C200</custSupID><custSupName>Main Supplier</custSupName><csTp>S</csTp></customerSupplier>";
+            string file = Path.Combine(Path.GetTempPath(), "renvafen-auditfile-" + Guid.NewGuid().ToString("N") + ".xaf");
+            File.WriteAllText(file, File.ReadAllText(Data("handmade-3.2.xaf")).Replace("</customersSuppliers>", repeat + repeat + "</customersSuppliers>"));
+            ISelection selection;
+            ICompanyReader reader = Import(file, out selection);
+            try
+            {
+                Assert.Equal(new[] { "C200", "C200", "C200" }, reader.ReadCreditors().Select(c => c.ID).ToArray());
+                Assert.Equal("D100", reader.ReadDebtors().Single().ID);
+            }
+            finally
+            {
+                ((IDisposable)reader).Dispose();
+                File.Delete(file);
+            }
+        }
+
+        /// <summary>
         /// A file that is no audit file, or an audit file cut off before its closing tags, gets the
         /// connector's error when the company list is filled, so there is nothing to import.
         /// </summary>
