@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Text;
 using System.Xml;
@@ -555,9 +556,9 @@ namespace TALDAVIA.DC {
               break;
             }
           case "amnt": {
-              // Decimal.Parse uses the current culture, so the decimal separator in the file must
-              // match it. An empty amount throws here, while transaction lines treat it as zero.
-              t.Amount = Decimal.Parse(GetStringValue(aReader));
+              // The invariant culture reads a dot as the decimal separator. An empty amount throws
+              // here, while transaction lines treat it as zero.
+              t.Amount = Decimal.Parse(GetStringValue(aReader), CultureInfo.InvariantCulture);
               break;
             }
           case "amntTp": {
@@ -621,7 +622,7 @@ namespace TALDAVIA.DC {
               String s = GetStringValue(aReader);
               // An empty line amount is stored as zero instead of failing the whole transaction.
               if (s != "")
-                l.Amount = Decimal.Parse(s);
+                l.Amount = Decimal.Parse(s, CultureInfo.InvariantCulture);
               else
                 l.Amount = Decimal.Zero;
               break;

@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using System.Xml;
 using TALDAVIA.Base;
@@ -591,9 +592,8 @@ namespace TALDAVIA.DC
         }
 
         /// <summary>
-        /// aJournalID is stamped on the result. trDt and amnt are parsed with the current culture
-        /// and throw on empty or malformed text; in a culture with a decimal comma, "1.234" parses
-        /// as 1234.
+        /// aJournalID is stamped on the result. trDt is parsed with the current culture and amnt with
+        /// the invariant culture; both throw on empty or malformed text.
         /// </summary>
         public static AF2_Transaction ReadTransaction(XmlReader aReader, string aJournalID)
         {
@@ -622,7 +622,7 @@ namespace TALDAVIA.DC
                         result.TransactionDate = DateTime.Parse(GetStringValue(aReader));
                         break;
                     case "amnt":
-                        result.Amount = Decimal.Parse(GetStringValue(aReader));
+                        result.Amount = Decimal.Parse(GetStringValue(aReader), CultureInfo.InvariantCulture);
                         break;
                     case "amntTp":
                         result.AmountType = GetStringValue(aReader);
@@ -681,7 +681,7 @@ namespace TALDAVIA.DC
                     case "amnt":
                         string s = GetStringValue(aReader);
                         if (s != "")
-                            result.Amount = Decimal.Parse(s);
+                            result.Amount = Decimal.Parse(s, CultureInfo.InvariantCulture);
                         else
                             result.Amount = 0.0M;
                         break;
