@@ -765,6 +765,7 @@ namespace GALRENIA.Winbooks {
             using (var cmd = _connection.CreateCommand()) {
                 cmd.CommandTimeout = 1200;
                 _connection.Open();
+                try {
                 _connection2.Open();
                 cmd.CommandText = String.Format("SELECT a.matchno, a.accountgl, a.accountrp, a.period, a.docnumber, a.comment, a.docorder, a.doctype, a.dbkcode, a.dbktype, a.date, a.datedoc, a.duedate, \r\n                    a.amounteur, a.vatcode, a.vatbase, a.vattax, a.currcode, a.curramount, a.currate, a.bookyear \r\n                    FROM {0}_ACT as a \r\n                    inner join {0}_DBK_{3} as b \r\n                    on a.dbkcode = b.dbkid\r\n                    where a.doctype = '1'and a.datedoc <= {1} and a.bookyear <= '{2}' and a.matchno = ''\r\n                    and (a.period != '00' or (a.period = '00' and b.dbktype = '5' and b.dbktype2 != '9'))\r\n                    order by 1", _actualFile, this.GetDateString(Selection.General.DateAPAR), _yearCode, String.Format("{0:00}", _yearCode));
                 using (var rdr = cmd.ExecuteReader()) {
@@ -913,8 +914,10 @@ namespace GALRENIA.Winbooks {
                         }
                     }
                 }
-                _connection.Close();
-                _connection2.Close();
+                } finally {
+                    _connection.Close();
+                    _connection2.Close();
+                }
             }
         }
 
@@ -931,6 +934,7 @@ namespace GALRENIA.Winbooks {
             using (var cmd = _connection.CreateCommand()) {
                 cmd.CommandTimeout = 1200;
                 _connection.Open();
+                try {
                 _connection2.Open();
                 cmd.CommandText = String.Format("SELECT accountgl, accountrp, period, docnumber, matchno, comment, docorder, doctype, dbkcode, dbktype, date, datedoc, duedate, " +
                     "amounteur, vatcode, vatbase, vattax FROM {0}_ACT where doctype = '2' and bookyear = '{1}' AND (period >= '{2}' AND period <= '{3}' and period != '00')" +
@@ -998,8 +1002,10 @@ namespace GALRENIA.Winbooks {
                         }
                     }
                 }
-                _connection.Close();
-                _connection2.Close();
+                } finally {
+                    _connection.Close();
+                    _connection2.Close();
+                }
             }
         }
 
@@ -1014,6 +1020,7 @@ namespace GALRENIA.Winbooks {
             using (var cmd = _connection.CreateCommand()) {
                 cmd.CommandTimeout = 1200;
                 _connection.Open();
+                try {
                 // email, paycode and bnkaccnt are real columns or the '' literal, as chosen in
                 // ReadParameters. The left join leaves b.name as DBNull when no country row
                 // matches, and Convert.ToString turns that into an empty string.
@@ -1054,7 +1061,9 @@ namespace GALRENIA.Winbooks {
                         }
                     }
                 }
-                _connection.Close();
+                } finally {
+                    _connection.Close();
+                }
             }
         }
 
@@ -1067,6 +1076,7 @@ namespace GALRENIA.Winbooks {
             using (var cmd = _connection.CreateCommand()) {
                 cmd.CommandTimeout = 1200;
                 _connection.Open();
+                try {
                 _connection2.Open();
                 cmd.CommandText = String.Format("SELECT accountgl, accountrp, period, docnumber, matchno, comment, docorder, doctype, dbkcode, dbktype, date, datedoc, duedate, " +
                     "amounteur, vatcode, vatbase, vattax FROM {0}_ACT where doctype = '1' and bookyear = '{1}' AND (period >= '{2}' AND period <= '{3}' and period != '00')" +
@@ -1127,8 +1137,10 @@ namespace GALRENIA.Winbooks {
                         }
                     }
                 }
-                _connection.Close();
-                _connection2.Close();
+                } finally {
+                    _connection.Close();
+                    _connection2.Close();
+                }
             }
         }
 
@@ -1143,6 +1155,7 @@ namespace GALRENIA.Winbooks {
             using (var cmd = _connection.CreateCommand()) {
                 cmd.CommandTimeout = 1200;
                 _connection.Open();
+                try {
                 cmd.CommandText = string.Format("Select a.number, a.name1, a.adress1, a.city, a.zipcode, a.adress2, a.telnumber, a.faxnumber, {1} as email, a.vatnumber, \r\n                  {2} as paycode, a.country, {3} as bnkaccnt, b.name \r\n                  From {0}_csf a LEFT JOIN {0}_country b on a.country = b.countryid where a.type = '1' and a.number != ''", _actualFile, _debCredEmail, _debCredPayCode, _debCredBnkAccount);
                 using (var rdr = cmd.ExecuteReader()) {
                     if (rdr != null) {
@@ -1176,7 +1189,9 @@ namespace GALRENIA.Winbooks {
                         }
                     }
                 }
-                _connection.Close();
+                } finally {
+                    _connection.Close();
+                }
             }
         }
 
@@ -1201,6 +1216,7 @@ namespace GALRENIA.Winbooks {
             using (var cmd = _connection.CreateCommand()) {
                 cmd.CommandTimeout = 1200;
                 _connection.Open();
+                try {
                 // GetLedger runs on _connection2, so it has to be open before the opening-balance
                 // query.
                 _connection2.Open();
@@ -1350,8 +1366,10 @@ namespace GALRENIA.Winbooks {
                         }
                     }    
                 }
-                _connection.Close();
-                _connection2.Close();
+                } finally {
+                    _connection.Close();
+                    _connection2.Close();
+                }
             }
         }
 
@@ -1407,6 +1425,7 @@ namespace GALRENIA.Winbooks {
             using (var cmd = _connection.CreateCommand()) {
                 cmd.CommandTimeout = 1200;
                 _connection.Open();
+                try {
                 cmd.CommandText = "Select type, number, name1, name2 From " + _actualFile + "_ANF where type = '1'";
                 using (var rdr = cmd.ExecuteReader()) {
                     if (rdr != null) {
@@ -1423,7 +1442,9 @@ namespace GALRENIA.Winbooks {
                         }
                     }
                 }
-                _connection.Close();
+                } finally {
+                    _connection.Close();
+                }
             }
         }
 
@@ -1435,6 +1456,7 @@ namespace GALRENIA.Winbooks {
             using (var cmd = _connection.CreateCommand()) {
                 cmd.CommandTimeout = 1200;
                 _connection.Open();
+                try {
                 _connection2.Open();
                 cmd.CommandText = "SELECT dbkid, dbkdesc, dbktype FROM " + _actualFile + "_DBK_" + string.Format("{0:00}", _yearCode) + "  where dbkid <> ''";
                 using (var rdr = cmd.ExecuteReader()) {
@@ -1476,6 +1498,8 @@ namespace GALRENIA.Winbooks {
                             yield return journal;
                         }
                     }
+                }
+                } finally {
                     // Both connections close once the journal table is read, before the opening
                     // journal is yielded.
                     _connection.Close();
@@ -1519,6 +1543,7 @@ namespace GALRENIA.Winbooks {
             using (var cmd = _connection.CreateCommand()) {
                 cmd.CommandTimeout = 1200;
                 _connection.Open();
+                try {
                 // Column names are built from the language code and the year index, so language 1
                 // with year index 2 reads Name12 and isinby2. Only accounts of type '3' are read.
                 cmd.CommandText = "SELECT Number, Name" + _languageCode + _yearIndex + " as Description FROM " + _actualFile + "_ACF WHERE type = '3' and isinby" + _yearIndex + " = 1";
@@ -1541,7 +1566,9 @@ namespace GALRENIA.Winbooks {
                         }
                     }
                 }
-                _connection.Close();
+                } finally {
+                    _connection.Close();
+                }
             }
         }
 
