@@ -62,7 +62,7 @@ namespace GALRENIA.Venice
                         {
                             VeniceCompany myCompany = new VeniceCompany(connection, dir)
                                                     {
-                                                        ID = dir.Substring(directory.Length + serverdir.Length + 1, dir.Length-(directory.Length + serverdir.Length + 1)),
+                                                        ID = Path.GetFileName(dir),
                                                         Description = _description,
                                                         Location = _location,
                                                         ConnectString =veniceDBInfo.GetConnectString(dir, _server)

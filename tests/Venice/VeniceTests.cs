@@ -128,8 +128,9 @@ namespace RENVAFEN.Tests.Venice
         }
 
         /// <summary>
-        /// From the program's start: Venice chosen, the cabinet typed in, the dossier taken from the
-        /// list, the reference date set to 30 June, the export written to a CSV zip.
+        /// From the program's start: Venice chosen, the cabinet typed in with a closing separator,
+        /// the dossier taken from the list, the reference date set to 30 June, the export written to
+        /// a CSV zip.
         /// </summary>
         [Fact]
         public void ProgramExportsTheDossierToACsvZip()
@@ -139,7 +140,7 @@ namespace RENVAFEN.Tests.Venice
             {
                 var main = new global::RENVAFEN.RENVAFEN(Path.GetDirectoryName(typeof(global::RENVAFEN.RENVAFEN).Assembly.Location));
                 FormWizardBase page = WizardTests.Start(main, c => c.Package == "Venice");
-                WizardTests.Find<Control>(page, "filecabinet").Text = _cabinet;
+                WizardTests.Find<Control>(page, "filecabinet").Text = _cabinet + Path.DirectorySeparatorChar;
                 page.OnNextClick(page, EventArgs.Empty);
                 page = WizardTests.Shown();
                 Assert.Equal("Company", ((FormDataSourceParameters)page).GetParameterGroupName());
