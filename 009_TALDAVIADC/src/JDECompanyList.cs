@@ -27,7 +27,7 @@ namespace TALDAVIA.DC
                         return;
                 }
 
-				if ( conn.ConnectionString == null) throw new JDEdwardsException(Resources.MSG_ERROR_CASTING_CONNECTION, Resources.EXCEPTION_ID_COMPANY_READER, ((object)conn).ToString());
+				if ( conn.ConnectionString == null) throw new JDEdwardsException(Resources.MSG_ERROR_CASTING_CONNECTION, Resources.EXCEPTION_ID_COMPANY_READER, conn.ToString());
 
 				// Rows are collected here and copied into _list only after the whole read
 				// succeeds. A failure therefore keeps the previous list.

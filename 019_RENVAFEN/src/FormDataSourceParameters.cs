@@ -215,16 +215,16 @@ namespace RENVAFEN
                           switch (parameter.Name.ToLowerInvariant())
                           {
                             case "yearfirst":
-                              parameter.Value = financialYear as object;
-                              parameter.Default = new ParameterNumberDefault(financialYear, _main.Selection.Company.LowFinancialYear, financialYear) as object;
+                              parameter.Value = financialYear;
+                              parameter.Default = new ParameterNumberDefault(financialYear, _main.Selection.Company.LowFinancialYear, financialYear);
                               _main.Selection.General.YearPeriodFirst.Year = financialYear;
                               _main.Selection.General.YearPeriodLast.Year = financialYear;
                               this.RefreshControl(control, parameter);
                               break;
                             case "periodlast":
                               int financialPeriodNumber = _main.Selection.Company.FindHighPeriod(_main.Selection.General.YearPeriodLast.Year).FinancialPeriod;
-                              parameter.Value = financialPeriodNumber as object;
-                              parameter.Default = new ParameterNumberDefault(financialPeriodNumber, 0, financialPeriodNumber) as object;
+                              parameter.Value = financialPeriodNumber;
+                              parameter.Default = new ParameterNumberDefault(financialPeriodNumber, 0, financialPeriodNumber);
                               _main.Selection.General.YearPeriodLast.Period = financialPeriodNumber;
                               this.RefreshControl(control, parameter);
                               break;
@@ -267,8 +267,8 @@ namespace RENVAFEN
                         switch (parameter.Name.ToLowerInvariant())
                         {
                           case "periodfirst":
-                            parameter.Value = 0 as object;
-                            parameter.Default = new ParameterNumberDefault(0, 0, _main.Selection.General.YearPeriodLast.Period) as object;
+                            parameter.Value = 0;
+                            parameter.Default = new ParameterNumberDefault(0, 0, _main.Selection.General.YearPeriodLast.Period);
                             this.RefreshControl(control, parameter);
                             break;
                         }
@@ -300,7 +300,7 @@ namespace RENVAFEN
                         {
                           case "periodlast":
                             parameter.Value = _main.Selection.Company.FindHighPeriod(_main.Selection.General.YearPeriodLast.Year).FinancialPeriod;
-                            parameter.Default = new ParameterNumberDefault(0, 0, _main.Selection.Company.FindHighPeriod(_main.Selection.General.YearPeriodLast.Year).FinancialPeriod) as object;
+                            parameter.Default = new ParameterNumberDefault(0, 0, _main.Selection.Company.FindHighPeriod(_main.Selection.General.YearPeriodLast.Year).FinancialPeriod);
                             _main.Selection.General.YearPeriodLast.Period = _main.Selection.Company.FindHighPeriod(_main.Selection.General.YearPeriodLast.Year).FinancialPeriod;
                             this.RefreshControl(control, parameter);
                             break;
@@ -360,7 +360,7 @@ namespace RENVAFEN
               {
                 case "yearfirst":
                     parameter.Value = this._main.Selection.Company.ActualFinancialYear;
-                    parameter.Default = new ParameterNumberDefault(_main.Selection.Company.ActualFinancialYear, _main.Selection.Company.LowFinancialYear, _main.Selection.Company.HighFinancialYear) as object;
+                    parameter.Default = new ParameterNumberDefault(_main.Selection.Company.ActualFinancialYear, _main.Selection.Company.LowFinancialYear, _main.Selection.Company.HighFinancialYear);
                     this.RefreshControl(control, parameter);
                     break;
                 case "dateopenbal":
@@ -376,7 +376,7 @@ namespace RENVAFEN
                 case "periodlast":
                     highp = this._main.Selection.Company.FindHighPeriod(_main.Selection.Company.ActualFinancialYear);
                     parameter.Value = highp.FinancialPeriod;
-                    parameter.Default = new ParameterNumberDefault(highp.FinancialPeriod, 0, highp.FinancialPeriod) as object;
+                    parameter.Default = new ParameterNumberDefault(highp.FinancialPeriod, 0, highp.FinancialPeriod);
                     this.RefreshControl(control, parameter);
                     break;
                 case "periodfirst":
@@ -384,8 +384,8 @@ namespace RENVAFEN
                     highp = this._main.Selection.Company.FindHighPeriod(_main.Selection.Company.ActualFinancialYear);
                     // The first period always restarts at 0, with a range up to the highest period
                     // of the current year.
-                    parameter.Value = 0 as object;
-                    parameter.Default = new ParameterNumberDefault(0, 0, highp.FinancialPeriod) as object;
+                    parameter.Value = 0;
+                    parameter.Default = new ParameterNumberDefault(0, 0, highp.FinancialPeriod);
                     this.RefreshControl(control, parameter);
                     break;
               }
@@ -736,7 +736,7 @@ namespace RENVAFEN
                 parameter.Value = value;
                 // The new default keeps the current value and narrows the range to the company
                 // years when these are positive and stricter than the computed bounds.
-                parameter.Default = new ParameterNumberDefault((int)value, (this._main.Selection.Company.LowFinancialYear > 0 && this._main.Selection.Company.LowFinancialYear > lowYear) ? this._main.Selection.Company.LowFinancialYear : lowYear, (this._main.Selection.Company.HighFinancialYear > 0 &&  this._main.Selection.Company.HighFinancialYear < highYear) ? this._main.Selection.Company.HighFinancialYear : highYear) as object;
+                parameter.Default = new ParameterNumberDefault((int)value, (this._main.Selection.Company.LowFinancialYear > 0 && this._main.Selection.Company.LowFinancialYear > lowYear) ? this._main.Selection.Company.LowFinancialYear : lowYear, (this._main.Selection.Company.HighFinancialYear > 0 &&  this._main.Selection.Company.HighFinancialYear < highYear) ? this._main.Selection.Company.HighFinancialYear : highYear);
                 this.RefreshControl(spinEdit, parameter);
                 break;
 
