@@ -639,7 +639,7 @@ namespace TALDAVIA.DC {
             }
 
             foreach (KeyValuePair<string,string> lKeyValue in _journals) {
-                JournalType lType = (JournalType)(-1);
+                JournalType lType = JournalType.Unknown;
                 // The key is the mapped journal ID, so these names match only codes of 25
                 // characters or fewer, which MapJournalId passes through unchanged.
                 switch (lKeyValue.Key) {
@@ -647,7 +647,6 @@ namespace TALDAVIA.DC {
                     case "Cash Management"   : lType = JournalType.Bank;               break;
                     case "Payables"          : lType = JournalType.Accountspayable;    break;
                     case "Miscellaneous"     : lType = JournalType.Other;              break;
-                    default                  : lType = JournalType.Unknown;            break;
                 }
                 yield return new Journal() {ID = lKeyValue.Value,
                                             Type = lType,
