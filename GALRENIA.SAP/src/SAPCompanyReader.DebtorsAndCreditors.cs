@@ -379,10 +379,8 @@ namespace TALDAVIA.DC
                                             FROM 
                                                 BSID 
                                             WHERE 
-                                                GJAHR >= {0}            AND 
-                                                GJAHR <= {3}            AND 
-                                                (GJAHR > {0} OR MONAT >= {1}) AND 
-                                                (GJAHR < {3} OR MONAT <= {2})
+                                                (GJAHR * 100 + MONAT) >= ({0} * 100 + {1})            AND 
+                                                (GJAHR * 100 + MONAT) <= ({3} * 100 + {2})
                                         UNION ALL 
                                             SELECT 
                                                 KUNNR,MONAT,BLART,WAERS,BUDAT,BLDAT,CPUDT,XBLNR,GJAHR,BELNR,HKONT,SGTXT,
@@ -394,10 +392,8 @@ namespace TALDAVIA.DC
                                             FROM 
                                                 BSAD
                                             WHERE 
-                                                GJAHR >= {0}            AND 
-                                                GJAHR <= {3}            AND 
-                                                (GJAHR > {0} OR MONAT >= {1}) AND 
-                                                (GJAHR < {3} OR MONAT <= {2}) 
+                                                (GJAHR * 100 + MONAT) >= ({0} * 100 + {1})            AND 
+                                                (GJAHR * 100 + MONAT) <= ({3} * 100 + {2}) 
                                         ) AS BSXD 
                                     LEFT JOIN BKPF ON BKPF.GJAHR = BSXD.GJAHR AND BKPF.BELNR = BSXD.BELNR
                                    )
