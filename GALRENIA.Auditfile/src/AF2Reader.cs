@@ -558,8 +558,8 @@ namespace TALDAVIA.DC
         }
 
         /// <summary>
-        /// Only the first generalLedger at or after the current position is read; ledgerAccount elements
-        /// outside it are not returned.
+        /// Only the first generalLedger at or after the current position is read; ledgerAccount
+        /// elements outside it are not returned.
         /// </summary>
         public static IEnumerable<AF2_LedgerAccount> ReadLedgerAccounts(XmlReader aReader)
         {
