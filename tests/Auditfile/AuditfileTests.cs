@@ -20,6 +20,14 @@ namespace RENVAFEN.Tests.Auditfile
             return Path.Combine(Path.GetDirectoryName(source), name);
         }
 
+        /// <summary>Writes the text to a new file in the temporary folder.</summary>
+        private static string TempFile(string extension, string text)
+        {
+            string file = Path.Combine(Path.GetTempPath(), "renvafen-auditfile-" + Guid.NewGuid().ToString("N") + extension);
+            File.WriteAllText(file, text);
+            return file;
+        }
+
         private static bool Progress(int progress, int count, string message, Exception exception, bool cancel)
         {
             // The readers report a failure through the exception: the hand-made files have none.
@@ -201,13 +209,12 @@ namespace RENVAFEN.Tests.Auditfile
         [InlineData("Cash", "Sales                         3    ", "Sales                         0103 ", "10-03-2008", "100308    ", "Purchases                     4    ", "Purchases                     0204 ", "02-04-2008", "020408    ")]
         public void Clair1FileOfANamedPackageFollowsItsRules(string package, params string[] changes)
         {
-            string file = Path.Combine(Path.GetTempPath(), "renvafen-auditfile-" + Guid.NewGuid().ToString("N") + ".adf");
             string text = File.ReadAllText(Data("handmade-1.0.adf")).Replace("Handmade Ledger".PadRight(50), package.PadRight(50));
             for (int i = 0; i < changes.Length; i += 2)
             {
                 text = text.Replace(changes[i], changes[i + 1]);
             }
-            File.WriteAllText(file, text);
+            string file = TempFile(".adf", text);
             ISelection selection;
             ICompanyReader reader = Import(file, out selection);
             try
@@ -231,8 +238,7 @@ namespace RENVAFEN.Tests.Auditfile
         public void Xaf32SupplierListedThreeTimesImports()
         {
             string repeat = "<customerSupplier><custSupID>C200</custSupID><custSupName>Main Supplier</custSupName><csTp>S</csTp></customerSupplier>";
-            string file = Path.Combine(Path.GetTempPath(), "renvafen-auditfile-" + Guid.NewGuid().ToString("N") + ".xaf");
-            File.WriteAllText(file, File.ReadAllText(Data("handmade-3.2.xaf")).Replace("</customersSuppliers>", repeat + repeat + "</customersSuppliers>"));
+            string file = TempFile(".xaf", File.ReadAllText(Data("handmade-3.2.xaf")).Replace("</customersSuppliers>", repeat + repeat + "</customersSuppliers>"));
             ISelection selection;
             ICompanyReader reader = Import(file, out selection);
             try
@@ -256,11 +262,9 @@ namespace RENVAFEN.Tests.Auditfile
         [InlineData("cut off", "This Auditfile is corrupt")]
         public void NoAuditFileOrCutOffFileIsRefused(string kind, string error)
         {
-            string file = Path.Combine(Path.GetTempPath(), "renvafen-auditfile-" + Guid.NewGuid().ToString("N") + ".xaf");
-            string text = kind == "cut off"
+            string file = TempFile(".xaf", kind == "cut off"
                 ? File.ReadAllText(Data("handmade-3.2.xaf")).Split(new[] { "</subledgers>" }, StringSplitOptions.None)[0]
-                : "<?xml version=\"1.0\"?>\n<invoice><number>1</number><amount>121.00</amount></invoice>\n";
-            File.WriteAllText(file, text);
+                : "<?xml version=\"1.0\"?>\n<invoice><number>1</number><amount>121.00</amount></invoice>\n");
             try
             {
                 IConnection connection;
