@@ -286,9 +286,8 @@ namespace TALDAVIA.DC
 
 #region Collect Companies Residing In The MultiVers Online Instance
                
-                // The company list is read from the MVLMAIN database with the fixed ODBC/ODBC
-                // credentials, whichever package is in use.
-                using (OdbcConnection conn = new OdbcConnection(MultiVersCompanyList.ConnectionStringBuild(connection.Parameters, connection.Connector.Package, "MVLMAIN","ODBC","ODBC")))
+                // The company list is read from the MVLMAIN database with the entered user and password.
+                using (OdbcConnection conn = new OdbcConnection(MultiVersCompanyList.ConnectionStringBuild(connection.Parameters, connection.Connector.Package, "MVLMAIN", connection.UserName, connection.Password)))
                 {
                     conn.Open();
                     using (OdbcCommand cmd = conn.CreateCommand())

@@ -15,11 +15,15 @@ namespace TALDAVIA.DC
 		{
 			get
 			{
-				// With no host name the connection string is empty; any other host name yields the
-				// same string, since only the fixed values below are formatted into it.
+				// With no host name the connection string is empty. The online package connects through
+				// its service URL and credentials; the local driver opens MVLMAIN as the entered user.
 				if (string.IsNullOrEmpty(HostName))
 				{
 					return string.Empty;
+				}
+				if (Connector.Package != "Multivers")
+				{
+					return MultiVersCompany.ConnectionStringDetail(Parameters, Connector.Package, "MVLMAIN", UserName, Password);
 				}
                 // Placeholders map to the arguments in order: {0} is the database, {1} the user id
                 // and {2} the password, so reordering the arguments changes the string.
@@ -29,8 +33,8 @@ namespace TALDAVIA.DC
 					"Uid={1};Pwd={2};" +
 					"Database={0};",
 					"MVLMAIN",
-					"ODBC",
-					"ODBC");
+					UserName,
+					Password);
 			}
 		}
 

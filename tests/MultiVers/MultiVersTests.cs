@@ -97,8 +97,10 @@ namespace RENVAFEN.Tests.MultiVers
                     WizardTests.Find<Control>(page, "svcuid").Text = "bakker";
                     WizardTests.Find<Control>(page, "svcpwd").Text = "geheim";
                 }
-                WizardTests.Find<Control>(page, "password").Text = "ODBC";
+                WizardTests.Find<Control>(page, "password").Text = "wachtwoord";
                 page.OnNextClick(page, EventArgs.Empty);
+                // The connection takes the entered password and, online, the service settings.
+                Assert.Contains(package == "Multivers" ? "Uid=ODBC;Pwd=wachtwoord;" : "SVCURL=https://odbc.multivers.nl;SVCUID=bakker;SVCPWD=geheim;Database=MVLMAIN;ODBCPWD=wachtwoord;", main.Connection.ConnectionString);
 
                 page = WizardTests.Shown();
                 Assert.Equal("Company", ((FormDataSourceParameters)page).GetParameterGroupName());
