@@ -1079,20 +1079,19 @@ namespace RENVAFEN
                       case "datelast":
                         if (((Control)spinEdit).Name.ToLowerInvariant() == "yearfirst")
                         {
-                          // A year change puts the lowest period's begin date into the last-date
-                          // control as well, so the first and last dates start out equal.
-                          periodItem = this._main.Selection.Company.FindLowPeriod((int)spinEdit.Value);
-                          changedControlParameter.Value = periodItem.DateBegin;
+                          // A year change puts the highest period's end date into the last-date
+                          // control, so the dates cover the whole year.
+                          highedItem = this._main.Selection.Company.FindHighPeriod((int)spinEdit.Value);
+                          changedControlParameter.Value = highedItem.DateEnd;
                           this.RefreshControl(changedDate, changedControlParameter);
                         }
 
                         if (((Control)spinEdit).Name.ToLowerInvariant() == "periodlast")
                         {
                           periodItem = this._main.Selection.Company.GetPeriod(this._main.Selection.General.YearPeriodFirst.Year, (int)spinEdit.Value);
-                          // For a last-period change the last date is set to the period's begin
-                          // date, not its end date, and is enabled only when the period value is
-                          // 0.
-                          changedControlParameter.Value = periodItem.DateBegin;
+                          // For a last-period change the last date is set to the period's end
+                          // date, and is enabled only when the period value is 0.
+                          changedControlParameter.Value = periodItem.DateEnd;
                           changedDate.Enabled = spinEdit.Value == 0;
                           this.RefreshControl(changedDate, changedControlParameter);
                         }
