@@ -632,8 +632,8 @@ namespace TALDAVIA.DC
                     break;
                 case enmSoftwareType.ADP:
                 case enmSoftwareType.VERSIE2006I:
-                    // For these packages the period sits at offset 3, e.g. "200903..." gives 3
-                    // when the fourth and fifth characters are "03".
+                    // For these packages the period sits at offset 3, as in the Adp period of the
+                    // XML audit file: "xxx03..." gives 3.
                     financialPeriod = System.Convert.ToInt16(postPer.Substring(3, 2));
                     break;
                 case enmSoftwareType.KOMAS70:
