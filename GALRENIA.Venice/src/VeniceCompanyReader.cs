@@ -717,6 +717,7 @@ namespace GALRENIA.Venice
                 {
                     invoicesysnums.Add(sysnum.Substring(0, sysnum.Length - 1));
                 }
+                _connection.Close();
             }
 
             catch (Exception)
