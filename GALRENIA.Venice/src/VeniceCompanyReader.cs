@@ -1982,7 +1982,7 @@ namespace GALRENIA.Venice
 
                     Period p = new Period
                     {
-                        Type = PeriodType.Regular,
+                        Type = period.Type,
                         FinancialPeriod = period.FinancialPeriod,
                         FinancialYear = period.FinancialYear,
                         Description = period.Description,

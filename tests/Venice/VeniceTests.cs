@@ -183,6 +183,19 @@ namespace RENVAFEN.Tests.Venice
                 Assert.Equal(13, WizardTests.Lines(zip, "export_periods.txt").Length - 1);
                 Assert.Equal(new[] { "ANN" }, WizardTests.Lines(zip, "export_users.txt").Skip(1).Select(line => line.Split('|')[2]));
             }
+
+            // The file keeps no period type: read from the reader, period 0 is the opening-balance
+            // period on the year's first day, and only periods 1 to 12 are regular.
+            VeniceConnector connector;
+            BindingList<VeniceCompanyProxy> companies;
+            List<IParameter> parameters = Connect(out connector, out companies);
+            Parameter.Find(parameters, "company").Value = companies.Single();
+            Parameter.Find(parameters, "yearfirst").Value = 2024;
+            ISelection selection = connector.Select(parameters);
+            using (ICompanyReader reader = selection.Company.Import(selection, (p, c, m, e, b) => true))
+            {
+                Assert.Equal(new[] { PeriodType.OpeningBalance }.Concat(Enumerable.Repeat(PeriodType.Regular, 12)), reader.ReadPeriods().Select(p => p.Type));
+            }
         }
     }
 }
