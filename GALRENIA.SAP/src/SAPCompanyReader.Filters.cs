@@ -109,8 +109,8 @@ namespace TALDAVIA.DC
                 if (char.IsLetterOrDigit(c))
                 {
                     filter += i > 0 ? ",'" + c.ToString() + "'" : "'" + c.ToString() + "'";
+                    i++;
                 }
-                i++;
             }
 
             return filter;
@@ -125,8 +125,8 @@ namespace TALDAVIA.DC
                 if (char.IsLetterOrDigit(c))
                 {
                     filter += i > 0 ? ",'" + c.ToString() + "'" : "'" + c.ToString() + "'";
+                    i++;
                 }
-                i++;
             }
 
             return filter;
