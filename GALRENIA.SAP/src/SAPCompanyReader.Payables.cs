@@ -945,7 +945,7 @@ namespace TALDAVIA.DC
 			// description prefixes must still show the entry's own number.
 			var refNo2 = ce.InvoiceNumber;
 
-			// Both branches apply the same rule, and every type ends as ManualPayment. A clearing
+			// Both branches apply the same rule; 'P' becomes ManualPayment and 'I' Invoice. A clearing
 			// number wins over a reference number as InvoiceNumber. For example, BELNR 0000012345
 			// with AUGBL 0000020001 gives InvoiceNumber "20001" and description "C12345 text".
 			// With no AUGBL and REBZG 0000012000 it gives "12000" and "R12345 text". With both it
@@ -984,7 +984,7 @@ namespace TALDAVIA.DC
 					//-----
 					// INVOICE-Entry
 					//-----
-					ce.Type = CreditorDebtorEntryType.ManualPayment;
+					ce.Type = CreditorDebtorEntryType.Invoice;
                     if (!String.IsNullOrEmpty(clearenceNumber))
                     {
                         ce.Description = "C" + refNo2 + " " + Convert.ToString(record["Description"]);
