@@ -549,10 +549,10 @@ namespace TALDAVIA.DC
 
                     break;
 
-                // Same number and description mapping as the 'I' branch, and the entry is also
-                // typed as Invoice.
+                // Same number and description mapping as the 'I' branch, but the entry is typed
+                // as Payment.
                 case "P":
-                    debter.Type = CreditorDebtorEntryType.Invoice;
+                    debter.Type = CreditorDebtorEntryType.Payment;
 
                     //Clearance number of  creditnote
                     if (!string.IsNullOrEmpty(cleareaceNumber))
