@@ -74,6 +74,8 @@ namespace TALDAVIA.DC
 				throw new ArgumentNullException(nameof(con));
 			}
 
+			string objectValue = string.Empty;
+
 			OnProcessTable processTableCustom = delegate (ReadTable table, string[] tableFields, bool processFirstChunk)
 			{
 				IList<string> list = GetPERSNUMBERfromUSR21();
@@ -82,7 +84,6 @@ namespace TALDAVIA.DC
 				totalListItemsCount = list.Count;
 
 				int count = 0;
-				string objectValue = string.Empty;
 				table.RowCount = 500;
 
 				// The variable is used to keep the start position of the chunk
@@ -132,7 +133,7 @@ namespace TALDAVIA.DC
 					}
 				}
 
-				if (list.Count > 0 && skip < 2147483647)
+				if (list.Count > 0 && skip < list.Count)
 				{
 					// A chunk shorter than RowCount is the final one, so extraction ends after it.
 					if (count > 0 && count < table.RowCount)
@@ -269,7 +270,7 @@ namespace TALDAVIA.DC
 					}
 				}
 
-				if (aufnr.Count > 0 && skip < 2147483647)
+				if (aufnr.Count > 0 && skip < aufnr.Count)
 				{
 					if (count > 0 && count < table.RowCount)
 					{
