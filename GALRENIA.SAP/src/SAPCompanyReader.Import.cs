@@ -118,8 +118,9 @@ namespace TALDAVIA.DC
 				}
 
 				// Returning false tells ImportTableChunks to skip the import and end the loop.
-				// This happens when the list is empty or the previous chunk made no progress.
-				if (profile.Count > 0 && rangeStart < int.MaxValue)
+				// This happens when the list is empty or used up, or the previous chunk made no
+				// progress.
+				if (profile.Count > 0 && rangeStart < profile.Count)
 				{
 					// A chunk smaller than RowCount is the last one, so _endTableExtraction tells
 					// ImportTableChunks to stop after this pass.
@@ -185,7 +186,7 @@ namespace TALDAVIA.DC
 					}
 				}
 
-				if (usnam.Count > 0 && rangeStart < int.MaxValue)
+				if (usnam.Count > 0 && rangeStart < usnam.Count)
 				{
 					if (chunkRecordsCount > 0 && chunkRecordsCount < table.RowCount)
 						_endTableExtraction = true;
@@ -243,7 +244,7 @@ namespace TALDAVIA.DC
 					}
 				}
 
-				if (usnam.Count > 0 && rangeStart < int.MaxValue)
+				if (usnam.Count > 0 && rangeStart < usnam.Count)
 				{
 					if (chunkRecordsCount > 0 && chunkRecordsCount < table.RowCount)
 						_endTableExtraction = true;
