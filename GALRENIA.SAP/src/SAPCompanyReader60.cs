@@ -358,9 +358,9 @@ namespace TALDAVIA.DC
                     }
                 }
 
-                // Returning false ends the read when the list is empty or no progress was made. A
-                // batch shorter than the row count marks it as the final chunk.
-                if (kunnr.Count > 0 && index < Int32.MaxValue)
+                // Returning false ends the read when the list is empty or used up, or no progress
+                // was made. A batch shorter than the row count marks it as the final chunk.
+                if (kunnr.Count > 0 && index < kunnr.Count)
                 {
                     if (count > 0 && count < table.RowCount)
                     {
@@ -442,7 +442,7 @@ namespace TALDAVIA.DC
                     }
                 }
 
-                if (lifnr.Count > 0 && index < Int32.MaxValue)
+                if (lifnr.Count > 0 && index < lifnr.Count)
                 {
                     if (count > 0 && count < table.RowCount)
                     {
@@ -533,7 +533,7 @@ namespace TALDAVIA.DC
                     }
                 }
 
-                if (projk.Count > 0 && index < Int32.MaxValue)
+                if (projk.Count > 0 && index < projk.Count)
                 {
                     if (count > 0 && count < table.RowCount)
                     {
@@ -626,7 +626,7 @@ namespace TALDAVIA.DC
                     table.AddCriteria(")");
                 }
 
-                if (saknr.Count > 0 && index < Int32.MaxValue)
+                if (saknr.Count > 0 && index < saknr.Count)
                 {
                     // Unlike customers and vendors, the read only ends early when this batch also
                     // reaches the end of the list. This condition holds whenever count is less
@@ -693,7 +693,7 @@ namespace TALDAVIA.DC
                     table.AddCriteria(")");
                 }
 
-                if (saknr.Count > 0 && index < Int32.MaxValue)
+                if (saknr.Count > 0 && index < saknr.Count)
                 {
                     if (count > 0 && count < table.RowCount && count + index >= saknr.Count)
                     {
