@@ -317,9 +317,9 @@ namespace TALDAVIA.DC
                 cmd.CommandText = string.Format(
                     QueryResourceReader.GetQueryResource("CreditorEntries.sql"),
                     _companyID,
-                    SingleQuotes(_periodFirst.DateBegin.ToString("yyyyMMdd")),
-                    SingleQuotes(_periodLast.DateEnd.ToString("yyyyMMdd")),
-                    SingleQuotes(Selection.General.DateAPAR.ToString("yyyyMMdd")));
+                    SingleQuotes(_periodFirst.DateBegin.ToString("yyyyMMdd", CultureInfo.InvariantCulture)),
+                    SingleQuotes(_periodLast.DateEnd.ToString("yyyyMMdd", CultureInfo.InvariantCulture)),
+                    SingleQuotes(Selection.General.DateAPAR.ToString("yyyyMMdd", CultureInfo.InvariantCulture)));
                 SqlDataReader rdr = NavisionDatabaseOperations.ExecuteReader(cmd);
                 while (rdr.Read())
                 {
@@ -400,9 +400,9 @@ namespace TALDAVIA.DC
                 cmd.CommandText = string.Format(
                     QueryResourceReader.GetQueryResource("DebtorEntries.sql"),
                     _companyID,
-                    SingleQuotes(_periodFirst.DateBegin.ToString("yyyyMMdd")),
-                    SingleQuotes(_periodLast.DateEnd.ToString("yyyyMMdd")),
-                    SingleQuotes(Selection.General.DateAPAR.ToString("yyyyMMdd")));
+                    SingleQuotes(_periodFirst.DateBegin.ToString("yyyyMMdd", CultureInfo.InvariantCulture)),
+                    SingleQuotes(_periodLast.DateEnd.ToString("yyyyMMdd", CultureInfo.InvariantCulture)),
+                    SingleQuotes(Selection.General.DateAPAR.ToString("yyyyMMdd", CultureInfo.InvariantCulture)));
                 SqlDataReader rdr = NavisionDatabaseOperations.ExecuteReader(cmd);
                 while (rdr.Read())
                 {

@@ -128,13 +128,14 @@ namespace RENVAFEN.Tests.Navision
                     "1|C10|2023-01-10|2023-01-09|2023-02-09|2|SI-1||Invoice SI-1||SALES|JDOE|100|0",
                     "2|C10|2023-02-20|2023-02-20|2023-02-20|1|PAY-1||Payment SI-1||CASHRECJNL|JDOE|0|0");
                 Table(db, c + "Vendor Ledger Entry", string.Format(ledger, "Vendor", "Purchase"),
-                    "1|V20|2023-02-05|2023-02-03|2023-03-07|2|PI-1|VINV-77|Invoice PI-1||PURCHASES|JDOE|-50|0");
+                    "1|V20|2023-02-05|2023-02-03|2023-03-07|2|PI-1|VINV-77|Invoice PI-1||PURCHASES|JDOE|-50|0",
+                    "2|V20|2023-04-10|2023-04-10|2023-05-10|2|PI-2|VINV-78|Invoice PI-2||PURCHASES|JDOE|-20|0");
                 const string detailed = "Entry No_:i|{0} Ledger Entry No_:i|Entry Type:i|Posting Date:d|Document No_|Amount:n|Amount (LCY):n|Source Code|Initial Entry Due Date:d";
                 Table(db, c + "Detailed Cust_ Ledg_ Entry", string.Format(detailed, "Cust_"),
                     "1|1|1|2023-01-10|SI-1|121|121|SALES|2023-02-09", "2|2|1|2023-02-20|PAY-1|-121|-121|CASHRECJNL|2023-02-20",
                     "3|1|2|2023-02-20|PAY-1|-121|-121|CASHRECJNL|2023-02-09", "4|2|2|2023-02-20|PAY-1|121|121|CASHRECJNL|2023-02-20");
                 Table(db, c + "Detailed Vendor Ledg_ Entry", string.Format(detailed, "Vendor"),
-                    "1|1|1|2023-02-05|PI-1|-60.5|-60.5|PURCHASES|2023-03-07");
+                    "1|1|1|2023-02-05|PI-1|-60.5|-60.5|PURCHASES|2023-03-07", "2|2|1|2023-04-10|PI-2|-24.2|-24.2|PURCHASES|2023-05-10");
             }
         }
 
@@ -253,10 +254,23 @@ namespace RENVAFEN.Tests.Navision
                 AccountPayable payable = reader.ReadAccountsPayable().Single();
                 Assert.Equal(60.5m, payable.InvoiceOpenAmount);
 
-                List<DebtorEntry> debtorEntries = reader.ReadDebtorEntries().ToList();
+                // The entry queries take Gregorian dates under a culture with another calendar too:
+                // the invoice after the last period stays out.
+                CultureInfo culture = CultureInfo.CurrentCulture;
+                CultureInfo.CurrentCulture = new CultureInfo("th-TH");
+                List<DebtorEntry> debtorEntries;
+                CreditorEntry creditorEntry;
+                try
+                {
+                    debtorEntries = reader.ReadDebtorEntries().ToList();
+                    creditorEntry = reader.ReadCreditorEntries().Single();
+                }
+                finally
+                {
+                    CultureInfo.CurrentCulture = culture;
+                }
                 Assert.Equal(new[] { CreditorDebtorEntryType.Invoice, CreditorDebtorEntryType.Payment }, debtorEntries.Select(e => e.Type).ToArray());
                 Assert.Equal(21m, debtorEntries[0].VatAmount);
-                CreditorEntry creditorEntry = reader.ReadCreditorEntries().Single();
                 Assert.Equal(-60.5m, creditorEntry.TotalAmount);
                 Assert.Equal("VINV-77", creditorEntry.Reference);
 
