@@ -535,7 +535,7 @@ namespace TALDAVIA.DC
                     SingleQuotes(_periodFirst.DateBegin.ToString("yyyyMMdd", CultureInfo.InvariantCulture)),
                     SingleQuotes(_periodLast.DateEnd.ToString("yyyyMMdd", CultureInfo.InvariantCulture)),
                     importDimensions && dim_columns.Length > 0 ? dim_columns : "",
-                    importDimensions && NavisionCompany.DimensionSets.Count > 0 ? ", [Dimension Set ID] AS SetID" : "");
+                    importDimensions && _internalVersion == 2013 ? ", [Dimension Set ID] AS SetID" : "");
                 rdr = NavisionDatabaseOperations.ExecuteReader(cmd);
                 while (rdr.Read())
                 {

@@ -281,6 +281,41 @@ namespace RENVAFEN.Tests.Navision
         }
 
         /// <summary>
+        /// The database raised to NAV 2013 (version 70000): G/L entries carry a dimension set ID,
+        /// and no dimension set is defined yet. With the dimension entity the entries are read,
+        /// without dimensions.
+        /// </summary>
+        [Fact]
+        public void Nav2013WithoutDimensionSetsReadsTheEntries()
+        {
+            CreateNav2009Database();
+            using (var db = new SQLiteConnection("Data Source=" + Path.Combine(_folder, "NAV2009.db")))
+            {
+                db.Open();
+                using (SQLiteCommand cmd = db.CreateCommand())
+                {
+                    cmd.CommandText = "UPDATE [$ndo$dbproperty] SET databaseversionno = 70000; ALTER TABLE [CRONUS Test$G_L Entry] ADD [Dimension Set ID] int DEFAULT 0";
+                    cmd.ExecuteNonQuery();
+                }
+                Table(db, "CRONUS Test$Dimension Set Entry", "Dimension Set ID:i|Dimension Code|Dimension Value Code");
+            }
+            NavisionConnector connector = FindConnector();
+            List<IParameter> parameters = Connect(connector, "NAV2009");
+            IParameter companies = Parameter.Find(parameters, "company");
+            companies.Value = ((BindingList<NavisionCompanyProxy>)companies.Default)[0];
+            Parameter.Find(parameters, "yearfirst").Value = 2023;
+            Parameter.Find(parameters, "periodlast").Value = 12;
+            ISelection selection = connector.Select(parameters);
+            selection.Entities = connector.SupportedEntities;
+            using (ICompanyReader reader = selection.Company.Import(selection, Progress))
+            {
+                List<JournalEntry> entries = reader.ReadJournalEntries().ToList();
+                Assert.Equal(10, entries.Count);
+                Assert.All(entries, e => Assert.Empty(e.Dimensions));
+            }
+        }
+
+        /// <summary>
         /// From the program's start: a wrong database name gives the connection message with its
         /// connection string; back on the database page, the right name lists the companies and
         /// the first is written to a CSV zip, each user once and the cash receipts journal as bank.
