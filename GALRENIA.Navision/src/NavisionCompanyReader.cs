@@ -845,10 +845,12 @@ namespace TALDAVIA.DC
                 NavisionDatabaseOperations.Open(con);
                 SqlCommand cmd = NavisionDatabaseOperations.CreateCommand(con);
                 cmd.CommandTimeout = CommandTimeoutSeconds;
+                // Each year's balance is taken at its own start: the first period's start, moved on
+                // by the years since the first selected year.
                 cmd.CommandText = string.Format(
                     QueryResourceReader.GetQueryResource("JournalEntriesOpeningBalance.sql"),
                     _companyID,
-                    SingleQuotes(_periodFirst.DateBegin.ToString("yyyyMMdd", CultureInfo.InvariantCulture)));
+                    SingleQuotes(_periodFirst.DateBegin.AddYears(year - Selection.General.YearPeriodFirst.Year).ToString("yyyyMMdd", CultureInfo.InvariantCulture)));
                 SqlDataReader rdr = NavisionDatabaseOperations.ExecuteReader(cmd);
                 while (rdr.Read())
                 {

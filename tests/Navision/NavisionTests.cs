@@ -278,6 +278,16 @@ namespace RENVAFEN.Tests.Navision
                 Assert.Equal(new[] { "ADMIN SUPER", "JDOE BASIC SUPER" }, reader.ReadUsers().Select(u => u.ID + " " + string.Join(" ", u.Groups)).ToArray());
                 Assert.Equal(new[] { "SUPER", "BASIC" }, reader.ReadUserGroups().Select(g => g.ID).ToArray());
             }
+
+            // Over 2023 and 2024 each year's opening balance is as of that year's start: 2024's
+            // holds what 2023 posted on the balance accounts.
+            selection.General.YearPeriodLast.Year = 2024;
+            using (ICompanyReader reader = selection.Company.Import(selection, Progress))
+            {
+                List<JournalEntry> opening = reader.ReadJournalEntries().Where(e => e.FinancialPeriod == 0 && e.FinancialYear == 2024).ToList();
+                Assert.Equal(new[] { "1000", "1600", "3000", "5610", "5630" }, opening.Select(e => e.LedgerAccountID).ToArray());
+                Assert.Equal(1121m, opening[0].DebitAmount);
+            }
         }
 
         /// <summary>
