@@ -999,9 +999,10 @@ namespace TALDAVIA.DC
                         }
                         periodNumber++;
                         period.FinancialPeriod = periodNumber;
-                        // The year is the calendar year of each period's own start date, not of
-                        // the row that opened the fiscal year.
-                        period.FinancialYear = period.DateBegin.Year;
+                        // The year is the calendar year of the row that opened the fiscal year
+                        // (period 1), as in the company list. Example: July 2023 opens 2023, and
+                        // January 2024 of that fiscal year stays in 2023.
+                        period.FinancialYear = periodNumber == 1 ? period.DateBegin.Year : periods[periods.Count - 1].FinancialYear;
                     }
                     catch (NavisionException)
                     {
