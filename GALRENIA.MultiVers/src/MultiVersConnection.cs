@@ -15,26 +15,13 @@ namespace TALDAVIA.DC
 		{
 			get
 			{
-				// With no host name the connection string is empty. The online package connects through
-				// its service URL and credentials; the local driver opens MVLMAIN as the entered user.
+				// With no host name the connection string is empty; otherwise MVLMAIN is opened as the
+				// entered user, by the package's own driver (online: its service URL and credentials).
 				if (string.IsNullOrEmpty(HostName))
 				{
 					return string.Empty;
 				}
-				if (Connector.Package != "Multivers")
-				{
-					return MultiVersCompany.ConnectionStringDetail(Parameters, Connector.Package, "MVLMAIN", UserName, Password);
-				}
-                // Placeholders map to the arguments in order: {0} is the database, {1} the user id
-                // and {2} the password, so reordering the arguments changes the string.
-                return string.Format("Provider=MSDASQL;" +
-					"OLE DB Services = -4;" + // Disable transactions!!!
-					"Driver=Multivers for Windows (*.dbs);" +
-					"Uid={1};Pwd={2};" +
-					"Database={0};",
-					"MVLMAIN",
-					UserName,
-					Password);
+				return MultiVersCompany.ConnectionStringDetail(Parameters, Connector.Package, "MVLMAIN", UserName, Password);
 			}
 		}
 
